@@ -1,0 +1,70 @@
+using Newtonsoft.Json;
+using SQLite.Net.Attributes;
+using System;
+
+namespace CalleRo.Domain.Entidades
+{
+    /// <summary>
+    /// Hazardous condition entry. ID is the local SQLite key, never serialized; OID and Energia
+    /// are.
+    /// </summary>
+    public class CondicoesPerigosa
+    {
+        [PrimaryKey, AutoIncrement, JsonIgnore]
+        public int ID { get; set; }
+
+        public int OID { get; set; }
+
+        public string Descricao_enUS { get; set; }
+
+        public string Descricao_ptBR { get; set; }
+
+        public string Descricao_esES { get; set; }
+
+        public string Descricao_itIT { get; set; }
+
+        public string Descricao_skSK { get; set; }
+
+        public string Descricao_ruRU { get; set; }
+
+        public string Descricao_zhHans { get; set; }
+
+        public string SYNC_DATE { get; set; }
+
+        public int GCRecord { get; set; }
+
+        public int Energia { get; set; }
+
+        public string Acao { get; set; }
+
+        [Ignore]
+        public string Descricao
+        {
+            get
+            {
+                // Lang must already be set, or ToUpper throws. Codes outside the seven listed
+                // return Descricao_enUS.
+                switch (LanguageHelper.Lang.ToUpper())
+                {
+                    case "PTBR":
+                        return this.Descricao_ptBR;
+                    case "ENUS":
+                        return this.Descricao_enUS;
+                    case "ESES":
+                        return this.Descricao_esES;
+                    case "ITIT":
+                        return this.Descricao_itIT;
+                    case "SKSK":
+                        return this.Descricao_skSK;
+                    case "RURU":
+                        return this.Descricao_ruRU;
+                    case "ZHHANS":
+                        return this.Descricao_zhHans;
+                    default:
+                        return this.Descricao_enUS;
+
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using Newtonsoft.Json;
+using SQLite.Net.Attributes;
+using System;
+
+namespace CalleRo.Domain.Entidades
+{
+    /// <summary>
+    /// Energy entry. ID is assigned by SQLite on insert and left out of JSON; OID is serialized.
+    /// </summary>
+    public class Energia
+    {
+            [PrimaryKey, AutoIncrement, JsonIgnore]
+            public int ID { get; set; }
+
+            public string Acao { get; set; }
+
+            public int OID { get; set; }
+
+			public string Descricao_enUS
+			{
+				get;set;
+			}
+
+			public string Descricao_ptBR
+			{
+				get; set;
+			}
+
+			public string Descricao_esES
+			{
+				get;set;
+			}
+
+			public string Descricao_itIT
+			{
+				get;set;
+			}
+
+			public string Descricao_skSK
+			{
+				get; set;
+			}
+
+			public string Descricao_ruRU
+			{
+				get; set;
+			}
+
+            public string Descricao_zhHans
+            {
+                get; set;
+            }
+
+            public string SYNC_DATE { get; set; }
+
+            public int GCRecord { get; set; }
+
+            [Ignore]
+            public string Descricao
+            {
+                get
+                {
+                    // Reading this before SetLanguage throws, because ToUpper runs on a null Lang.
+                    // Unknown codes fall back to Descricao_enUS.
+                    switch (LanguageHelper.Lang.ToUpper())
+                    {
+                        case "PTBR":
+                            return this.Descricao_ptBR;
+                        case "ENUS":
+                            return this.Descricao_enUS;
+                        case "ESES":
+                            return this.Descricao_esES;
+                        case "ITIT":
+                            return this.Descricao_itIT;
+                        case "SKSK":
+                            return this.Descricao_skSK;
+                        case "RURU":
+                            return this.Descricao_ruRU;
+                        case "ZHHANS":
+                            return this.Descricao_zhHans;
+                        default:
+                            return this.Descricao_enUS;
+                    }
+                }
+            }
+        }
+}

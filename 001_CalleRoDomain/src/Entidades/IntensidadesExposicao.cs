@@ -1,0 +1,74 @@
+using Newtonsoft.Json;
+using SQLite.Net.Attributes;
+using System;
+
+namespace CalleRo.Domain.Entidades
+{
+    /// <summary>
+    /// Exposure intensity entry. ID is local and never serialized; OID is serialized.
+    /// </summary>
+    public class IntensidadesExposicao
+    {
+        #region [Propriedades]
+
+        [PrimaryKey, AutoIncrement, JsonIgnore]
+        public int ID { get; set; }
+
+        public string Acao { get; set; }
+
+        public int OID { get; set; }
+
+        public string Descricao_enUS { get; set; }
+
+        public string Descricao_ptBR { get; set; }
+
+        public string Descricao_esES { get; set; }
+
+        public string Descricao_itIT { get; set; }
+
+        public string Descricao_skSK { get; set; }
+
+        public string Descricao_ruRU { get; set; }
+
+        public string Descricao_zhHans { get; set; }
+
+        /// <summary>
+        /// A DateTime here, so the JSON value must parse as a date for deserialization to succeed.
+        /// </summary>
+        public DateTime SYNC_DATE { get; set; }
+
+        public int GCRecord { get; set; }
+
+        [Ignore]
+        public string Descricao
+        {
+            get
+            {
+                // Requires Lang to be set, or ToUpper throws. Unmatched codes return
+                // Descricao_enUS.
+                switch (LanguageHelper.Lang.ToUpper())
+                {
+                    case "PTBR":
+                        return this.Descricao_ptBR;
+                    case "ENUS":
+                        return this.Descricao_enUS;
+                    case "ESES":
+                        return this.Descricao_esES;
+                    case "ITIT":
+                        return this.Descricao_itIT;
+                    case "SKSK":
+                        return this.Descricao_skSK;
+                    case "RURU":
+                        return this.Descricao_ruRU;
+                    case "ZHHANS":
+                        return this.Descricao_zhHans;
+                    default:
+                        return this.Descricao_enUS;
+                }
+            }
+        }
+
+        #endregion
+
+    }
+}

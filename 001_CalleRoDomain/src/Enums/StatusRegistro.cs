@@ -1,0 +1,13 @@
+namespace CalleRo.Domain.Enums
+{
+    /// <summary>
+    /// Sync state, which starts at NovoOuAtualizado as the default 0.
+    /// </summary>
+    public enum StatusRegistro
+    {
+        NovoOuAtualizado,
+        Enviado,
+        Processado
+
+    }
+}
