@@ -117,13 +117,13 @@ namespace CalleRo.Domain.Entidades
 
                 switch(this.StatusRegistro)
                 {
-                    case (int) CalleRo.Domain.Enums.StatusRegistro.Novo:
+                    case (int) CalleRo.Domain.Enums.StatusRegistro.NovoOuAtualizado:
                         retorno = "novoregistro.png";
                         break;
                     case (int) CalleRo.Domain.Enums.StatusRegistro.Enviado:
                         retorno = "send.png";
                         break;
-                    case (int) CalleRo.Domain.Enums.StatusRegistro.Sincronizado:
+                    case (int) CalleRo.Domain.Enums.StatusRegistro.Processado:
                         retorno = "processed.png";
                         break;
                     default:

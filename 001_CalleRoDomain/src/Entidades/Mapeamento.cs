@@ -1,4 +1,3 @@
-using CalleRo.Domain.Classes;
 using CalleRo.Domain.Entidades;
 using CalleRo.Domain.Enums;
 using System;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using CalleRo.Domain.Classes;
 using System;
 
 namespace CalleRo.Domain.Entidades

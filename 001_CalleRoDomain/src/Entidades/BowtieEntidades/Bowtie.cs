@@ -1,8 +1,6 @@
  using System;
 using Newtonsoft.Json;
 using SQLite.Net.Attributes;
-using CalleRo.Domain.Extensions;
-using CalleRo.Domain.Comparadores;
 
 namespace CalleRo.Domain.Entidades.BowtieEntidades
 {

@@ -1,5 +1,3 @@
-using CalleRo.Domain.Extensions;
-using CalleRo.Domain.Comparadores;
 using Newtonsoft.Json;
 using SQLite.Net.Attributes;
 

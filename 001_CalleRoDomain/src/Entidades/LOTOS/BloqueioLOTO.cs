@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json;
 using SQLite.Net.Attributes;
-using CalleRo.Domain.Extensions;
 
 namespace CalleRo.Domain.Entidades.LOTOS
 {

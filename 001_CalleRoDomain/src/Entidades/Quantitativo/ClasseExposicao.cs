@@ -2,7 +2,6 @@ using SQLite.Net;
 using SQLite.Net.Attributes;
 
 using Newtonsoft.Json;
-using CalleRo.Domain.Comparadores;
 
 namespace CalleRo.Domain.Entidades.Quantitativo
 {

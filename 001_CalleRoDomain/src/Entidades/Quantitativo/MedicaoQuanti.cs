@@ -2,7 +2,6 @@ using System;
 using SQLite.Net;
 using SQLite.Net.Attributes;
 using Newtonsoft.Json;
-using CalleRo.Domain.Comparadores;
 using Newtonsoft.Json.Converters;
 
 namespace CalleRo.Domain.Entidades.Quantitativo

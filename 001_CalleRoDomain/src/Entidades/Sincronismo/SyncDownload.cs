@@ -4,7 +4,6 @@ using CalleRo.Domain.Entidades.Modalidades;
 using CalleRo.Domain.Entidades.Quantitativo;
 using CalleRo.Domain.Entidades.Sincronismo;
 using CalleRo.Domain.Enums;
-using CalleRo.Domain.Extensions;
 using System.Collections.Generic;
 
 namespace CalleRo.Domain.Entidades.Sincronismo

@@ -3,7 +3,6 @@ using CalleRo.Domain.Entidades.Modalidades;
 using CalleRo.Domain.Entidades.Sincronismo;
 using CalleRo.Domain.Enums;
 using CalleRo.Domain.Entidades.LOTOS;
-using CalleRo.Domain.Extensions;
 using System;
 using System.Collections.Generic;
 
