@@ -1,12 +1,9 @@
-using BowtieApp.Servicos;
 using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Plugin.DeviceInfo;
 using Plugin.Geolocator;
 using CalleRo.Domain;
 using CalleRo.Domain.Entidades;
-using CalleRo.Domain.Entidades.Auxiliar;
 using CalleRo.Domain.Entidades.BowtieEntidades;
-using CalleRo.Domain.Entidades.Enums;
 using CalleRo.Domain.Entidades.NotMapped;
 using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Banco;

@@ -8,6 +8,12 @@ namespace CalleRo.Domain.Enums
         Rascunho = -1,
         OK = 0,
         Vencido = 1,
-        Arquivado = 2
+        Arquivado = 2,
+        EmAberto = 3,
+        Pendente = 4,
+        Renovado = 5,
+        ComLitigio = 6,
+        Erro = 7,
+        Planejado = 8
     }
 }

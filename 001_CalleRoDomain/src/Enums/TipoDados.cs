@@ -12,6 +12,7 @@ namespace CalleRo.Domain.Enums
         TempoExposicao = 5,
         EventoIndesejado = 6,
         LesaoDano = 7,
-        ListaPadrao = 8
+        ListaPadrao = 8,
+        Usuario = 9
     }
 }

@@ -1,7 +1,6 @@
 using CalleRo.Domain.Entidades;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.PCL.Banco.Repositorios.SELSAVIOQuerys;
-using CalleRo.PCL.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -117,7 +117,7 @@ namespace CalleRo.PCL.Auxiliar
 			}
 		}
 
-		public static ImageSource ByteArrayToImageSource(byte[] ImgEmBytes)
+		public static ImageSource ByteArrayToImageSource(this byte[] ImgEmBytes)
 		{
 			return ImageSource.FromStream(() => new System.IO.MemoryStream(ImgEmBytes));
 		}

@@ -503,30 +503,30 @@ namespace CalleRo.PCL.Auxiliar
 					return TipoArquivo.Gif;
 				//texts
 				case "txt":
-					return TipoArquivo.TXT;
+					return TipoArquivo.Txt;
 				//documents
 				case "pdf":
 					return TipoArquivo.PDF;
 				//ms word
 				case "doc":
-					return TipoArquivo.Doc;
+					return TipoArquivo.Word;
 				case "docx":
-					return TipoArquivo.Doc;
+					return TipoArquivo.Word;
 				//ms excel
 				case "xls":
-					return TipoArquivo.Xls;
+					return TipoArquivo.Excel;
 				case "xlt":
-					return TipoArquivo.Xls;
+					return TipoArquivo.Excel;
 				case "xlsx":
-					return TipoArquivo.Xls;
+					return TipoArquivo.Excel;
 				//ms powerpoint
 				case "ppt":
-					return TipoArquivo.Ppt;
+					return TipoArquivo.PPT;
 				//xml
 				case "xml":
-					return TipoArquivo.Xml;
+					return TipoArquivo.XML;
 				default:
-					return TipoArquivo.Outros;
+					return TipoArquivo.Outro;
 			}
 		}
 
@@ -538,12 +538,12 @@ namespace CalleRo.PCL.Auxiliar
 			var TipoArquivo = VerificarExtensaoEvidencia(NomeAtual);
 
 			if (
-				TipoArquivo == Domain.Enums.TipoArquivo.Xls ||
-				TipoArquivo == Domain.Enums.TipoArquivo.Doc ||
+				TipoArquivo == Domain.Enums.TipoArquivo.Excel ||
+				TipoArquivo == Domain.Enums.TipoArquivo.Word ||
 				TipoArquivo == Domain.Enums.TipoArquivo.PDF ||
-				TipoArquivo == Domain.Enums.TipoArquivo.Ppt ||
-				TipoArquivo == Domain.Enums.TipoArquivo.TXT ||
-				TipoArquivo == Domain.Enums.TipoArquivo.Outros)
+				TipoArquivo == Domain.Enums.TipoArquivo.PPT ||
+				TipoArquivo == Domain.Enums.TipoArquivo.Txt ||
+				TipoArquivo == Domain.Enums.TipoArquivo.Outro)
 			{
 				return true;
 			}

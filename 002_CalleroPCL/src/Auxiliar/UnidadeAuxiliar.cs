@@ -144,7 +144,7 @@ namespace CalleRo.PCL.Auxiliar
 		/// Builds the "A &gt; B" path of ancestors above the unit, not including the unit itself;
 		/// level 1 ends the recursion.
 		/// </summary>
-		public static string RetornarHierarquia(Unidade Unidade)
+		public static string RetornarHierarquia(this Unidade Unidade)
 		{
 			try
 			{

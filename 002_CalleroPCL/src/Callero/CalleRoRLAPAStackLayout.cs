@@ -1,14 +1,7 @@
 using CalleRo.Domain.Entidades;
 using CalleRo.PCL.Auxiliar;
-using CalleRo.PCL.Banco.Operacoes;
 using CalleRo.PCL.Banco.Repositorios;
-using CalleRo.PCL.Constantes;
-using CalleRo.PCL.Interfaces;
 using CalleRo.PCL.Langs;
-using CalleRo.PCL.ObjetosDeCache;
-using CalleRo.WebAPI.DTO.Autenticacao;
-using CalleRo.WebAPI.DTO.Common;
-using CalleRo.WebAPI.DTO.RiscoPresente;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -4,6 +4,7 @@ using System.Linq;
 using CalleRo.PCL.Banco.Repositorios;
 using Xamarin.Forms;
 using CalleRo.Domain.Entidades;
+using CalleRo.PCL;
 
 namespace CalleRo
 {

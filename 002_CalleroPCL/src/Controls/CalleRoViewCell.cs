@@ -1,5 +1,4 @@
 using CalleRo.PCL.Langs;
-using CalleRo.PCL.Resx;
 using Xamarin.Forms;
 
 namespace CalleRo.PCL.Controls

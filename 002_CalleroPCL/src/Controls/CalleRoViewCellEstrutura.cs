@@ -1,4 +1,3 @@
-using CalleRo.Domain.RepresentationEx;
 using CalleRo.PCL.Langs;
 using System;
 using Xamarin.Forms;

@@ -1,7 +1,7 @@
 using CalleRo.Domain;
 using CalleRo.Domain.Entidades;
 using CalleRo.Domain.Enums;
-using CalleRo.PCL.EventArgs;
+using CalleRo.PCL.EvenArgs;
 using CalleRo.PCL.Pages.TESTES;
 using System;
 using System.Collections;
@@ -55,7 +55,7 @@ namespace CalleRo.PCL.Controls
 			// These types can show the search bar, so they go to ListaItens, the list the search
 			// handler filters. It shows only Descricao, while lstItens also shows Criterio and the
 			// row colours.
-			if (TpDados == TipoDados.CPerigosa || TpDados == TipoDados.LesoesDanos || TpDados == TipoDados.EventosIndesejados || TpDados == TipoDados.Usuario)
+			if (TpDados == TipoDados.Condicao_Perigosa || TpDados == TipoDados.LesaoDano || TpDados == TipoDados.EventoIndesejado || TpDados == TipoDados.Usuario)
 			{
 				this.ListaItens.ItemsSource = this.itensLista;
 				this.ListaItens.IsVisible = true;
@@ -118,7 +118,7 @@ namespace CalleRo.PCL.Controls
 		{
 			if (itens is IEnumerable<MatrizRisco>)
 			{
-				TpDados = TipoDados.MapaRisco;
+				TpDados = TipoDados.MatrizRisco;
 			}
 			else if (itens is IEnumerable<Probabilidade>)
 			{
@@ -130,25 +130,25 @@ namespace CalleRo.PCL.Controls
 			}
 			else if (itens is IEnumerable<CondicoesPerigosa>)
 			{
-				TpDados = TipoDados.CPerigosa;
+				TpDados = TipoDados.Condicao_Perigosa;
 
 				TXTBuscarDados.IsVisible = true;
 			}
 			else if (itens is IEnumerable<EventosIndesejado>)
 			{
-				TpDados = TipoDados.EventosIndesejados;
+				TpDados = TipoDados.EventoIndesejado;
 
 				TXTBuscarDados.IsVisible = true;
 			}
 			else if (itens is IEnumerable<LesoesDano>)
 			{
-				TpDados = TipoDados.LesoesDanos;
+				TpDados = TipoDados.LesaoDano;
 
 				TXTBuscarDados.IsVisible = true;
 			}
 			else if (itens is IEnumerable<TemposExposicao>)
 			{
-				TpDados = TipoDados.TemposExposicao;
+				TpDados = TipoDados.TempoExposicao;
 			}
 			else if (itens is IEnumerable<Domain.Usuario>)
 			{
@@ -163,7 +163,7 @@ namespace CalleRo.PCL.Controls
 		/// </summary>
 		private IEnumerable OrdenarDados(IEnumerable itens)
 		{
-			if (this.TpDados == TipoDados.MapaRisco)
+			if (this.TpDados == TipoDados.MatrizRisco)
 			{
 				return ((IEnumerable<MatrizRisco>)itens).OrderBy(x => x.Peso);
 			}
@@ -175,7 +175,7 @@ namespace CalleRo.PCL.Controls
 			{
 				return ((IEnumerable<Severidade>)itens).OrderBy(x => x.Peso);
 			}
-			else if (this.TpDados == TipoDados.CPerigosa)
+			else if (this.TpDados == TipoDados.Condicao_Perigosa)
 			{
 				return ((IEnumerable<CondicoesPerigosa>)itens).OrderBy(x => x.Descricao);
 			}
@@ -223,7 +223,7 @@ namespace CalleRo.PCL.Controls
 				ListaItens.ItemsSource = Reservas;
 			}
 
-			else if (TpDados == TipoDados.CPerigosa)
+			else if (TpDados == TipoDados.Condicao_Perigosa)
 			{
 				// Empty text restores the full sorted list instead of filtering with an empty
 				// string.
@@ -297,7 +297,7 @@ namespace CalleRo.PCL.Controls
 						MessagingCenter.Send<Mensageira, Severidade>(new Mensageira(), "SeveridadeSelecionada", sev);
 					});
 				}
-				else if (TpDados == TipoDados.TemposExposicao && !App.UsuarioLogado.Config.Variaveis.Exposicao && App.UsuarioLogado.Config.Variaveis.ExposicaoTela)
+				else if (TpDados == TipoDados.TempoExposicao && !App.UsuarioLogado.Config.Variaveis.Exposicao && App.UsuarioLogado.Config.Variaveis.ExposicaoTela)
 				{
 					var Expo = e.Item as TemposExposicao;
 

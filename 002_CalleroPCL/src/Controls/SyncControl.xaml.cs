@@ -22,7 +22,6 @@ namespace CalleRo.PCL.Controls {
     using Xamarin.Forms.Xaml;
     using static CalleRo.PCL.Auxiliar.AuxiliarCalculo;
     using System.IO;
-    using CalleRo.PCL.Banco.Repositorios.Mapeamento;
 
     public partial class SyncControl {
 

@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 
-namespace CalleRo.PCL.EventArgs
+namespace CalleRo.PCL.EvenArgs
 {
     /// <summary>
     /// Carries the picked file path along with the label that was selected.

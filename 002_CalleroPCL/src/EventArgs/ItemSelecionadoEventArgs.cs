@@ -1,7 +1,7 @@
 using System;
 
 
-namespace CalleRo.PCL.EventArgs
+namespace CalleRo.PCL.EvenArgs
 {
     public class ItemSelecionadoEventArgs : System.EventArgs
     {

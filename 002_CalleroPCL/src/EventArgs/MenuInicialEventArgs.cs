@@ -1,6 +1,6 @@
 using System;
 
-namespace CalleRo.PCL.EventArgs
+namespace CalleRo.PCL.EvenArgs
 {
     /// <summary>
     /// Carries the unit chosen from the start menu to its handler.

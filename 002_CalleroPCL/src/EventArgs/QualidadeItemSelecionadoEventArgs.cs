@@ -1,7 +1,7 @@
 using CalleRo.Domain.Entidades;
 using System;
 
-namespace CalleRo.PCL.EventArgs
+namespace CalleRo.PCL.EvenArgs
 {
     public class QualidadeItemSelecionadoEventArgs : System.EventArgs
     {

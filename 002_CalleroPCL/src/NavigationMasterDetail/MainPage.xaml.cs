@@ -13,7 +13,7 @@ using CalleRo.PCL.Langs;
 using NavigationMasterDetail.MenuItems;
 using CalleRo.PCL.Dados;
 
-namespace NavigationMasterDetail
+namespace CalleRo.NavigationMasterDetail
 {
     public partial class MainPage : MasterDetailPage
     {

@@ -1,8 +1,6 @@
 using CalleRo.Domain.Entidades;
-using CalleRo.Model;
 using System;
 using System.Threading.Tasks;
-using CalleRo.Locale;
 using CalleRo.PCL.Controls;
 using Plugin.Connectivity;
 using Xamarin.Forms;

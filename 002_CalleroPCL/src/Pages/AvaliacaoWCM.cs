@@ -274,7 +274,7 @@ namespace CalleRo.PCL.Pages
             var perigos = PerigosWCMRepository.Get();
             foreach (var assessment in Risco.wcmAssesments)
             {
-                if (assessment.Modificado == TipoModificado.Editado)
+                if (assessment.Modificado == TipoModificado.Modificado)
                 {
                     // FirstOrDefault followed by .Descricao throws when an assessment points to a
                     // hazard that is not in the repository.

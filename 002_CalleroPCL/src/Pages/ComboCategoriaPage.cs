@@ -1,7 +1,7 @@
 using CalleRo.Domain.Entidades;
 using CalleRo.Domain.Entidades.NotMapped;
 using CalleRo.PCL.Banco.Repositorios.AssessmentWCM;
-using CalleRo.PCL.EventArgs;
+using CalleRo.PCL.EvenArgs;
 using CalleRo.PCL.Langs;
 using System;
 using System.Collections.Generic;
@@ -67,7 +67,7 @@ namespace CalleRo.PCL.Pages
             }
         }
 
-        private void Page_ItemSelecionado(object sender, CalleRo.PCL.EventArgs.ItemSelecionadoEventArgs e)
+        private void Page_ItemSelecionado(object sender, CalleRo.PCL.EvenArgs.ItemSelecionadoEventArgs e)
         {
             var Opcao = e.ItemSelecionado as OpcaoVariavelRisco;
 

@@ -3,7 +3,7 @@ using CalleRo.Domain.Entidades.NotMapped;
 using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.PCL.Controls;
-using CalleRo.PCL.EventArgs;
+using CalleRo.PCL.EvenArgs;
 using CalleRo.PCL.Langs;
 using CalleRo.PCL.Pages.TESTES;
 using System;
@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 

@@ -4,7 +4,7 @@ using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.PCL.Controls;
 using CalleRo.PCL.Dependency;
-using CalleRo.PCL.EventArgs;
+using CalleRo.PCL.EvenArgs;
 using CalleRo.PCL.Langs;
 using CalleRo.PCL.Pages.Tarefa;
 using Callero.Service;

@@ -10,6 +10,9 @@ using Xamarin.Forms;
 using CalleRo.PCL.Dependency;
 using CalleRo.PCL.Banco.Repositorios.AssessmentWCM;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using MasterDetailPage = Xamarin.Forms.MasterDetailPage;
+using NavigationPage = Xamarin.Forms.NavigationPage;
+using Application = Xamarin.Forms.Application;
 using Xamarin.Forms.Xaml;
 
 namespace CalleRo.PCL.Pages

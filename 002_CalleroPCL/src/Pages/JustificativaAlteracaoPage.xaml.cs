@@ -4,7 +4,6 @@ using CalleRo.Domain.Entidades;
 using CalleRo.Domain.Enums;
 using CalleRo.PCL.EvenArgs;
 using CalleRo.PCL.Langs;
-using CalleRo.PCL.Pages.WCM;
 using CalleRo.PCL.ViewModels;
 using System;
 using System.Threading.Tasks;

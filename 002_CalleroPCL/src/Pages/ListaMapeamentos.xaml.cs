@@ -1,6 +1,5 @@
 using CalleRo.Domain.Entidades;
 using CalleRo.Domain.Entidades.GenericaModalidade;
-using CalleRo.Domain.Extensions;
 using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.PCL.Langs;

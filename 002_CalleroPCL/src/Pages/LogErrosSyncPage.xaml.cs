@@ -1,6 +1,4 @@
 using CalleRo.Domain.Entidades.NotMapped;
-using CalleRo.Domain.UoW;
-using CalleRo.PCL.Dialog;
 using System;
 using System.Collections.Generic;
 using System.Linq;

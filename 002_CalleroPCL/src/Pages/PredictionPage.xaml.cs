@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CalleRo.PCL.Banco.Entidades;
 using CalleRo.PCL.Banco.Repositorios;
-using CalleRo.PCL.Componentes.Weather;
 using CalleRo.PCL.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,4 +1,3 @@
-using CalleRo.Domain.Model.Process;
 using CalleRo.PCL.Controls;
 using CalleRo.PCL.ValueConveters;
 using Syncfusion.ListView.XForms;
@@ -10,6 +9,16 @@ namespace CalleRo.PCL.Pages
 {
 	public partial class ProcessoWCM : ContentPage
 	{
+		private ProcessoWCM ProcessosWCM_;
+		private StackLayout StkControles;
+		private CalleroToolbarButton btnReordenar;
+		private CalleRoEditorRender TXTHierarquia;
+		private ActivityIndicator actLv;
+		private SfListView LVTarefa;
+		private Frame BtnNovo;
+		private CalleRoLoadingGrid loadingGrid;
+		private StackLayout stackPopUpFrame;
+
 		/// <summary>
 		/// Builds the whole page in code. The named fields assigned here are the ones the rest of
 		/// the class reads, so each must be set before the matching child is added.
@@ -95,7 +104,7 @@ namespace CalleRo.PCL.Pages
 			LVTarefa.AutoFitMode = AutoFitMode.DynamicHeight;
 			LVTarefa.BackgroundColor = Color.FromHex ("#FAFAFA");
 			LVTarefa.VerticalOptions = LayoutOptions.FillAndExpand;
-			LVTarefa.SelectionMode = SelectionMode.Multiple;
+			LVTarefa.SelectionMode = Syncfusion.ListView.XForms.SelectionMode.Multiple;
 			LVTarefa.ItemTapped += LVTarefa_ItemTapped;
 			// UpdateSource makes a drop move the item inside the bound Tarefas collection itself,
 			// so confirm and cancel work on a list that has already been reordered.

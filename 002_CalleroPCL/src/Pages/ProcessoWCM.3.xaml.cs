@@ -5,6 +5,9 @@ using Xamarin.Forms;
 namespace CalleRo.PCL.Pages {
     public partial class ProcessoWCM : ContentPage {
         private sealed partial class cd {
+            internal object[] parentValues;
+            internal ProcessoWCM root;
+
             /// <summary>
             /// Builds one list row: a header (unit icon, description, status icon, drag handle)
             /// over a risk strip, then a 1-unit separator. Bindings without a source resolve
@@ -229,6 +232,18 @@ namespace CalleRo.PCL.Pages {
                     Application.Current.Resources.TryGetValue (key, out value))
                     return value;
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// The row being dragged is drawn like its row in the list.
+        /// </summary>
+        private sealed class ce {
+            internal object[] parentValues;
+            internal ProcessoWCM root;
+
+            internal object LoadDataTemplate () {
+                return new cd { parentValues = parentValues, root = root }.LoadDataTemplate ();
             }
         }
     }

@@ -4,7 +4,6 @@ using CalleRo.Domain.Entidades.NotMapped;
 using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.PCL.Controls;
-using CalleRo.PCL.Extensions;
 using CalleRo.PCL.Langs;
 using Callero.Service;
 using Syncfusion.ListView.XForms;

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.Domain.Entidades;
-using CalleRo.PCL.Localizacao.Resources;
-using CalleRo.PCL.EventArgs;
+using CalleRo.PCL.EvenArgs;
 
 namespace CalleRo.PCL.Pages
 {

@@ -1,7 +1,6 @@
 using CalleRo.Domain.Entidades;
 using CalleRo.Domain.Entidades.NotMapped;
 using CalleRo.Domain.Entidades.Sincronismo;
-using CalleRo.Domain.Entidades.PKModalidade;
 using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.PCL.Langs;
@@ -15,7 +14,7 @@ using ZXing.Mobile;
 using Callero.Service;
 using CalleRo.Domain.Enums;
 using Xamarin.Forms.PlatformConfiguration;
-using CalleRo.PCL.EventArgs;
+using CalleRo.PCL.EvenArgs;
 using System.Threading.Tasks;
 using Plugin.DeviceInfo;
 
@@ -195,7 +194,7 @@ namespace CalleRo.PCL.Pages
             Navigation.PushAsync(AmbienteTela);
         }
 
-        private void AmbienteTela_ItemSelecionado(object sender, PCL.EventArgs.ItemSelecionadoEventArgs e)
+        private void AmbienteTela_ItemSelecionado(object sender, PCL.EvenArgs.ItemSelecionadoEventArgs e)
         {
             List.Add(new ListViewObject() { Ambiente = ((Ambiente)e.ItemSelecionado).Descricao, OID = ((Ambiente)e.ItemSelecionado).OID.ToString() });
             // List is a plain List, so ItemsSource is cleared and set again to make the ListView

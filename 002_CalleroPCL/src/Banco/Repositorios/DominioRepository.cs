@@ -1,5 +1,4 @@
 using CalleRo.Domain.Entidades;
-using CalleRo.PCL.Banco.Entidade;
 using System;
 using System.Collections.Generic;
 using System.Linq;

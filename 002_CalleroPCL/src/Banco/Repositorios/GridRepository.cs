@@ -297,7 +297,7 @@ WHERE A.OIDAvaliacao = " + OID.ToString() + @" AND U.TIPO = 1 ").FirstOrDefault(
         /// Looks up one row first by server OIDs and then, if none is found, by the two mobile ids;
         /// unlike PopulaGrid there is no Tipo filter.
         /// </summary>
-        public static LinhaGrid RetornarLinhaGrid(int OIDMapeamento, int OIDAvaliacao, string MobileMapeamento, string MobileAvaliacao)
+        public static LinhaGrid RetornarLinhaGrid(int OIDMapeamento, int OIDAvaliacao, string MobileMapeamento = null, string MobileAvaliacao = null)
         {
             try
             {

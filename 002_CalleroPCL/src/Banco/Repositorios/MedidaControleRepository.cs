@@ -1,6 +1,5 @@
 using CalleRo.Domain.Entidades;
 using CalleRo.Domain.Enums;
-using CalleRo.PCL.Repositorio;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using CalleRo.Domain.Custom;
 using CalleRo.Domain.Entidades;
 using System;
 using System.Collections.Generic;

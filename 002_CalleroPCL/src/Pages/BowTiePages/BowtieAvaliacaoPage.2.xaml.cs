@@ -2,17 +2,10 @@ using System;
 using System.Threading.Tasks;
 using CalleRo.Domain;
 using CalleRo.Domain.Entidades.BowtieEntidades;
-using CalleRo.Domain.Entidades.Genericas;
 using CalleRo.Domain.Entidades.Not_Mapped;
-using CalleRo.Domain.Papeis;
-using CalleRo.Domain.Util;
-using CalleRo.Domain.Util.Apps;
 using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Controls;
-using CalleRo.PCL.DataBase.Repositorios;
-using CalleRo.PCL.Funcoes;
 using CalleRo.PCL.Langs;
-using CalleRo.PCL.Models;
 using CalleRo.PCL.Pages.TESTES;
 using Syncfusion.XForms.BusyIndicator;
 using Xamarin.Forms;
@@ -21,8 +14,6 @@ using Device = Xamarin.Forms.Device;
 using static Plugin.Media.CrossMedia;
 using OxyPlot;
 using Xamarin.Forms.Internals;
-using CalleRo.PCL.Pages.Sync;
-using CalleRo.Domain.Migracoes;
 
 namespace CalleRo.PCL.Pages.BowTiePages
 {
@@ -103,7 +94,7 @@ namespace CalleRo.PCL.Pages.BowTiePages
 			}
 		}
 
-		private void PageResponsavel_ItemSelecionado(object sender, EventArgs.ItemSelecionadoEventArgs e)
+		private void PageResponsavel_ItemSelecionado(object sender, EvenArgs.ItemSelecionadoEventArgs e)
 		{
 			try
 			{

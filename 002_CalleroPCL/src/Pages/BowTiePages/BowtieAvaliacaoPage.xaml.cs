@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 using Xamarin.Forms.Xaml;
 
 namespace CalleRo.PCL.Pages.BowTiePages
@@ -60,7 +61,7 @@ namespace CalleRo.PCL.Pages.BowTiePages
 		private int EvidenciaSelecionada;
 		private int EvidenciaSendoEditada;
 
-		public event DelegateSalvar EventSalvar;
+		public event BowtieTarefaPage.DelegateSalvar EventSalvar;
 		public BowtieAvaliacaoPage(Bowtie Bowtie)
 		{
 			try

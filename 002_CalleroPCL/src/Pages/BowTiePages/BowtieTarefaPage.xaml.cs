@@ -9,6 +9,7 @@ namespace CalleRo.PCL.Pages.BowTiePages
     using Xamarin.Forms;
     using Xamarin.Forms.PlatformConfiguration;
     using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+    using Application = Xamarin.Forms.Application;
     using Xamarin.Forms.Xaml;
 
     [XamlCompilation(XamlCompilationOptions.Compile)]

@@ -1,5 +1,4 @@
 using CalleRo.Domain.Entidades.BowtieEntidades;
-using CalleRo.Domain.Entidades.MatrizRiscoEntidades;
 using CalleRo.PCL.Auxiliar.BowtieAuxiliar;
 using System;
 using System.Collections.Generic;

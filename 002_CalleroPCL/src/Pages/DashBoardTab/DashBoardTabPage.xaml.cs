@@ -1,6 +1,3 @@
-using CalleRo.Domain.Business;
-using CalleRo.Domain.Model.Mapas;
-using CalleRo.Domain.Model.Usuario;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,9 +1,7 @@
-using CalleRo.Domain.Entidades.Sincronizadores;
 using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.PCL.Banco.Repositorios.LOTOQuerys;
 using CalleRo.PCL.Controls;
-using CalleRo.PCL.Interfaces;
 using CalleRo.PCL.Langs;
 using System;
 using System.Collections.Generic;

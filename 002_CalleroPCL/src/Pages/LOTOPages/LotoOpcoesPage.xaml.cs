@@ -53,12 +53,12 @@ namespace CalleRo.PCL.Pages.LOTOPages
             // title.
             switch (TipoOpcao)
             {
-                case TipoOpcaoLOTO.Local:
+                case TipoOpcaoLOTO.LocalBloqueio:
                     lblTitulo.Text = LangHelperPCL.GetText("TXTLocaisBloqueioOpcoes");
                     var TodasOpcoesBanco = LOTOAuxiliarRepository.RetornarLocais(OIDEnergia);
                     PopularLista(TodasOpcoesBanco);
                     break;
-                case TipoOpcaoLOTO.Metodo:
+                case TipoOpcaoLOTO.MetodoBloqueio:
                     lblTitulo.Text = LangHelperPCL.GetText("TXTMetodosExecutarBloqueio");
                     var TodasMetodosBanco = LOTOAuxiliarRepository.RetornarMetodos(OIDEnergia);
                     PopularLista(TodasMetodosBanco);
@@ -74,7 +74,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
             try
             {
                 InitializeComponent();
-                TipoOpcao = TipoOpcaoLOTO.Observacoes;
+                TipoOpcao = TipoOpcaoLOTO.Observação;
                 ConfigInicial();
             }
             catch (Exception ex)

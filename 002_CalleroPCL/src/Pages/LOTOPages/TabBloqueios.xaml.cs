@@ -5,7 +5,6 @@ using CalleRo.Domain.Entidades.LOTOS;
 using CalleRo.Domain.Enums;
 using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Banco.Repositorios.LOTOQuerys;
-using CalleRo.PCL.BLL;
 using CalleRo.PCL.Controls;
 using CalleRo.PCL.Pages.TESTES;
 using System;

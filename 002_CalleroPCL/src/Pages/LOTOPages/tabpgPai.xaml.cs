@@ -1,16 +1,8 @@
-using CalleRo.Domain.Entidades.EPIS;
 using CalleRo.Domain.Entidades.LOTOS;
-using CalleRo.Domain.Entidades.Mapeamentos;
 using CalleRo.PCL.Auxiliar;
-using CalleRo.PCL.Banco.Repositorios.EPISQuerys;
 using CalleRo.PCL.Banco.Repositorios.LOTOQuerys;
-using CalleRo.PCL.Banco.Repositorios.MapeamentoQuerys;
-using CalleRo.PCL.Extensions;
 using CalleRo.PCL.Langs;
-using CalleRo.PCL.Pages.LOTOPages.TabPages;
-using CalleRo.PCL.Pages.MapeamentosPages;
 using CalleRo.PCL.Pages.TESTES;
-using CalleRo.PCL.Templates;
 using Xamarin.Forms;
 using Callero.Service;
 using CalleRo.Domain.Entidades.NotMapped;
@@ -18,7 +10,6 @@ using CalleRo.Domain.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CalleRo.PCL.Pages.LOTOS.TabPages;
 
 namespace CalleRo.PCL.Pages.LOTOPages
 {

@@ -3,7 +3,6 @@ using CalleRo.PCL.Controls;
 using CalleRo.Domain.Entidades;
 using CalleRo.PCL.Langs;
 using CalleRo.PCL.Pages.TESTES;
-using CalleRo.PCL.Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -466,7 +465,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
             });
         }
 
-        void Page_ItemSelecionado(object sender, EventArgs.ItemSelecionadoEventArgs e)
+        void Page_ItemSelecionado(object sender, EvenArgs.ItemSelecionadoEventArgs e)
         {
             try
             {

@@ -14,7 +14,6 @@ using CalleRo.PCL.Dependency;
 using CalleRo.Domain.Enums;
 using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Pages.TESTES;
-using CalleRo.Domain.Utils;
 using CalleRo.PCL.Langs;
 using Xamarin.Forms.Internals;
 using CalleRo.Domain.Entidades.GenericaModalidade;
@@ -286,7 +285,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
 
 
                 MapeamentoCompleto = Linhagrid;
-                Modelo = ModalidadeAvaliacao.Editar;
+                Modelo = ModalidadeAvaliacao.Edicao;
                 ExecutarConfigInicial();
                 PopularTela(Linhagrid);
                 adicionarImagemEvidencias();
@@ -314,7 +313,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                 Permissao = App.UsuarioLogado.Permissoes != null ? App.UsuarioLogado.Permissoes.Where(x => x.Tela == "ORLAPAAVALIACAO").FirstOrDefault() : null;
 
                 // Saving needs Editar for an existing record and Criar for a new one.
-                if (Permissao == null || (Modelo == ModalidadeAvaliacao.Editar && !Permissao.Editar) || (Modelo == ModalidadeAvaliacao.Novo && !Permissao.Criar))
+                if (Permissao == null || (Modelo == ModalidadeAvaliacao.Edicao && !Permissao.Editar) || (Modelo == ModalidadeAvaliacao.Novo && !Permissao.Criar))
                 {
                     btnSalvar.IsVisible = false;
                 }
@@ -961,11 +960,11 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                 {
                     MapeamentoRepository.Insert(MapSave.Mapeamento);
                 }
-                else if (Modelo == ModalidadeAvaliacao.Editar && MapSave.Mapeamento.OIDMapeamento > 0)
+                else if (Modelo == ModalidadeAvaliacao.Edicao && MapSave.Mapeamento.OIDMapeamento > 0)
                 {
                     MapeamentoRepository.AlterarComOID(MapSave.Mapeamento, StatusRegistro.CRIADO);
                 }
-                else if (Modelo == ModalidadeAvaliacao.Editar && !string.IsNullOrEmpty(MapSave.Mapeamento.MobileID_Mapeamento))
+                else if (Modelo == ModalidadeAvaliacao.Edicao && !string.IsNullOrEmpty(MapSave.Mapeamento.MobileID_Mapeamento))
                 {
                     MapeamentoRepository.AlterarComMobileIDMapeamento(MapSave.Mapeamento, StatusRegistro.CRIADO);
                 }
@@ -1479,17 +1478,17 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                     {
                         var TipoArquivo = MapeamentoAuxiliar.VerificarExtensaoEvidencia(MapSave.Mapeamento.Evidencia1);
 
-                        IsImage1 = TipoArquivo == TipoArquivo.IMG;
+                        IsImage1 = TipoArquivo == TipoArquivo.Imagem;
                         // Only images and GIFs are shown as themselves. Other file types show a
                         // fixed icon chosen by the extension, and unknown types show the generic
                         // file icon.
-                        var img = TipoArquivo == TipoArquivo.IMG ? MapSave.Mapeamento.Evidencia1 :
-                            TipoArquivo == TipoArquivo.GIF ? MapSave.Mapeamento.Evidencia1 :
+                        var img = TipoArquivo == TipoArquivo.Imagem ? MapSave.Mapeamento.Evidencia1 :
+                            TipoArquivo == TipoArquivo.Gif ? MapSave.Mapeamento.Evidencia1 :
                             TipoArquivo == TipoArquivo.PDF ? "pdf.png" :
-                            TipoArquivo == TipoArquivo.WORD ? "word.png" :
-                            TipoArquivo == TipoArquivo.EXCEL ? "excel.png" :
-                            TipoArquivo == TipoArquivo.TEXT ? "txt.png" :
-                            TipoArquivo == TipoArquivo.POWERPOINT ? "ppt.png" :
+                            TipoArquivo == TipoArquivo.Word ? "word.png" :
+                            TipoArquivo == TipoArquivo.Excel ? "excel.png" :
+                            TipoArquivo == TipoArquivo.Txt ? "txt.png" :
+                            TipoArquivo == TipoArquivo.PPT ? "ppt.png" :
                             TipoArquivo == TipoArquivo.XML ? "xml.png" : "arquivo.png";
 
                         imgFull1.Source = img;
@@ -1526,14 +1525,14 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                     {
                         var TipoArquivo = MapeamentoAuxiliar.VerificarExtensaoEvidencia(MapSave.Mapeamento.Evidencia2);
 
-                        IsImage2 = TipoArquivo == TipoArquivo.IMG;
-                        var img = TipoArquivo == TipoArquivo.IMG ? MapSave.Mapeamento.Evidencia2 :
-                            TipoArquivo == TipoArquivo.GIF ? MapSave.Mapeamento.Evidencia2 :
+                        IsImage2 = TipoArquivo == TipoArquivo.Imagem;
+                        var img = TipoArquivo == TipoArquivo.Imagem ? MapSave.Mapeamento.Evidencia2 :
+                            TipoArquivo == TipoArquivo.Gif ? MapSave.Mapeamento.Evidencia2 :
                             TipoArquivo == TipoArquivo.PDF ? "pdf.png" :
-                            TipoArquivo == TipoArquivo.WORD ? "word.png" :
-                            TipoArquivo == TipoArquivo.EXCEL ? "excel.png" :
-                            TipoArquivo == TipoArquivo.TEXT ? "txt.png" :
-                            TipoArquivo == TipoArquivo.POWERPOINT ? "ppt.png" :
+                            TipoArquivo == TipoArquivo.Word ? "word.png" :
+                            TipoArquivo == TipoArquivo.Excel ? "excel.png" :
+                            TipoArquivo == TipoArquivo.Txt ? "txt.png" :
+                            TipoArquivo == TipoArquivo.PPT ? "ppt.png" :
                             TipoArquivo == TipoArquivo.XML ? "xml.png" : "arquivo.png";
 
                         imgFull2.Source = img;
@@ -1570,14 +1569,14 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                     {
                         var TipoArquivo = MapeamentoAuxiliar.VerificarExtensaoEvidencia(MapSave.Mapeamento.Evidencia3);
 
-                        IsImage3 = TipoArquivo == TipoArquivo.IMG;
-                        var img = TipoArquivo == TipoArquivo.IMG ? MapSave.Mapeamento.Evidencia3 :
-                            TipoArquivo == TipoArquivo.GIF ? MapSave.Mapeamento.Evidencia3 :
+                        IsImage3 = TipoArquivo == TipoArquivo.Imagem;
+                        var img = TipoArquivo == TipoArquivo.Imagem ? MapSave.Mapeamento.Evidencia3 :
+                            TipoArquivo == TipoArquivo.Gif ? MapSave.Mapeamento.Evidencia3 :
                             TipoArquivo == TipoArquivo.PDF ? "pdf.png" :
-                            TipoArquivo == TipoArquivo.WORD ? "word.png" :
-                            TipoArquivo == TipoArquivo.EXCEL ? "excel.png" :
-                            TipoArquivo == TipoArquivo.TEXT ? "txt.png" :
-                            TipoArquivo == TipoArquivo.POWERPOINT ? "ppt.png" :
+                            TipoArquivo == TipoArquivo.Word ? "word.png" :
+                            TipoArquivo == TipoArquivo.Excel ? "excel.png" :
+                            TipoArquivo == TipoArquivo.Txt ? "txt.png" :
+                            TipoArquivo == TipoArquivo.PPT ? "ppt.png" :
                             TipoArquivo == TipoArquivo.XML ? "xml.png" : "arquivo.png";
 
                         imgFull3.Source = img;
@@ -2116,8 +2115,8 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
 
         public void AplicarAvisoProbabilidadeSeveridade()
         {
-            var ProbVariavelDesativada = ControleMapAuxiliar.VariavelAuxiliar.ValidarProbabilidade(MapSave.Mapeamento);
-            var SevVariavelDesativada = ControleMapAuxiliar.VariavelAuxiliar.ValidarSeveridade(MapSave.Mapeamento);
+            var ProbVariavelDesativada = Auxiliar.ControleMapAuxiliar.VariavelAuxiliar.ValidarProbabilidade(MapSave.Mapeamento);
+            var SevVariavelDesativada = Auxiliar.ControleMapAuxiliar.VariavelAuxiliar.ValidarSeveridade(MapSave.Mapeamento);
 
             // When a variable is switched off its label is blanked and the required warning is
             // shown. Otherwise an empty label reverts to "--".

@@ -1,6 +1,5 @@
 using CalleRo.Domain;
 using CalleRo.PCL.Auxiliar;
-using CalleRo.PCL.BDL;
 using Syncfusion.SfImageEditor.XForms;
 using System;
 using System.Collections.ObjectModel;

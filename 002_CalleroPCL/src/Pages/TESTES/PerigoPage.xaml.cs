@@ -1,9 +1,7 @@
 using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.PCL.Banco.Repositorios.AssessmentWCM;
-using CalleRo.PCL.FiltroPesquisa;
 using CalleRo.PCL.Langs;
-using CalleRo.PCL.Pages.Calendario;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

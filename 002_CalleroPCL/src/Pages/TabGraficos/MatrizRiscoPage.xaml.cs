@@ -1,8 +1,6 @@
 using CalleRo.Domain.Entidades;
 using CalleRo.Domain.Entidades.ObjetosConsulta;
-using CalleRo.PCL.Abstract.CommonTypes;
 using CalleRo.PCL.Auxiliar;
-using CalleRo.PCL.DependencyInterfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;

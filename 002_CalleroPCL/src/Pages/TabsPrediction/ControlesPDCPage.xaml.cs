@@ -1,6 +1,4 @@
 using CalleRo.PCL.Banco.Repositorios;
-using CalleRo.PCL.Utils;
-using CalleRo.PCL.Utils.Paginas;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;

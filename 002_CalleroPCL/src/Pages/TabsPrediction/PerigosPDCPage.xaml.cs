@@ -12,7 +12,7 @@ using CalleRo.Domain.Enums;
 using System.Linq;
 using CalleRo.PCL.Banco.Repositorios;
 using System.Threading.Tasks;
-using CalleRo.PCL.EventArgs;
+using CalleRo.PCL.EvenArgs;
 using CalleRo.PCL.Banco.Repositorios.AssessmentWCM;
 using CalleRo.PCL.Banco.Repositorios.SELSAVIOQuerys;
 
@@ -384,7 +384,7 @@ namespace CalleRo.PCL.Pages.TabsPrediction
             LvRiscos.ItemsSource = wcmAssesments;
         }
 
-        private void Probabilidade_ItemSelecionado(object sender, CalleRo.PCL.EventArgs.ItemSelecionadoEventArgs e)
+        private void Probabilidade_ItemSelecionado(object sender, CalleRo.PCL.EvenArgs.ItemSelecionadoEventArgs e)
         {
             MatrizRisco matrizRisco = e.ItemSelecionado as MatrizRisco;
             GridRiscoWCM riskWCMAssessment = wcmAssesments.Where(x => x.OIDPerigo.ToString() == LabelRisco.ClassId).FirstOrDefault();
@@ -519,14 +519,14 @@ namespace CalleRo.PCL.Pages.TabsPrediction
 
                 RealizarCalculoRisco(riskWCMAssessment);
 
-                riskWCMAssessment.Modificado = TipoModificado.Editado;
+                riskWCMAssessment.Modificado = TipoModificado.Modificado;
             }
 
             LvRiscos.ItemsSource = null;
             LvRiscos.ItemsSource = wcmAssesments;
         }
 
-        private void Severidade_ItemSelecionado(object sender, CalleRo.PCL.EventArgs.ItemSelecionadoEventArgs e)
+        private void Severidade_ItemSelecionado(object sender, CalleRo.PCL.EvenArgs.ItemSelecionadoEventArgs e)
         {
             MatrizRisco matrizRisco = e.ItemSelecionado as MatrizRisco;
             GridRiscoWCM riskWCMAssessment = wcmAssesments.Where(x => x.OIDPerigo.ToString() == LabelRisco.ClassId).FirstOrDefault();
@@ -558,7 +558,7 @@ namespace CalleRo.PCL.Pages.TabsPrediction
 
                 RealizarCalculoRisco(riskWCMAssessment);
 
-                riskWCMAssessment.Modificado = TipoModificado.Editado;
+                riskWCMAssessment.Modificado = TipoModificado.Modificado;
             }
 
             LvRiscos.ItemsSource = null;
@@ -614,7 +614,7 @@ namespace CalleRo.PCL.Pages.TabsPrediction
         public void AtualizarRegistro(GridRiscoWCM WCMAssessment)
         {
             WCMAssessment.Registro = StatusRegistro.Nenhum;
-            WCMAssessment.Modificado = TipoModificado.Editado;
+            WCMAssessment.Modificado = TipoModificado.Modificado;
             LvRiscos.ScrollTo(WCMAssessment, ScrollToPosition.Center, false);
         }
 
@@ -623,7 +623,7 @@ namespace CalleRo.PCL.Pages.TabsPrediction
         /// </summary>
         public List<WCMAssessment> RetornarDadosModificados()
         {
-            List<GridRiscoWCM> ListaWCMs = wcmAssesments.Where(x => x.Modificado == TipoModificado.Editado).ToList();
+            List<GridRiscoWCM> ListaWCMs = wcmAssesments.Where(x => x.Modificado == TipoModificado.Modificado).ToList();
 
             return ValidarWCMs(ListaWCMs);
         }

@@ -4,7 +4,6 @@ using System.Linq;
 using CalleRo.PCL.Langs;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.Domain.Entidades;
-using CalleRo.PCL.Componentes;
 using CalleRo.Domain.Enums;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

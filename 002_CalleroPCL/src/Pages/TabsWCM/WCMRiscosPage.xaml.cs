@@ -4,11 +4,10 @@ using CalleRo.Domain.Entidades;
 using CalleRo.PCL;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.PCL.Banco.Repositorios.AssessmentWCM;
-using CalleRo.PCL.CodigoGeral;
 using CalleRo.PCL.Controls;
 using CalleRo.Domain.Enums;
 using Xamarin.Forms;
-using CalleRo.PCL.EventArgs;
+using CalleRo.PCL.EvenArgs;
 using System.Threading.Tasks;
 using System;
 using System.ComponentModel;
@@ -18,7 +17,6 @@ using CalleRo.Domain.Entidades.AssessmentWCM.Grids;
 using CalleRo.Domain.Entidades.NotMapped;
 using CalleRo.Domain.Entidades.GenericaModalidade;
 using CalleRo.PCL.Banco.Repositorios.SELSAVIOQuerys;
-using CalleRo.PCL.Pages.NavigationPages;
 
 namespace CalleRo.PCL.Pages.TabsWCM
 {

@@ -16,7 +16,6 @@ using Xamarin.Forms.Xaml;
 using Plugin.DeviceInfo;
 using Syncfusion.XForms.Buttons;
 using CalleRo.Domain.Entidades.GenericaModalidade;
-using CalleRo.Domain.Entidades.Enum.GenericaModalidade;
 
 namespace CalleRo.PCL.Pages.Tarefa
 {

@@ -1,6 +1,5 @@
 using CalleRo.Domain.Entidades.LOTOS;
 using CalleRo.PCL.Banco.Repositorios.LOTOQuerys;
-using CalleRo.PCL.Suporte;
 using System;
 using System.Collections.Generic;
 using System.Linq;

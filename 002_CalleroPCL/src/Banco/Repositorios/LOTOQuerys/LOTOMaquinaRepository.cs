@@ -1,10 +1,7 @@
 using Newtonsoft.Json;
 using CalleRo.Domain.Entidades;
-using CalleRo.Domain.Entidades.GenericasDocumentos;
 using CalleRo.Domain.Entidades.LOTOS;
-using CalleRo.Domain.Entidades.Request;
 using CalleRo.PCL.Auxiliar;
-using CalleRo.PCL.Banco.Repositorios.Documentos;
 using CalleRo.PCL.Banco.Repositorios.LOTOQuerys;
 using SQLite.Net;
 using System;

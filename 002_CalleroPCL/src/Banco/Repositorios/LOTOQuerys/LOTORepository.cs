@@ -1,12 +1,8 @@
 using Newtonsoft.Json;
 using CalleRo.Domain.Entidades;
-using CalleRo.Domain.Entidades.GenericasDocumentos;
 using CalleRo.Domain.Entidades.LOTOS;
-using CalleRo.Domain.Entidades.Request;
 using CalleRo.Domain.Enums;
-using CalleRo.Domain.Repositorios.LOTOQuerys;
 using CalleRo.PCL.Auxiliar;
-using CalleRo.PCL.Banco.Repositorios.Documentos;
 using CalleRo.PCL.Banco.Repositorios.LOTOQuerys;
 using SQLite.Net;
 using System;

@@ -1,4 +1,3 @@
-using CalleRo.Domain.APP;
 using CalleRo.PCL.Dependency;
 using CalleRo.PCL.Langs;
 using SQLite.Net;

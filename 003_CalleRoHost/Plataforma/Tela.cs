@@ -1,0 +1,457 @@
+// Stand-in for the phone's screen and touch input: describes the page on top as text and drives
+// its real controls (Button.SendClicked, tap gesture recognizers, list row taps, toolbar items,
+// typing into entries, picking in pickers, the back button) and answers alerts/action sheets.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace CalleRo.Host.Plataforma
+{
+    public sealed class Tela
+    {
+        static readonly FieldInfo campoNomes = typeof(NameScope).GetField("_names", BindingFlags.Instance | BindingFlags.NonPublic);
+
+        readonly PlataformaHost plataforma;
+
+        public Tela(PlataformaHost plataforma)
+        {
+            this.plataforma = plataforma;
+        }
+
+        #region Reading the screen
+
+        /// <summary>The page on top, its named views, buttons and list rows, and the open dialogs.</summary>
+        public string Descrever() => plataforma.Laco.Invocar(() =>
+        {
+            var texto = new StringBuilder();
+            var mostradas = PlataformaHost.PaginasMostradas();
+            var pagina = mostradas.LastOrDefault();
+            if (pagina == null)
+                return "(no page)\n";
+
+            texto.AppendLine($"== {string.Join(" > ", mostradas.Select(p => p.GetType().Name))}"
+                + (string.IsNullOrEmpty(pagina.Title) ? "" : $"  \"{pagina.Title}\""));
+
+            var nomes = NomesDe(pagina);
+            foreach (var elemento in ElementosVisiveis(pagina))
+            {
+                var linha = DescreverElemento(elemento, nomes);
+                if (linha != null)
+                    texto.AppendLine("  " + linha);
+            }
+
+            foreach (var item in ItensDeBarra(mostradas))
+                texto.AppendLine($"  [toolbar] {NomeOuTexto(item, nomes)}");
+
+            foreach (var dialogo in plataforma.DialogosAbertos)
+                texto.AppendLine(dialogo.ToString());
+            return texto.ToString();
+        });
+
+        string DescreverElemento(Element elemento, Dictionary<Element, string> nomes)
+        {
+            nomes.TryGetValue(elemento, out var nome);
+            var ve = elemento as VisualElement;
+            var estado = ve != null && !ve.IsEnabled ? " (disabled)" : "";
+            string valor = null;
+            string tipo = elemento.GetType().Name;
+
+            switch (elemento)
+            {
+                case Button b: return $"[button] {nome ?? "-"} \"{b.Text}\"{estado}";
+                case Label l: valor = l.FormattedText?.ToString() ?? l.Text; if (nome == null && string.IsNullOrEmpty(valor)) return null; break;
+                case Entry e:
+                    valor = e.IsPassword && !string.IsNullOrEmpty(e.Text) ? new string('*', e.Text.Length) : e.Text;
+                    if (string.IsNullOrEmpty(valor) && !string.IsNullOrEmpty(e.Placeholder)) valor = $"(placeholder \"{e.Placeholder}\")";
+                    else valor = $"\"{valor}\"";
+                    return $"{nome ?? "-"} {tipo} {valor}{estado}";
+                case Editor ed: valor = ed.Text; break;
+                case SearchBar sb: valor = sb.Text; break;
+                case Picker p:
+                    var itens = ItensDoPicker(p);
+                    valor = $"{(p.SelectedIndex >= 0 && p.SelectedIndex < itens.Count ? $"\"{itens[p.SelectedIndex]}\"" : "(none)")}"
+                        + $"  items: {string.Join(", ", itens.Select((x, i) => $"{i}={x}"))}";
+                    return $"{nome ?? "-"} {tipo} {valor}{estado}";
+                case Switch s: valor = s.IsToggled ? "on" : "off"; break;
+                case CheckBox c: valor = c.IsChecked ? "checked" : "unchecked"; break;
+                case DatePicker d: valor = d.Date.ToString(d.Format ?? "d"); break;
+                case TimePicker t: valor = t.Time.ToString(); break;
+                case Slider sl: valor = sl.Value.ToString(); break;
+                case Stepper st: valor = st.Value.ToString(); break;
+                case ProgressBar pb: valor = pb.Progress.ToString(); break;
+                case ActivityIndicator ai: if (!ai.IsRunning) return null; valor = "running"; break;
+                case Image im: if (nome == null) return null; valor = im.Source?.ToString(); break;
+                case ListView lv: return $"[list] {nome ?? "-"}{estado}" + string.Concat(LinhasDaLista(lv).Select((x, i) => $"\n      {i}: {x}"));
+            }
+
+            if (valor == null && ListaDeItens(elemento) != null)
+                return $"[list] {nome ?? "-"}{estado}" + string.Concat(LinhasDaListaDeItens(elemento).Select((x, i) => $"\n      {i}: {x}"));
+
+            if (valor == null)
+            {
+                var textoProp = elemento.GetType().GetProperty("Text", typeof(string));
+                valor = textoProp?.GetValue(elemento) as string;
+            }
+
+            bool tocavel = TemToque(elemento);
+            if (nome == null && !tocavel && valor == null)
+                return null;
+            return $"{(tocavel ? "[tap] " : "")}{nome ?? "-"} {tipo}{(valor != null ? $" \"{valor}\"" : "")}{estado}";
+        }
+
+        static List<string> ItensDoPicker(Picker p)
+        {
+            if (p.ItemsSource == null)
+                return p.Items.ToList();
+            return p.ItemsSource.Cast<object>()
+                .Select(x => p.ItemDisplayBinding != null ? TextoPorBinding(x, p.ItemDisplayBinding) : x?.ToString())
+                .ToList();
+        }
+
+        static string TextoPorBinding(object item, BindingBase binding)
+        {
+            var rotulo = new Label { BindingContext = item };
+            rotulo.SetBinding(Label.TextProperty, binding);
+            return rotulo.Text;
+        }
+
+        /// <summary>The elements of the page that are visible, in tree order.</summary>
+        static IEnumerable<Element> ElementosVisiveis(Element raiz)
+        {
+            foreach (Element filho in ((IElementController)raiz).LogicalChildren)
+            {
+                if (filho is VisualElement ve && !ve.IsVisible)
+                    continue;
+                yield return filho;
+                if (filho is ListView || ListaDeItens(filho) != null)
+                    continue;
+                foreach (var neto in ElementosVisiveis(filho))
+                    yield return neto;
+            }
+        }
+
+        /// <summary>Every x:Name in the page and in the views with their own XAML inside it.</summary>
+        static Dictionary<Element, string> NomesDe(Element raiz)
+        {
+            var nomes = new Dictionary<Element, string>();
+            foreach (var elemento in new[] { raiz }.Concat(TodosElementos(raiz)))
+            {
+                if (NameScope.GetNameScope(elemento) is NameScope escopo
+                    && campoNomes.GetValue(escopo) is Dictionary<string, object> registrados)
+                    foreach (var par in registrados)
+                        if (par.Value is Element e && !nomes.ContainsKey(e))
+                            nomes[e] = par.Key;
+            }
+            return nomes;
+        }
+
+        static IEnumerable<Element> TodosElementos(Element raiz)
+        {
+            foreach (Element filho in ((IElementController)raiz).LogicalChildren)
+            {
+                yield return filho;
+                foreach (var neto in TodosElementos(filho))
+                    yield return neto;
+            }
+        }
+
+        static IEnumerable<ToolbarItem> ItensDeBarra(List<Page> mostradas) =>
+            mostradas.SelectMany(p => p.ToolbarItems);
+
+        static string NomeOuTexto(Element elemento, Dictionary<Element, string> nomes)
+        {
+            nomes.TryGetValue(elemento, out var nome);
+            var texto = (elemento as MenuItem)?.Text;
+            return nome != null ? $"{nome} \"{texto}\"" : $"\"{texto}\"";
+        }
+
+        static bool TemToque(Element elemento) =>
+            elemento is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
+            || elemento.GetType().GetMethod("SendClicked", Type.EmptyTypes) != null;
+
+        #endregion
+
+        #region Lists
+
+        static List<Cell> CelulasDaLista(ListView lista)
+        {
+            var itens = ((ITemplatedItemsView<Cell>)lista).TemplatedItems;
+            var celulas = new List<Cell>();
+            if (lista.IsGroupingEnabled)
+            {
+                for (int g = 0; g < itens.Count; g++)
+                    foreach (Cell celula in itens.GetGroup(g))
+                        celulas.Add(celula);
+            }
+            else
+            {
+                for (int i = 0; i < itens.Count; i++)
+                    celulas.Add(itens[i]);
+            }
+            return celulas;
+        }
+
+        static List<string> LinhasDaLista(ListView lista) => CelulasDaLista(lista).Select(TextoDaCelula).ToList();
+
+        static string TextoDaCelula(Cell celula)
+        {
+            switch (celula)
+            {
+                case TextCell t: return string.Join(" | ", new[] { t.Text, t.Detail }.Where(x => !string.IsNullOrEmpty(x)));
+                case ViewCell v: return TextoDaView(v.View);
+                default: return celula.GetType().Name;
+            }
+        }
+
+        static string TextoDaView(Element view)
+        {
+            if (view == null)
+                return "";
+            var textos = new[] { view }.Concat(TodosElementos(view))
+                .Where(e => !(e is VisualElement ve) || ve.IsVisible)
+                .Select(e => e is Label l ? l.FormattedText?.ToString() ?? l.Text
+                           : e is Button b ? b.Text
+                           : e is InputView ? e.GetType().GetProperty("Text")?.GetValue(e) as string
+                           : null)
+                .Where(x => !string.IsNullOrEmpty(x));
+            return string.Join(" | ", textos);
+        }
+
+        /// <summary>A list view other than ListView (e.g. the list stand-in): its ItemsSource, if it has an ItemTemplate.</summary>
+        static IEnumerable ListaDeItens(Element elemento)
+        {
+            if (elemento is ListView || elemento is Picker)
+                return null;
+            var tipo = elemento.GetType();
+            if (tipo.GetProperty("ItemTemplate") == null)
+                return null;
+            return tipo.GetProperty("ItemsSource")?.GetValue(elemento) as IEnumerable ?? Enumerable.Empty<object>();
+        }
+
+        static List<string> LinhasDaListaDeItens(Element elemento)
+        {
+            var modelo = elemento.GetType().GetProperty("ItemTemplate").GetValue(elemento) as DataTemplate;
+            return ListaDeItens(elemento).Cast<object>().Select(item =>
+            {
+                var molde = modelo is DataTemplateSelector seletor ? seletor.SelectTemplate(item, elemento) : modelo;
+                var conteudo = molde?.CreateContent();
+                var view = conteudo is ViewCell vc ? vc.View : conteudo as View;
+                if (view == null)
+                    return item?.ToString();
+                view.BindingContext = item;
+                return TextoDaView(view);
+            }).ToList();
+        }
+
+        #endregion
+
+        #region Finding views
+
+        /// <summary>A view by x:Name, or else a toolbar item, button or label by its text.</summary>
+        public Element Achar(string nome) => plataforma.Laco.Invocar(() =>
+        {
+            var mostradas = PlataformaHost.PaginasMostradas();
+            var pagina = mostradas.LastOrDefault();
+            if (pagina == null)
+                return null;
+
+            var nomes = NomesDe(pagina);
+            var visiveis = ElementosVisiveis(pagina).ToList();
+            var barra = ItensDeBarra(mostradas).Cast<Element>().ToList();
+            var candidatos = visiveis.Concat(barra).ToList();
+
+            return candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && n == nome)
+                ?? nomes.Where(p => p.Value == nome).Select(p => p.Key).FirstOrDefault(e => barra.Contains(e))
+                ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase)
+                                                  && (e is Button || e is MenuItem || TemToque(e)))
+                ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase));
+        });
+
+        static string TextoDe(Element e) =>
+            e is Label l ? l.Text : e is Button b ? b.Text : e is MenuItem m ? m.Text
+            : e.GetType().GetProperty("Text", typeof(string))?.GetValue(e) as string;
+
+        Element AcharOuFalhar(string nome) =>
+            Achar(nome) ?? throw new InvalidOperationException($"no view \"{nome}\" on the page on top");
+
+        #endregion
+
+        #region Acting
+
+        /// <summary>Taps a button, toolbar item or a view with a tap gesture (its own or its container's).</summary>
+        public void Tocar(string nome)
+        {
+            var elemento = AcharOuFalhar(nome);
+            plataforma.Laco.Invocar(() =>
+            {
+                if (elemento is MenuItem item)
+                {
+                    if (!item.IsEnabled)
+                        throw new InvalidOperationException($"\"{nome}\" is disabled");
+                    ((IMenuItemController)item).Activate();
+                    return;
+                }
+
+                for (var atual = elemento; atual != null && !(atual is Page); atual = atual.Parent)
+                {
+                    if (atual is VisualElement ve && !ve.IsEnabled)
+                        throw new InvalidOperationException($"\"{nome}\" is disabled");
+
+                    if (atual is Button botao)
+                    {
+                        botao.SendClicked();
+                        return;
+                    }
+                    var enviarClique = atual.GetType().GetMethod("SendClicked", Type.EmptyTypes);
+                    if (enviarClique != null)
+                    {
+                        enviarClique.Invoke(atual, null);
+                        return;
+                    }
+                    if (atual is View view)
+                    {
+                        var toques = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                        if (toques.Any())
+                        {
+                            foreach (var toque in toques)
+                                toque.SendTapped(view);
+                            return;
+                        }
+                    }
+                }
+                throw new InvalidOperationException($"\"{nome}\" cannot be tapped");
+            });
+        }
+
+        /// <summary>Taps row <paramref name="indice"/> of a list (ListView: ItemTapped and ItemSelected).</summary>
+        public void TocarLinha(string nomeLista, int indice)
+        {
+            var elemento = AcharOuFalhar(nomeLista);
+            plataforma.Laco.Invocar(() =>
+            {
+                if (elemento is VisualElement ve && !ve.IsEnabled)
+                    throw new InvalidOperationException($"\"{nomeLista}\" is disabled");
+
+                if (elemento is ListView lista)
+                {
+                    var celulas = CelulasDaLista(lista);
+                    if (indice < 0 || indice >= celulas.Count)
+                        throw new InvalidOperationException($"\"{nomeLista}\" has no row {indice}");
+                    var celula = celulas[indice];
+                    var itens = ((ITemplatedItemsView<Cell>)lista).TemplatedItems;
+                    if (lista.IsGroupingEnabled)
+                    {
+                        int grupo = 0, resto = indice;
+                        while (resto >= itens.GetGroup(grupo).Count)
+                            resto -= itens.GetGroup(grupo++).Count;
+                        lista.NotifyRowTapped(grupo, resto, celula);
+                    }
+                    else
+                        lista.NotifyRowTapped(indice, celula);
+                    return;
+                }
+
+                var itensLista = ListaDeItens(elemento)?.Cast<object>().ToList();
+                var tocarItem = elemento.GetType().GetMethod("SendItemTapped", new[] { typeof(object) });
+                if (itensLista == null || tocarItem == null)
+                    throw new InvalidOperationException($"\"{nomeLista}\" is not a list");
+                if (indice < 0 || indice >= itensLista.Count)
+                    throw new InvalidOperationException($"\"{nomeLista}\" has no row {indice}");
+                tocarItem.Invoke(elemento, new[] { itensLista[indice] });
+            });
+        }
+
+        /// <summary>Types the text into an entry, editor or search bar (replacing its text).</summary>
+        public void Digitar(string nome, string texto)
+        {
+            var elemento = AcharOuFalhar(nome);
+            plataforma.Laco.Invocar(() =>
+            {
+                if (!(elemento is InputView entrada))
+                    throw new InvalidOperationException($"\"{nome}\" is not a text input");
+                if (!entrada.IsEnabled || entrada.IsReadOnly)
+                    throw new InvalidOperationException($"\"{nome}\" is disabled");
+                entrada.Text = texto;
+            });
+        }
+
+        /// <summary>Picks item <paramref name="indice"/> of a picker.</summary>
+        public void Escolher(string nome, int indice)
+        {
+            var elemento = AcharOuFalhar(nome);
+            plataforma.Laco.Invocar(() =>
+            {
+                if (!(elemento is Picker seletor))
+                    throw new InvalidOperationException($"\"{nome}\" is not a picker");
+                if (!seletor.IsEnabled)
+                    throw new InvalidOperationException($"\"{nome}\" is disabled");
+                if (indice < 0 || indice >= ItensDoPicker(seletor).Count)
+                    throw new InvalidOperationException($"\"{nome}\" has no item {indice}");
+                seletor.SelectedIndex = indice;
+            });
+        }
+
+        /// <summary>The phone's back button: the page on top handles it, else the modal or navigation page pops.</summary>
+        public void Voltar() => plataforma.Laco.Invocar(() =>
+        {
+            var app = Application.Current;
+            var modal = app.MainPage.Navigation.ModalStack.LastOrDefault();
+            var raiz = modal ?? app.MainPage;
+            if (raiz.SendBackButtonPressed())
+                return;
+            if (modal != null)
+                app.MainPage.Navigation.PopModalAsync();
+            else
+                throw new InvalidOperationException("back on the first page would close the app");
+        });
+
+        #endregion
+
+        #region Dialogs
+
+        Dialogo DialogoOuFalhar() =>
+            plataforma.DialogoNoTopo ?? throw new InvalidOperationException("no alert is open");
+
+        /// <summary>The accept button of the alert on top (its only button if it has one).</summary>
+        public void Ok()
+        {
+            var dialogo = DialogoOuFalhar();
+            if (dialogo.Alerta == null)
+                throw new InvalidOperationException("the action sheet on top has no ok; use choose N or cancel");
+            plataforma.Responder(dialogo, d => d.Alerta.SetResult(d.Alerta.Accept != null));
+        }
+
+        /// <summary>The cancel button of the alert or action sheet on top.</summary>
+        public void Cancelar()
+        {
+            var dialogo = DialogoOuFalhar();
+            if (dialogo.Alerta != null)
+            {
+                if (dialogo.Alerta.Cancel == null)
+                    throw new InvalidOperationException("the alert on top has no cancel button");
+                plataforma.Responder(dialogo, d => d.Alerta.SetResult(false));
+            }
+            else
+                plataforma.Responder(dialogo, d => d.Folha.SetResult(d.Folha.Cancel));
+        }
+
+        /// <summary>Choice <paramref name="indice"/> of the action sheet on top.</summary>
+        public void Opcao(int indice)
+        {
+            var dialogo = DialogoOuFalhar();
+            if (dialogo.Folha == null)
+                throw new InvalidOperationException("the dialog on top is an alert; use ok or cancel");
+            var opcoes = dialogo.Opcoes;
+            if (indice < 0 || indice >= opcoes.Count)
+                throw new InvalidOperationException($"the action sheet has no choice {indice}");
+            plataforma.Responder(dialogo, d => d.Folha.SetResult(opcoes[indice]));
+        }
+
+        #endregion
+    }
+}
