@@ -1,6 +1,4 @@
-using Microsoft.IdentityModel.Clients.ActiveDirectory;
 using Plugin.DeviceInfo;
-using Plugin.Geolocator;
 using CalleRo.Domain;
 using CalleRo.Domain.Entidades;
 using CalleRo.Domain.Entidades.BowtieEntidades;
@@ -13,7 +11,6 @@ using CalleRo.PCL.Dependency;
 using CalleRo.PCL.Pages;
 using CalleRo.PCL.Pages.TESTES;
 using SQLite.Net;
-using SQLite.Net.Interop;
 using Syncfusion.Licensing;
 using System;
 using System.Collections.Generic;

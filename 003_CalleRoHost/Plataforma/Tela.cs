@@ -356,13 +356,14 @@ namespace CalleRo.Host.Plataforma
                     return;
                 }
 
+                // The list stand-in (SfListView) is tapped through its SendItemTapped(row).
                 var itensLista = ListaDeItens(elemento)?.Cast<object>().ToList();
-                var tocarItem = elemento.GetType().GetMethod("SendItemTapped", new[] { typeof(object) });
+                var tocarItem = elemento.GetType().GetMethod("SendItemTapped", new[] { typeof(int) });
                 if (itensLista == null || tocarItem == null)
                     throw new InvalidOperationException($"\"{nomeLista}\" is not a list");
                 if (indice < 0 || indice >= itensLista.Count)
                     throw new InvalidOperationException($"\"{nomeLista}\" has no row {indice}");
-                tocarItem.Invoke(elemento, new[] { itensLista[indice] });
+                tocarItem.Invoke(elemento, new object[] { indice });
             });
         }
 

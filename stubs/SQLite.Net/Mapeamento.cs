@@ -26,9 +26,9 @@ namespace SQLite.Net
         public string TipoSql()
         {
             var t = Nullable.GetUnderlyingType(Propriedade.PropertyType) ?? Propriedade.PropertyType;
-            if (t == typeof(int) || t == typeof(long) || t == typeof(short) || t == typeof(byte) || t == typeof(bool) || t.IsEnum)
+            if (t == typeof(int) || t == typeof(bool) || t.IsEnum)
                 return "integer";
-            if (t == typeof(double) || t == typeof(float) || t == typeof(decimal))
+            if (t == typeof(double))
                 return "float";
             if (t == typeof(string))
                 return "varchar";
@@ -126,16 +126,6 @@ namespace SQLite.Net
                 return new DateTime(r.GetInt64(i), DateTimeKind.Utc);
             if (u == typeof(byte[]))
                 return r.GetFieldValue<byte[]>(i);
-            if (u == typeof(long))
-                return r.GetInt64(i);
-            if (u == typeof(short))
-                return unchecked((short)r.GetInt64(i));
-            if (u == typeof(byte))
-                return unchecked((byte)r.GetInt64(i));
-            if (u == typeof(float))
-                return (float)r.GetDouble(i);
-            if (u == typeof(decimal))
-                return (decimal)r.GetDouble(i);
             throw new NotSupportedException("Don't know how to read " + t);
         }
     }

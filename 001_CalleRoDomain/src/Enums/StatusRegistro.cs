@@ -7,7 +7,11 @@ namespace CalleRo.Domain.Enums
     {
         NovoOuAtualizado,
         Enviado,
-        Processado
+        Processado,
+        /// <summary>
+        /// Mapeamento soft-deleted on the device; MapeamentoRepository.GetMapeamentoForPost sends it whatever its OID.
+        /// </summary>
+        PendenteAnexar = 3
 
     }
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using Xamarin.Forms;
-using Syncfusion.SfImageEditor.XForms;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.PCL.Banco.Repositorios.Generico;
 using CalleRo.Domain;

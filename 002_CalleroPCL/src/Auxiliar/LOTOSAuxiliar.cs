@@ -7,7 +7,6 @@ using CalleRo.PCL.Dependency;
 using CalleRo.PCL.Langs;
 using CalleRo.Domain;
 using CalleRo.Domain.Entidades.LOTOS;
-using Syncfusion.SfImageEditor.XForms;
 using Xamarin.Forms;
 using CalleRo.Domain.Entidades;
 

@@ -253,7 +253,7 @@ namespace CalleRo.PCL.Controls {
                     // must stay after both regions.
                     ControleTarefaWCMRepository.InserirOuAtualizarSinc(fullSyncObject.WCM.ControlesTarefa);
                     TarefaWCMRepository.InserirOuAtualizarSinc(fullSyncObject.WCM.ComplementosTarefa,
-                        CalleRo.Domain.Enums.StatusRegistro.Existente);
+                        CalleRo.Domain.Enums.StatusRegistro.Processado);
                     UnidadeRepository.InserirOuAlterar(fullSyncObject.Unidades);
                     // This reads results from the assessments and options already written in this
                     // transaction, so it must follow them.
@@ -262,9 +262,9 @@ namespace CalleRo.PCL.Controls {
 
                     #region //Insert e Update das tabelas de Mapeamento SELSAVIO
                     MedidaControleRepository.InserirOuAlterar(fullSyncObject.SELSAVIO.MedidasControle,
-                        CalleRo.Domain.Enums.StatusRegistro.Existente);
+                        CalleRo.Domain.Enums.StatusRegistro.Processado);
                     MapeamentoRepository.InserirOuAlterar(fullSyncObject.SELSAVIO.Avaliacoes,
-                        CalleRo.Domain.Enums.StatusRegistro.Existente);
+                        CalleRo.Domain.Enums.StatusRegistro.Processado);
                     ResultadoMapeamentoRepository.InserirNovoCalculo(fullSyncObject.SELSAVIO.Sumario);
                     #endregion
 
@@ -280,9 +280,9 @@ namespace CalleRo.PCL.Controls {
                     if (fullSyncObject.LOTO != null) {
                         LOTOAuxiliarRepository.AtualizarOuDeletar(fullSyncObject.LOTO.Auxiliares);
                         LOTOBloqueioRepository.AtualizarOuDeletar(fullSyncObject.LOTO.Bloqueios,
-                            CalleRo.Domain.Enums.StatusRegistro.Existente);
+                            CalleRo.Domain.Enums.StatusRegistro.Processado);
                         LOTORepository.AtualizarOuDeletar(fullSyncObject.LOTO.LOTOs,
-                            CalleRo.Domain.Enums.StatusRegistro.Existente);
+                            CalleRo.Domain.Enums.StatusRegistro.Processado);
                         LOTOEnergiaRepository.AtualizarOuDeletar(fullSyncObject.LOTO.Energias);
                         LOTOMaquinaRepository.AtualizarOuDeletar(fullSyncObject.LOTO.Maquinas);
 

@@ -2,7 +2,6 @@ using CalleRo.Domain.Entidades;
 using System;
 using System.Threading.Tasks;
 using CalleRo.PCL.Controls;
-using Plugin.Connectivity;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.Xaml;

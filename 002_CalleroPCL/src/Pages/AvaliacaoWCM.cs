@@ -164,7 +164,7 @@ namespace CalleRo.PCL.Pages
 
                     this.TarefaWCM = new TarefaWCM
                     {
-                        Registro = StatusRegistro.Inserir,
+                        Registro = StatusRegistro.NovoOuAtualizado,
                         Tarefa = UnidadeSelecionada.OID == 0 ? UnidadeSelecionada.MobileID : UnidadeSelecionada.OID.ToString(),
                         RiscoTotalAntes = RiscoTotalAntes,
                         RiscoTotalDepois = RiscoTotalDepois,
@@ -227,7 +227,7 @@ namespace CalleRo.PCL.Pages
                 ControlesModificados.ToList().ForEach(x =>
                 {
                     x.SYNC_DATE = DateTime.UtcNow;
-                    x.Registro = StatusRegistro.Inserir;
+                    x.Registro = StatusRegistro.NovoOuAtualizado;
                     x.Tarefa = TarefaWCM.Tarefa;
                 });
             }
@@ -242,7 +242,7 @@ namespace CalleRo.PCL.Pages
                 WCMModificados.ToList().ForEach(x =>
                 {
                     x.SYNC_DATE = DateTime.UtcNow;
-                    x.Registro = StatusRegistro.Inserir;
+                    x.Registro = StatusRegistro.NovoOuAtualizado;
                     x.Tarefa = TarefaWCM.Tarefa;
                 });
             }

@@ -1,5 +1,5 @@
 using CalleRo.Domain.Entidades;
-using CalleRo.Domain.Entidades.Enums;
+using CalleRo.Domain.Enums;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.PCL.Controls;
 using CalleRo.PCL.Langs;
@@ -68,7 +68,7 @@ namespace CalleRo.PCL.Pages
 
             // A task passed in directly is added without a hierarchy string; only tasks found as
             // children get _Hierarquia set.
-            if (unidade.Tipo == (int)TipoDeUnidade.Tarefa)
+            if (unidade.Tipo == (int)TipoUnidade.Tarefa)
             {
                 TarefasEncontradas.Add(unidade);
             }
@@ -76,7 +76,7 @@ namespace CalleRo.PCL.Pages
             {                
                 foreach (var obj in unidades)
                 {
-                    if (obj.Tipo == (int)TipoDeUnidade.Tarefa)
+                    if (obj.Tipo == (int)TipoUnidade.Tarefa)
                     {
                         obj._Hierarquia = RetornarHierarquia("", obj);
                         TarefasEncontradas.Add(obj);
@@ -137,7 +137,7 @@ namespace CalleRo.PCL.Pages
                     // Assessments are grouped by unit; the group key is the matching task, or null
                     // when no task in the list has that unit's OID.
                     foreach (var item in AllWcmAssessments
-                        .GroupBy(a => a.Unidade, (a, b) => new { key = unidadestarefa.Where(y => y.OID == a && y.Tipo == (int)TipoDeUnidade.Tarefa).FirstOrDefault(), Lista = b.ToList() }).ToList())
+                        .GroupBy(a => a.Unidade, (a, b) => new { key = unidadestarefa.Where(y => y.OID == a && y.Tipo == (int)TipoUnidade.Tarefa).FirstOrDefault(), Lista = b.ToList() }).ToList())
                     {
                         AssessmentList newitem = new AssessmentList();
 

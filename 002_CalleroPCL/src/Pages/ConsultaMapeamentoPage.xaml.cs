@@ -329,7 +329,7 @@ namespace CalleRo.PCL.Pages
             mapeamento.SYNC_DATE_Avaliacao = DateTime.Now.ToUniversalTime();
             mapeamento.GCRecord_Avaliacao = string.Empty;
             mapeamento.GCRecord_Mapeamento = string.Empty;
-            mapeamento.StatusRegistro = StatusRegistro.Novo;
+            mapeamento.StatusRegistro = StatusRegistro.NovoOuAtualizado;
         }
         public void LimparControlesParaClonagem(List<MedidaControle> Controles)
         {
@@ -338,7 +338,7 @@ namespace CalleRo.PCL.Pages
                 item.OID = 0;
                 item.MedidaControleId = 0;
                 item.MobileID = Guid.NewGuid().ToString();
-                item.StatusRegistro = StatusRegistro.Novo;
+                item.StatusRegistro = StatusRegistro.NovoOuAtualizado;
                 item.SYNC_DATE = DateTime.UtcNow;
             }
         }
@@ -352,7 +352,7 @@ namespace CalleRo.PCL.Pages
             JustificativaCriada.Mapeamento = MobileIDMapNovo;
             JustificativaCriada.ClonarEvidencias = (OidMapOriginal != 0) ? OidMapOriginal.ToString() : MobileIDMapOriginal;
 
-            JustificativaCriada.StatusRegistro = StatusRegistro.Novo;
+            JustificativaCriada.StatusRegistro = StatusRegistro.NovoOuAtualizado;
             JustificativaCriada.DataHorario = DateTime.Now.ToUniversalTime();
             return JustificativaCriada;
         }
@@ -418,7 +418,7 @@ namespace CalleRo.PCL.Pages
             {
                 Mapeamento mapeamento = MapeamentoRepository.GetByMapeamentoId(MapeamentoId);
                 mapeamento.GCRecord_Avaliacao = "20";
-                mapeamento.StatusRegistro = StatusRegistro.Novo;
+                mapeamento.StatusRegistro = StatusRegistro.NovoOuAtualizado;
                 mapeamento.SYNC_DATE_Avaliacao = DateTime.UtcNow.ToUniversalTime();
                 mapeamento.UsuarioAlteracao_Avaliacao = App.UsuarioLogado.UserName;
 
@@ -426,11 +426,11 @@ namespace CalleRo.PCL.Pages
                 // keys on the OID. Otherwise it keys on the mobile mapping ID.
                 if(mapeamento.OIDAvaliacao > 0)
                 {
-                    MapeamentoRepository.AlterarComOID(mapeamento, StatusRegistro.Novo);
+                    MapeamentoRepository.AlterarComOID(mapeamento, StatusRegistro.NovoOuAtualizado);
                 }
                 else
                 {
-                    MapeamentoRepository.AlterarComMobileIDMapeamento(mapeamento, StatusRegistro.Novo);
+                    MapeamentoRepository.AlterarComMobileIDMapeamento(mapeamento, StatusRegistro.NovoOuAtualizado);
                 }
 
                 List<Mapeamento> mapeamentos = new List<Mapeamento>()
@@ -467,14 +467,14 @@ namespace CalleRo.PCL.Pages
                     {
                         x.GCRecord_Avaliacao = "20";
                         x.GCRecord_Mapeamento = "20";
-                        x.StatusRegistro = StatusRegistro.Novo;
+                        x.StatusRegistro = StatusRegistro.NovoOuAtualizado;
                         x.SYNC_DATE_Avaliacao = DateTime.UtcNow.ToUniversalTime();
                         x.SYNC_DATE_Mapeamento = DateTime.UtcNow.ToUniversalTime();
                         x.UsuarioAlteracao_Avaliacao = App.UsuarioLogado.UserName;
                         x.UsuarioAlteracao_Mapeamento = App.UsuarioLogado.UserName;
                     });
 
-                    MapeamentoRepository.InserirOuAlterar(Mapeamentos,StatusRegistro.Novo);
+                    MapeamentoRepository.InserirOuAlterar(Mapeamentos,StatusRegistro.NovoOuAtualizado);
                     #region Alterar medidas de controle
 
                     DeletarMedidasControle(Mapeamentos);
@@ -485,12 +485,12 @@ namespace CalleRo.PCL.Pages
                 {
                     mapeamento.GCRecord_Avaliacao = "20";
                     mapeamento.GCRecord_Mapeamento = "20";
-                    mapeamento.StatusRegistro = StatusRegistro.Novo;
+                    mapeamento.StatusRegistro = StatusRegistro.NovoOuAtualizado;
                     mapeamento.SYNC_DATE_Avaliacao = DateTime.UtcNow.ToUniversalTime();
                     mapeamento.SYNC_DATE_Mapeamento = DateTime.UtcNow.ToUniversalTime();
                     mapeamento.UsuarioAlteracao_Avaliacao = App.UsuarioLogado.UserName;
                     mapeamento.UsuarioAlteracao_Mapeamento = App.UsuarioLogado.UserName;
-                    MapeamentoRepository.AlterarComMobileIDMapeamento(mapeamento, StatusRegistro.Novo);
+                    MapeamentoRepository.AlterarComMobileIDMapeamento(mapeamento, StatusRegistro.NovoOuAtualizado);
                     Mapeamentos.Add(mapeamento);
                     DeletarMedidasControle(Mapeamentos);
                     DeletarJustificativaAlteracao(mapeamento.MobileID_Mapeamento);
@@ -517,7 +517,7 @@ namespace CalleRo.PCL.Pages
                     medidasAnteigas.ForEach(x =>
                     {
                         x.GCRecord = "20";
-                        x.StatusRegistro = StatusRegistro.Novo;
+                        x.StatusRegistro = StatusRegistro.NovoOuAtualizado;
                         x.SYNC_DATE = DateTime.UtcNow.ToUniversalTime();
                         x.UsuarioAlteracao = App.UsuarioLogado.UserName;
                     });

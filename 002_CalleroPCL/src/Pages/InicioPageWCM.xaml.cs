@@ -93,7 +93,7 @@ namespace CalleRo.PCL.Pages
                 {
                     if (Unidade == null)
                     {
-                        ResultadoUnidades = UnidadeAuxiliar.TodasUnidades.Where(x => x.Nivel == 1 && x.Tipo == (int)Domain.Enumeradores.TipoUnidade.Unidade).Select(y => new Unidade()
+                        ResultadoUnidades = UnidadeAuxiliar.TodasUnidades.Where(x => x.Nivel == 1 && x.Tipo == (int)Domain.Enums.TipoUnidade.Unidade).Select(y => new Unidade()
                         {
                             OID = y.OID,
                             Acao = y.Acao,
@@ -257,7 +257,7 @@ namespace CalleRo.PCL.Pages
 
                         // Process units open their own page instead of drilling down. The page
                         // receives the unit's direct children.
-                        if (ObjetoNavegacao != null && ObjetoNavegacao.Tipo == (int)Domain.Enumeradores.TipoUnidade.Processo)
+                        if (ObjetoNavegacao != null && ObjetoNavegacao.Tipo == (int)Domain.Enums.TipoUnidade.Processo)
                         {
                             List<Unidade> UnidadesFilhas = UnidadeAuxiliar.TodasUnidades.Where(x => x.Superior == ObjetoNavegacao.OID).ToList();
                             Device.BeginInvokeOnMainThread(async () =>
@@ -321,7 +321,7 @@ namespace CalleRo.PCL.Pages
             {
                 Unidade AssessmentCarregado = UnidadeRepository.RetornarPorOIDeTipo(ResultadoAssessment.Unidade, (int)ResultadoAssessment.Tipo);
 
-                if (AssessmentCarregado != null && AssessmentCarregado.Tipo == (int)Domain.Enumeradores.TipoUnidade.Processo)
+                if (AssessmentCarregado != null && AssessmentCarregado.Tipo == (int)Domain.Enums.TipoUnidade.Processo)
                 {
                     ProcessoWCM ProcessoPage = new ProcessoWCM(GetHierarquia() + AssessmentCarregado.TextoNavegacao.Replace(">", ""), AssessmentCarregado, UnidadeAuxiliar.TodasUnidades);
 
@@ -368,7 +368,7 @@ namespace CalleRo.PCL.Pages
                 TarefaWCMAuxiliar.TodasTarefasWCM = TarefaWCMRepository.Get();
                 // Only risk-type matrix entries calculated with the KRIScore method are kept. Each
                 // one becomes a result whose Classe is the entry's OID.
-                ListaRiscos = MatrizRiscoRepository.Get().Where(x => x.Tipo == (int)Domain.Enumeradores.EnumTipoFator.Risco && x.Metodo == (int)Domain.Enumeradores.EnumMetodoCalculoId.KRIScore).Select(y => new Domain.Entidades.ResultadoAssessmentUnidade() { RiscoDepois = y, Classe = y.OID }).ToList();
+                ListaRiscos = MatrizRiscoRepository.Get().Where(x => x.Tipo == (int)Domain.Enums.TipoVariavelRisco.Risco && x.Metodo == (int)Domain.Enums.MetodosWCM.Assessment).Select(y => new Domain.Entidades.ResultadoAssessmentUnidade() { RiscoDepois = y, Classe = y.OID }).ToList();
                 AdicionarFilhosPagina(UnidadeSelecionada);
             });
         }
@@ -481,7 +481,7 @@ namespace CalleRo.PCL.Pages
 
                 if (ListaRiscos == null)
                 {
-                    ListaRiscos = MatrizRiscoRepository.Get().Where(x => x.Tipo == (int)Domain.Enumeradores.EnumTipoFator.Risco && x.Metodo == (int)Domain.Enumeradores.EnumMetodoCalculoId.KRIScore).Select(y => new Domain.Entidades.ResultadoAssessmentUnidade() { RiscoDepois = y, Classe = y.OID }).ToList();
+                    ListaRiscos = MatrizRiscoRepository.Get().Where(x => x.Tipo == (int)Domain.Enums.TipoVariavelRisco.Risco && x.Metodo == (int)Domain.Enums.MetodosWCM.Assessment).Select(y => new Domain.Entidades.ResultadoAssessmentUnidade() { RiscoDepois = y, Classe = y.OID }).ToList();
 
                 }
 

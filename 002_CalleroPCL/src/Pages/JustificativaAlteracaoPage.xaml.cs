@@ -94,7 +94,7 @@ namespace CalleRo.PCL.Pages
             // Stored as UTC so the saved time does not depend on the device time zone.
             Justificativa.Justificativa.DataHorario = DateTime.Now.ToUniversalTime();
             // Saved as pending; the calling screen stores it from the BotaoSalvarClicado handler.
-            Justificativa.Justificativa.StatusRegistro = StatusRegistro.Pendente;
+            Justificativa.Justificativa.StatusRegistro = StatusRegistro.NovoOuAtualizado;
             Justificativa.Justificativa.Usuario = App.UsuarioLogado.UserName;
             Justificativa.Justificativa.Arquivo = arquivo;
             if (Justificativa.Justificativa.Arquivo != null)

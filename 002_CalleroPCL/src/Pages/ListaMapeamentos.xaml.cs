@@ -462,7 +462,7 @@ namespace CalleRo.PCL.Pages
             mapeamento.SYNC_DATE_Avaliacao = DateTime.Now.ToUniversalTime();
             mapeamento.GCRecord_Avaliacao = string.Empty;
             mapeamento.GCRecord_Mapeamento = string.Empty;
-            mapeamento.StatusRegistro = Domain.Enums.StatusRegistro.Incluido;
+            mapeamento.StatusRegistro = Domain.Enums.StatusRegistro.NovoOuAtualizado;
         }
 
         /// <summary>
@@ -476,7 +476,7 @@ namespace CalleRo.PCL.Pages
                 c.OID = 0;
                 c.MedidaControleId = 0;
                 c.MobileID = Guid.NewGuid().ToString();
-                c.StatusRegistro = Domain.Enums.StatusRegistro.Incluido;
+                c.StatusRegistro = Domain.Enums.StatusRegistro.NovoOuAtualizado;
                 c.SYNC_DATE = DateTime.UtcNow;
             }
         }
@@ -491,7 +491,7 @@ namespace CalleRo.PCL.Pages
             {
                 Mapeamento = MobileIDMapNovo,
                 ClonarEvidencias = OidMapOriginal != 0 ? OidMapOriginal.ToString() : MobileIDMapOriginal,
-                StatusRegistro = Domain.Enums.StatusRegistro.Incluido,
+                StatusRegistro = Domain.Enums.StatusRegistro.NovoOuAtualizado,
                 DataHorario = DateTime.Now.ToUniversalTime()
             };
 
@@ -557,14 +557,14 @@ namespace CalleRo.PCL.Pages
 
                 // configura o mapeamento para ser deletado
                 Map.GCRecord_Avaliacao = "20";
-                Map.StatusRegistro = Domain.Enums.StatusRegistro.Incluido;
+                Map.StatusRegistro = Domain.Enums.StatusRegistro.NovoOuAtualizado;
                 Map.SYNC_DATE_Avaliacao = DateTime.UtcNow.ToUniversalTime();
                 Map.UsuarioAlteracao_Avaliacao = App.UsuarioLogado.UserName;
 
                 if (Map.OIDAvaliacao > 0)
-                    MapeamentoRepository.AlterarComOID(Map, Domain.Enums.StatusRegistro.Incluido);
+                    MapeamentoRepository.AlterarComOID(Map, Domain.Enums.StatusRegistro.NovoOuAtualizado);
                 else
-                    MapeamentoRepository.AlterarComMobileIDMapeamento(Map, Domain.Enums.StatusRegistro.Incluido);
+                    MapeamentoRepository.AlterarComMobileIDMapeamento(Map, Domain.Enums.StatusRegistro.NovoOuAtualizado);
 
                 var Avaliacoes = new List<Domain.Entidades.Mapeamento>() { Map };
 
@@ -605,7 +605,7 @@ namespace CalleRo.PCL.Pages
                     {
                         x.GCRecord_Avaliacao = "20";
                         x.GCRecord_Mapeamento = "20";
-                        x.StatusRegistro = Domain.Enums.StatusRegistro.Incluido;
+                        x.StatusRegistro = Domain.Enums.StatusRegistro.NovoOuAtualizado;
                         x.SYNC_DATE_Avaliacao = DateTime.UtcNow.ToUniversalTime();
                         x.SYNC_DATE_Mapeamento = DateTime.UtcNow.ToUniversalTime();
                         x.UsuarioAlteracao_Avaliacao = App.UsuarioLogado.UserName;
@@ -613,7 +613,7 @@ namespace CalleRo.PCL.Pages
                     });
 
                     // deleta todas as avaliações
-                    MapeamentoRepository.InserirOuAlterar(Avaliacoes, Domain.Enums.StatusRegistro.Incluido);
+                    MapeamentoRepository.InserirOuAlterar(Avaliacoes, Domain.Enums.StatusRegistro.NovoOuAtualizado);
 
                     // seleciona os controles das avaliações e configura eles para serem deletados
                     DeletarMedidasControle(Avaliacoes);
@@ -623,13 +623,13 @@ namespace CalleRo.PCL.Pages
                     // configura o mapeamento para ser deletado
                     Map.GCRecord_Avaliacao = "20";
                     Map.GCRecord_Mapeamento = "20";
-                    Map.StatusRegistro = Domain.Enums.StatusRegistro.Incluido;
+                    Map.StatusRegistro = Domain.Enums.StatusRegistro.NovoOuAtualizado;
                     Map.SYNC_DATE_Avaliacao = DateTime.UtcNow.ToUniversalTime();
                     Map.SYNC_DATE_Mapeamento = DateTime.UtcNow.ToUniversalTime();
                     Map.UsuarioAlteracao_Avaliacao = App.UsuarioLogado.UserName;
                     Map.UsuarioAlteracao_Mapeamento = App.UsuarioLogado.UserName;
 
-                    MapeamentoRepository.AlterarComMobileIDMapeamento(Map, Domain.Enums.StatusRegistro.Incluido);
+                    MapeamentoRepository.AlterarComMobileIDMapeamento(Map, Domain.Enums.StatusRegistro.NovoOuAtualizado);
 
                     Avaliacoes.Add(Map);
 
@@ -664,7 +664,7 @@ namespace CalleRo.PCL.Pages
                     controles.ForEach(x =>
                     {
                         x.GCRecord = "20";
-                        x.StatusRegistro = Domain.Enums.StatusRegistro.Incluido;
+                        x.StatusRegistro = Domain.Enums.StatusRegistro.NovoOuAtualizado;
                         x.SYNC_DATE = DateTime.UtcNow.ToUniversalTime();
                         x.UsuarioAlteracao = App.UsuarioLogado.UserName;
                     });

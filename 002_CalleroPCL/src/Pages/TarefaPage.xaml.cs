@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZXing.Mobile;
 using Callero.Service;
 using CalleRo.Domain.Enums;
 using Xamarin.Forms.PlatformConfiguration;
@@ -403,7 +402,7 @@ namespace CalleRo.PCL.Pages
                                 TarefaWCMRepository.Insert(new TarefaWCM()
                                 {
                                     Tarefa = TarefaDigitada.OID.ToString(),
-                                    Registro = StatusRegistro.NaoEnviado,
+                                    Registro = StatusRegistro.NovoOuAtualizado,
                                     MobileID = Guid.NewGuid().ToString()
                                 });
                                 TarefaDigitada.TarefaWCM = TarefaWCMRepository.RetornarPorOID(TarefaDigitada.OID.ToString());

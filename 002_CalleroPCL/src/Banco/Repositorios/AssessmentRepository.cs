@@ -116,12 +116,12 @@ namespace CalleRo.PCL.Banco.Repositorios
             {
                 if (Obj == null) { return; }
 
-                // Registro is always set to StatusRegistro.atualizar, whatever the incoming value.
+                // Registro is always set to StatusRegistro.Processado, whatever the incoming value.
                 db.Execute("Update WCMAssessment set " +
                             "MobileID = ?, Tarefa = ?, Perigo = ?, Aplicavel = ?, ProbabilidadeAntes = ?, ProbabilidadeDepois = ?, " +
                             "SeveridadeAntes = ?, SeveridadeDepois = ?, RiscoAntes = ?, RiscoDepois = ?, SYNC_DATE = ?, Acao = ?, Registro = ? where OID = ?",
                             Obj.MobileID, Obj.Tarefa, Obj.Perigo, Obj.Aplicavel, Obj.ProbabilidadeAntes, Obj.ProbabilidadeDepois, Obj.SeveridadeAntes, Obj.SeveridadeDepois,
-                            Obj.RiscoAntes, Obj.RiscoDepois, Obj.SYNC_DATE, Obj.Acao, StatusRegistro.atualizar, Obj.OID);
+                            Obj.RiscoAntes, Obj.RiscoDepois, Obj.SYNC_DATE, Obj.Acao, StatusRegistro.Processado, Obj.OID);
             }
             catch (Exception ex)
             {
@@ -142,7 +142,7 @@ namespace CalleRo.PCL.Banco.Repositorios
                             "OID = ?, Tarefa = ?, Perigo = ?, Aplicavel = ?, ProbabilidadeAntes = ?, ProbabilidadeDepois = ?, " +
                             "SeveridadeAntes = ?, SeveridadeDepois = ?, RiscoAntes = ?, RiscoDepois = ?, SYNC_DATE = ?, Acao = ?, Registro = ? where MobileID = ?",
                             Obj.OID, Obj.Tarefa, Obj.Perigo, Obj.Aplicavel, Obj.ProbabilidadeAntes, Obj.ProbabilidadeDepois, Obj.SeveridadeAntes, Obj.SeveridadeDepois,
-                            Obj.RiscoAntes, Obj.RiscoDepois, Obj.SYNC_DATE, Obj.Acao, StatusRegistro.atualizar, Obj.MobileID);
+                            Obj.RiscoAntes, Obj.RiscoDepois, Obj.SYNC_DATE, Obj.Acao, StatusRegistro.Processado, Obj.MobileID);
             }
             catch (Exception ex)
             {

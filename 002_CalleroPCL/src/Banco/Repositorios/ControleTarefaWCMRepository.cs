@@ -115,7 +115,7 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
                 var sql = "Update ControleTarefaAssessment set Tarefa = ?, Controle = ?, Antes = ?, Depois = ?, MobileID = ?, SYNC_DATE = ?, Acao = ?, Registro = ? where OID = ?";
                 db.Execute(sql, Obj.Tarefa, Obj.Controle, Obj.Antes, Obj.Depois, Obj.MobileID, Obj.SYNC_DATE, Obj.Acao, 
-                           CalleRo.Domain.Enums.StatusRegistro.Sincronizado, Obj.OID);
+                           CalleRo.Domain.Enums.StatusRegistro.Processado, Obj.OID);
             }
             catch (Exception ex)
             {
@@ -135,7 +135,7 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
                 var sql = "Update ControleTarefaAssessment set Tarefa = ?, Controle = ?, Antes = ?, Depois = ?, OID = ?, SYNC_DATE = ?, Acao = ?, Registro = ? where MobileID = ?";
                 db.Execute(sql, Obj.Tarefa, Obj.Controle, Obj.Antes, Obj.Depois, Obj.OID, Obj.SYNC_DATE, Obj.Acao, 
-                           CalleRo.Domain.Enums.StatusRegistro.Sincronizado, Obj.MobileID);
+                           CalleRo.Domain.Enums.StatusRegistro.Processado, Obj.MobileID);
             }
             catch (Exception ex)
             {

@@ -12,11 +12,11 @@ namespace CalleRo.PCL.Banco.Repositorios
         static SQLiteConnection db = ConexaoSQLite.db;
 
         /// <summary>
-        /// Rows still waiting for upload, picked by StatusRegistro.Aguardando_Envio.
+        /// Rows still waiting for upload, picked by StatusRegistro.NovoOuAtualizado.
         /// </summary>
         public static List<JustificativaAlteracao> GetJustificativasForPost()
         {
-            return db.Table<JustificativaAlteracao>().Where(ja => ja.StatusRegistro == StatusRegistro.Aguardando_Envio).ToList();
+            return db.Table<JustificativaAlteracao>().Where(ja => ja.StatusRegistro == StatusRegistro.NovoOuAtualizado).ToList();
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                 foreach (var justif in JustificativasAlteracao)
                 {
-                    justif.StatusRegistro = StatusRegistro.Visualizado;
+                    justif.StatusRegistro = StatusRegistro.Processado;
                     Update(justif);
                 }
             }

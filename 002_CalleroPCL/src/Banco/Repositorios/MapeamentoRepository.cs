@@ -416,7 +416,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 				{
 					// Rows that came from the server are stored as already synchronized, so
 					// GetMapeamentoForPost does not send them back.
-					mapeamento.StatusRegistro = StatusRegistro.Sincronizado;
+					mapeamento.StatusRegistro = StatusRegistro.Processado;
 					Insert(mapeamento);
 				}
 				else
@@ -426,7 +426,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 					var syncDateRegistroDB = registroNoBancoDeDados.SYNC_DATE_Mapeamento.ToUniversalTime();
 					if (syncDateRegistroServidor >= syncDateRegistroDB)
 					{
-						registroNoBancoDeDados.StatusRegistro = StatusRegistro.Sincronizado;
+						registroNoBancoDeDados.StatusRegistro = StatusRegistro.Processado;
 						// The OIDs are copied, so a row created offline takes on its server keys.
 						// MobileID_Mapeamento and MapeamentoId keep their local values.
 						registroNoBancoDeDados.OIDMapeamento = mapeamento.OIDMapeamento;

@@ -245,7 +245,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 					if (medidaDb == null)
 					{
 						// A row not found locally is stored as already synced from the web.
-						medidaControle.StatusRegistro = StatusRegistro.SincronizadoWeb;
+						medidaControle.StatusRegistro = StatusRegistro.Processado;
 						Insert(medidaControle);
 					}
 					else
@@ -258,7 +258,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 						// other local columns stay as they are.
 						if (dataPayload >= dataDb)
 						{
-							medidaDb.StatusRegistro = StatusRegistro.SincronizadoWeb;
+							medidaDb.StatusRegistro = StatusRegistro.Processado;
 							medidaDb.OID = medidaControle.OID;
 							medidaDb.Controle = medidaControle.Controle;
 							medidaDb.Qualidade = medidaControle.Qualidade;

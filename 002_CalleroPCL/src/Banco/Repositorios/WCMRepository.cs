@@ -196,7 +196,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 
             // Only matrix rows for the assessment method are loaded, once per call, so the lookups
             // below search memory instead of issuing a query per assessment.
-            List<MatrizRisco> Lista = MatrizRiscoRepository.Get().Where(x=>x.Metodo == (int)EtapaAntesDepois.Assessment).ToList();
+            List<MatrizRisco> Lista = MatrizRiscoRepository.Get().Where(x=>x.Metodo == (int)MetodosWCM.Assessment).ToList();
 
             // The inner join keeps only assessments whose Tarefa equals a unit's TarefaWCM.Tarefa,
             // so an assessment with no matching unit is dropped. A unit whose TarefaWCM is null

@@ -59,7 +59,7 @@ namespace Callero.Service
         {
             AssessmentRepository.InserirOuAtualizarSinc(data.WCMAssessments);
             ControleTarefaWCMRepository.InserirOuAtualizarSinc(data.WCMControlesTarefa);
-            TarefaWCMRepository.InserirOuAtualizarSinc(data.WCMTarefas, StatusRegistro.Sincronizado);
+            TarefaWCMRepository.InserirOuAtualizarSinc(data.WCMTarefas, StatusRegistro.Processado);
 
             // Each SELSAVIO group is stored as Sincronizado only when the server reported no
             // inconsistencies for it. Otherwise its records stay untouched locally and each
@@ -74,7 +74,7 @@ namespace Callero.Service
             }
             else
             {
-                MapeamentoRepository.InserirOuAlterar(data.SELSAVIOAvaliacoes, StatusRegistro.Sincronizado);
+                MapeamentoRepository.InserirOuAlterar(data.SELSAVIOAvaliacoes, StatusRegistro.Processado);
             }
 
             if (Dados.SELSAVIO.InconsistenciasMedidas != null && Dados.SELSAVIO.InconsistenciasMedidas.Count > 0)
@@ -87,7 +87,7 @@ namespace Callero.Service
             }
             else
             {
-                MedidaControleRepository.InserirOuAlterar(data.SELSAVIOMedidasControle, StatusRegistro.Sincronizado);
+                MedidaControleRepository.InserirOuAlterar(data.SELSAVIOMedidasControle, StatusRegistro.Processado);
             }
 
             if (Dados.SELSAVIO.InconsistenciasJustificativas != null && Dados.SELSAVIO.InconsistenciasJustificativas.Count > 0)
@@ -117,8 +117,8 @@ namespace Callero.Service
 			TarefaCaracterizacaoRepository.InserOuAlterarDados(data.Caracterizacoes);
 			UnidadeRepository.InserirOuAlterar(data.Tarefas);
 			WCMAssessmentOpcaoRepository.InserirOuAtualizarSinc(data.WCMOpcoes);
-			LOTOBloqueioRepository.AtualizarOuDeletar(data.LOTOBloqueios, StatusRegistro.Sincronizado);
-			LOTORepository.AtualizarOuDeletar(data.LOTOs, StatusRegistro.Sincronizado);
+			LOTOBloqueioRepository.AtualizarOuDeletar(data.LOTOBloqueios, StatusRegistro.Processado);
+			LOTORepository.AtualizarOuDeletar(data.LOTOs, StatusRegistro.Processado);
 			UnidadeSequenciaRepository.AtualizarSequenciasParaEnviado();
 		}
 

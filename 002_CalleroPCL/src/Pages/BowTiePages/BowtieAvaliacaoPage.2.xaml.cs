@@ -7,12 +7,9 @@ using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Controls;
 using CalleRo.PCL.Langs;
 using CalleRo.PCL.Pages.TESTES;
-using Syncfusion.XForms.BusyIndicator;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Device = Xamarin.Forms.Device;
-using static Plugin.Media.CrossMedia;
-using OxyPlot;
 using Xamarin.Forms.Internals;
 
 namespace CalleRo.PCL.Pages.BowTiePages

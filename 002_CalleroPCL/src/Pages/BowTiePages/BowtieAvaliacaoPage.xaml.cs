@@ -1,6 +1,3 @@
-using Plugin.Connectivity;
-using Plugin.Geolocator;
-using Plugin.Geolocator.Abstractions;
 using CalleRo.Domain;
 using CalleRo.Domain.Entidades.BowtieEntidades;
 using CalleRo.Domain.Entidades.Not_Mapped;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CalleRo.PCL.Pages.DashBoardTab;
-using Syncfusion.ListView.XForms;
 using CalleRo.PCL.Banco.Repositorios;
 using CalleRo.PCL.Banco.Repositorios.Resultados;
 

@@ -38,7 +38,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
                     MobileID = Guid.NewGuid().ToString(),
                     LOTO = LOTOSAuxiliar.LOTOAtual.OID,
                     MobileIDLOTO = LOTOSAuxiliar.LOTOAtual.MobileID,
-                    StatusRegistro = Domain.Enums.StatusRegistro.Novo,
+                    StatusRegistro = Domain.Enums.StatusRegistro.NovoOuAtualizado,
                     SYNC_DATE = DateTime.UtcNow
                 };
 
@@ -93,7 +93,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
                     URLImagem2 = Bloqueio.URLImagem2,
                     Sequencia = Bloqueio.Sequencia,
                     SYNC_DATE = DateTime.UtcNow,
-                    StatusRegistro = Domain.Enums.StatusRegistro.Novo,
+                    StatusRegistro = Domain.Enums.StatusRegistro.NovoOuAtualizado,
                     UploadImagem1 = Bloqueio.UploadImagem1,
                     UploadImagem2 = Bloqueio.UploadImagem2,
                     GCRecord = null
@@ -477,7 +477,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
             try
             {
 
-                this.BloqueioAtual.StatusRegistro = Domain.Enums.StatusRegistro.Novo;
+                this.BloqueioAtual.StatusRegistro = Domain.Enums.StatusRegistro.NovoOuAtualizado;
                 this.BloqueioAtual.SYNC_DATE = DateTime.UtcNow;
                 // Keeps an existing MobileID, so the receiver can match this point to the one it
                 // replaces rather than adding a duplicate.

@@ -168,7 +168,7 @@ namespace CalleRo.PCL.Pages.LOTOPages {
                         novoloto.Status = Domain.Enums.StatusLOTO.Pendente;
                         novoloto.SYNC_DATE = DateTime.UtcNow;
                         novoloto.MobileID = Guid.NewGuid().ToString();
-                        novoloto.StatusRegistro = Domain.Enums.StatusRegistro.NovoRegistro;
+                        novoloto.StatusRegistro = Domain.Enums.StatusRegistro.NovoOuAtualizado;
                         novoloto.RegistroDocumento = lotoselecionado.RegistroDocumento;
                         novoloto.Codigo = lotoselecionado.Codigo;
                         novoloto.Maquina = lotoselecionado.Maquina;
@@ -199,14 +199,14 @@ namespace CalleRo.PCL.Pages.LOTOPages {
 
                         // The new map is saved before the previous one is marked Renovado. A
                         // failure in between leaves the old map still valid.
-                        Banco.Repositorios.LOTOQuerys.LOTORepository.AtualizarOuDeletar(new List<Domain.Entidades.LOTOS.LOTO>() { novoloto }, Domain.Enums.StatusRegistro.NovoRegistro);
+                        Banco.Repositorios.LOTOQuerys.LOTORepository.AtualizarOuDeletar(new List<Domain.Entidades.LOTOS.LOTO>() { novoloto }, Domain.Enums.StatusRegistro.NovoOuAtualizado);
 
                         // Both records are flagged NovoRegistro so the next synchronisation sends
                         // them to the server.
                         lotoselecionado.Status = Domain.Enums.StatusLOTO.Renovado;
                         lotoselecionado.SYNC_DATE = DateTime.UtcNow;
-                        lotoselecionado.StatusRegistro = Domain.Enums.StatusRegistro.NovoRegistro;
-                        Banco.Repositorios.LOTOQuerys.LOTORepository.AtualizarOuDeletar(new List<Domain.Entidades.LOTOS.LOTO>() { lotoselecionado }, Domain.Enums.StatusRegistro.NovoRegistro);
+                        lotoselecionado.StatusRegistro = Domain.Enums.StatusRegistro.NovoOuAtualizado;
+                        Banco.Repositorios.LOTOQuerys.LOTORepository.AtualizarOuDeletar(new List<Domain.Entidades.LOTOS.LOTO>() { lotoselecionado }, Domain.Enums.StatusRegistro.NovoOuAtualizado);
 
                         // The cached machine and map lists are reloaded first so that
                         // AtualizarLista and the next clicks see the new map.

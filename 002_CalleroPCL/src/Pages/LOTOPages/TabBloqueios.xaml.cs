@@ -1,5 +1,3 @@
-using Plugin.Connectivity;
-using Plugin.Media;
 using CalleRo.Domain.Entidades;
 using CalleRo.Domain.Entidades.LOTOS;
 using CalleRo.Domain.Enums;
@@ -119,7 +117,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
                 URLImagem2 = bloqueioSelecionado.URLImagem2,
                 Sequencia = bloqueioSelecionado.Sequencia,
                 SYNC_DATE = DateTime.UtcNow,
-                StatusRegistro = StatusRegistro.PendenteSync,
+                StatusRegistro = StatusRegistro.NovoOuAtualizado,
                 UploadImagem1 = bloqueioSelecionado.UploadImagem1,
                 UploadImagem2 = bloqueioSelecionado.UploadImagem2,
                 GCRecord = null
@@ -157,7 +155,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
 
             // Any reorder, add, edit or delete marks every remaining item as pending sync, not
             // only the ones that moved.
-            Bloqueios.ForEach(x => { x.StatusRegistro = StatusRegistro.PendenteSync; });
+            Bloqueios.ForEach(x => { x.StatusRegistro = StatusRegistro.NovoOuAtualizado; });
         }
 
         private void ReorganizarIdentificaçõesLista()
@@ -277,7 +275,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
                 // pending-sync status. It leaves the visible list but is still available for
                 // synchronisation.
                 bloqueioDeletado.SYNC_DATE = DateTime.UtcNow;
-                bloqueioDeletado.StatusRegistro = StatusRegistro.PendenteSync;
+                bloqueioDeletado.StatusRegistro = StatusRegistro.NovoOuAtualizado;
                 bloqueioDeletado.GCRecord = "999";
                 BloqueiosDeletados.Add(bloqueioDeletado);
                 tempLista.Remove(tempLista[index]);

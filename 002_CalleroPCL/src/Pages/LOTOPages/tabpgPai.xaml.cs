@@ -45,7 +45,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
                 // record; only a record without one gets a new GUID.
                 LOTOSAuxiliar.LOTOAtual.MobileID = string.IsNullOrEmpty(LOTOSAuxiliar.LOTOAtual.MobileID) ? Guid.NewGuid().ToString() : LOTOSAuxiliar.LOTOAtual.MobileID;
                 LOTOSAuxiliar.LOTOAtual.SYNC_DATE = DateTime.UtcNow;
-                LOTOSAuxiliar.LOTOAtual.StatusRegistro = StatusRegistro.Adicionado;
+                LOTOSAuxiliar.LOTOAtual.StatusRegistro = StatusRegistro.NovoOuAtualizado;
                 // A printed record (Impresso non-zero) opens read-only: Configinicial removes the
                 // save button and ConfigurarInternet adds no connectivity icon.
                 ModoEdicao = !Convert.ToBoolean(Loto.Impresso);
@@ -91,7 +91,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
                     Hierarquia = LOTOSAuxiliar.ProcessoAtual._Hierarquia,
                     MobileID = Guid.NewGuid().ToString(),
                     SYNC_DATE = DateTime.UtcNow,
-                    StatusRegistro = StatusRegistro.Adicionado,
+                    StatusRegistro = StatusRegistro.NovoOuAtualizado,
                     Impresso = 0,
                 };
                 InitializeComponent();
@@ -172,7 +172,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
         {
             try
             {
-                LOTOSAuxiliar.LOTOAtual.StatusRegistro = StatusRegistro.Adicionado;
+                LOTOSAuxiliar.LOTOAtual.StatusRegistro = StatusRegistro.NovoOuAtualizado;
                 LOTOSAuxiliar.LOTOAtual.Status = StatusLOTO.EmAberto;
                 LOTOSAuxiliar.LOTOAtual.Observacoes = LOTOSAuxiliar.ConcatenarOpcoesLOTO(pgObservacoes.Observacoes);
                 if (pgLOTO.FotoGeral != null)
@@ -196,7 +196,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
                     x.MobileIDLOTO = LOTOSAuxiliar.LOTOAtual.MobileID;
                     x.LOTO = LOTOSAuxiliar.LOTOAtual.OID;
                     x.SYNC_DATE = DateTime.UtcNow;
-                    x.StatusRegistro = StatusRegistro.Adicionado;
+                    x.StatusRegistro = StatusRegistro.NovoOuAtualizado;
                     x.MobileID = string.IsNullOrEmpty(x.MobileID) ? Guid.NewGuid().ToString() : x.MobileID;
 
                 });
@@ -251,8 +251,8 @@ namespace CalleRo.PCL.Pages.LOTOPages
             try
             {
 
-                LOTORepository.AtualizarOuDeletar(new List<LOTO> { LOTOSAuxiliar.LOTOAtual }, StatusRegistro.Adicionado);
-                LOTOBloqueioRepository.AtualizarOuDeletar(BloqueiosSalvar, StatusRegistro.Adicionado);
+                LOTORepository.AtualizarOuDeletar(new List<LOTO> { LOTOSAuxiliar.LOTOAtual }, StatusRegistro.NovoOuAtualizado);
+                LOTOBloqueioRepository.AtualizarOuDeletar(BloqueiosSalvar, StatusRegistro.NovoOuAtualizado);
                 // Clearing the current record ends this edit; the next screen opened builds a
                 // fresh one.
                 LOTOSAuxiliar.LOTOAtual = null;
@@ -282,7 +282,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
 
                 // Before the edited record is sent, the first local record that is still pending
                 // and marked as disputed is resent on its own.
-                var LOTOAtual = LOTORepository.GetAllLotos().Where(x => x.StatusRegistro == StatusRegistro.Adicionado && x.Status == StatusLOTO.ComLitigio).FirstOrDefault();
+                var LOTOAtual = LOTORepository.GetAllLotos().Where(x => x.StatusRegistro == StatusRegistro.NovoOuAtualizado && x.Status == StatusLOTO.ComLitigio).FirstOrDefault();
                 if (LOTOAtual != null)
                 {
                     // The finish handler clears this flag after storing the resent record, and
@@ -371,8 +371,8 @@ namespace CalleRo.PCL.Pages.LOTOPages
 
                 // Both record and lock points are stored with status Normal, marking them as
                 // synced so they are not picked up again as pending.
-                LOTORepository.AtualizarOuDeletar(new List<LOTO> { MapaLOTO.LOTO }, StatusRegistro.Normal);
-                LOTOBloqueioRepository.AtualizarOuDeletar(MapaLOTO.Bloqueios, StatusRegistro.Normal);
+                LOTORepository.AtualizarOuDeletar(new List<LOTO> { MapaLOTO.LOTO }, StatusRegistro.Processado);
+                LOTOBloqueioRepository.AtualizarOuDeletar(MapaLOTO.Bloqueios, StatusRegistro.Processado);
 
                 SincronizandoLOTORenovado = false;
                 if (RetornoOffline)

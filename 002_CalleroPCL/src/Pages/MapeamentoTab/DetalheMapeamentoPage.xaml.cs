@@ -58,7 +58,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                        Arquivo = value,
                        NomeArquivo = FileName,
                        PosicaoEvidencia = 1,
-                       StatusRegistro = StatusRegistro.CRIADO,
+                       StatusRegistro = StatusRegistro.NovoOuAtualizado,
                        Usuario = App.UsuarioLogado.UserName,
                        Tipo = 1,
                        Avaliacao = MapeamentoAtual.OIDAvaliacao.ToString(),
@@ -97,7 +97,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                        Arquivo = value,
                        NomeArquivo = FileName,
                        PosicaoEvidencia = 2,
-                       StatusRegistro = StatusRegistro.CRIADO,
+                       StatusRegistro = StatusRegistro.NovoOuAtualizado,
                        Usuario = App.UsuarioLogado.UserName,
                        Tipo = 1,
                        Avaliacao = MapeamentoAtual.OIDAvaliacao.ToString(),
@@ -135,7 +135,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                        Arquivo = value,
                        NomeArquivo = FileName,
                        PosicaoEvidencia = 3,
-                       StatusRegistro = StatusRegistro.CRIADO,
+                       StatusRegistro = StatusRegistro.NovoOuAtualizado,
                        Usuario = App.UsuarioLogado.UserName,
                        Tipo = 1,
                        Avaliacao = MapeamentoAtual.OIDAvaliacao.ToString(),
@@ -436,7 +436,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                 MapeamentoAtual = new Mapeamento();
                 MapSave.Mapeamento.MobileID_Avaliacao = Guid.NewGuid().ToString();
                 MapSave.Mapeamento.MobileID_Mapeamento = Guid.NewGuid().ToString();
-                MapSave.Mapeamento.StatusRegistro = StatusRegistro.CRIADO;
+                MapSave.Mapeamento.StatusRegistro = StatusRegistro.NovoOuAtualizado;
                 SeveridadeMapAtual = new Severidade { CorFundo = "#DBDBDB", CorTexto = "#FFFFFF" };
                 ProbabilidadeMapAtual = new Probabilidade { CorFundo = "#DBDBDB", CorTexto = "#FFFFFF" };
                 ExposicaoMapAtual = new TemposExposicao { CorFundo = "#DBDBDB", CorTexto = "#FFFFFF" };
@@ -487,7 +487,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                 // This must run before StatusRegistro is reset to CRIADO a few lines below. A
                 // justification is asked for only when the stored record was already past CRIADO,
                 // which means it had been synced or altered before.
-                Justificativa = MapeamentoAtual.StatusRegistro != StatusRegistro.CRIADO;
+                Justificativa = MapeamentoAtual.StatusRegistro != StatusRegistro.NovoOuAtualizado;
 
                 // Records that came from the server may lack MobileIDs. New GUIDs are given only
                 // when a MobileID is empty, so existing local links keep working.
@@ -497,7 +497,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                 MapSave.ControlesSelecionados = MedidaControleRepository.GetMedidaControleParaControleMapPage(Linhagrid.OIDAvaliacao, Linhagrid.MobileAvaliacao);
                 // The status is reset here so that the record is treated as a pending local change
                 // when it is saved, whatever it was when it was loaded.
-                MapSave.Mapeamento.StatusRegistro = StatusRegistro.CRIADO;
+                MapSave.Mapeamento.StatusRegistro = StatusRegistro.NovoOuAtualizado;
 
                 lblEventoIndesejado.Text = Linhagrid.DescricaoEventoIndesejado;
                 lblCondicaoPerigosa.Text = Linhagrid.DescricaoCondicaoPerigosa;
@@ -613,7 +613,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
 
                         x.Avaliacao = MapSave.Mapeamento.OIDAvaliacao > 0 ? MapSave.Mapeamento.OIDAvaliacao.ToString() : MapSave.Mapeamento.MobileID_Avaliacao;
                         x.SYNC_DATE = DateTime.UtcNow.ToUniversalTime();
-                        x.StatusRegistro = StatusRegistro.CRIADO;
+                        x.StatusRegistro = StatusRegistro.NovoOuAtualizado;
                         x.UsuarioAlteracao = App.UsuarioLogado.UserName;
                     });
                 }
@@ -962,11 +962,11 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                 }
                 else if (Modelo == ModalidadeAvaliacao.Edicao && MapSave.Mapeamento.OIDMapeamento > 0)
                 {
-                    MapeamentoRepository.AlterarComOID(MapSave.Mapeamento, StatusRegistro.CRIADO);
+                    MapeamentoRepository.AlterarComOID(MapSave.Mapeamento, StatusRegistro.NovoOuAtualizado);
                 }
                 else if (Modelo == ModalidadeAvaliacao.Edicao && !string.IsNullOrEmpty(MapSave.Mapeamento.MobileID_Mapeamento))
                 {
-                    MapeamentoRepository.AlterarComMobileIDMapeamento(MapSave.Mapeamento, StatusRegistro.CRIADO);
+                    MapeamentoRepository.AlterarComMobileIDMapeamento(MapSave.Mapeamento, StatusRegistro.NovoOuAtualizado);
                 }
 
                 // The controls and evidences are written after the mapping, then the parent page
@@ -1833,9 +1833,9 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
 
                     // The server's returned copy is stored as SINCRONIZADO, replacing the pending
                     // local state.
-                    MedidaControleRepository.InserirOuAlterar(AvalRisco.Controles, StatusRegistro.SINCRONIZADO);
+                    MedidaControleRepository.InserirOuAlterar(AvalRisco.Controles, StatusRegistro.Processado);
 
-                    MapeamentoRepository.InserirOuAlterar(new List<Mapeamento>() { AvalRisco.Avaliacao }, StatusRegistro.SINCRONIZADO);
+                    MapeamentoRepository.InserirOuAlterar(new List<Mapeamento>() { AvalRisco.Avaliacao }, StatusRegistro.Processado);
 
                     AuxiliarGeral.SalvarLogErroBanco("Sincronismo realizado com sucesso Versao aplicativo: " + CrossDeviceInfo.Current.AppVersion, AvalRisco.DataHorarioDispositivo, "AvaliacaoRisco");
 

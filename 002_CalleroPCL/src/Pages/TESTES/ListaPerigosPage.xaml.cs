@@ -1,6 +1,5 @@
 using CalleRo.Domain;
 using CalleRo.PCL.Auxiliar;
-using Syncfusion.SfImageEditor.XForms;
 using System;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;

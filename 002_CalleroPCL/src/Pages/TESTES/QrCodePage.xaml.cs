@@ -1,5 +1,3 @@
-using ZXing.Common;
-using ZXing.Net.Mobile.Forms;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZXing;
 
 
 namespace CalleRo.PCL.Pages.TESTES

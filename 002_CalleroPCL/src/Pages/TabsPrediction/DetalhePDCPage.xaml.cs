@@ -15,7 +15,7 @@ namespace CalleRo.PCL.Pages.TabsPrediction
             InitializeComponent();
 
             // Takes the first business-type unit; when none exists, null is passed on.
-            string strHierarquia = UnidadeAuxiliar.RetornarHierarquia(UnidadeRepository.Get().Where(x => x.Tipo == (int)eTipoUnidade.Negocio).FirstOrDefault());
+            string strHierarquia = UnidadeAuxiliar.RetornarHierarquia(UnidadeRepository.Get().Where(x => x.Tipo == (int)Domain.Enums.TipoUnidade.Unidade).FirstOrDefault());
             TXTHierarquia.Text = strHierarquia;
         }
     }

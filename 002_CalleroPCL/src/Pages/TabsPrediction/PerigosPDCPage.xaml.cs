@@ -613,7 +613,7 @@ namespace CalleRo.PCL.Pages.TabsPrediction
         /// </summary>
         public void AtualizarRegistro(GridRiscoWCM WCMAssessment)
         {
-            WCMAssessment.Registro = StatusRegistro.Nenhum;
+            WCMAssessment.Registro = StatusRegistro.NovoOuAtualizado;
             WCMAssessment.Modificado = TipoModificado.Modificado;
             LvRiscos.ScrollTo(WCMAssessment, ScrollToPosition.Center, false);
         }
@@ -733,7 +733,7 @@ namespace CalleRo.PCL.Pages.TabsPrediction
         public List<WCMVariavelAssessment> RetornarVariaveisAssessmentParaSalvar()
         {
             if (VariaveisCategoria != null && VariaveisCategoria.Count > 0)
-                return VariaveisCategoria.Select(x => new WCMVariavelAssessment() { OIDOpcao = x.OIDAssesmentOpcao, Antes = x.TipoAvaliacao == TipoControleAntesDepois.Antes, Depois = x.TipoAvaliacao == TipoControleAntesDepois.Depois, Assessment = x.Assessment, SYNC_DATE = DateTime.UtcNow, Registro = StatusRegistro.Nenhum, Opcao = x.Opcao == null ? 0 : x.Opcao.OID, OID = x.OID, MobileID = string.IsNullOrEmpty(x.MobileID) ? Guid.NewGuid().ToString() : x.MobileID }).ToList();
+                return VariaveisCategoria.Select(x => new WCMVariavelAssessment() { OIDOpcao = x.OIDAssesmentOpcao, Antes = x.TipoAvaliacao == TipoControleAntesDepois.Antes, Depois = x.TipoAvaliacao == TipoControleAntesDepois.Depois, Assessment = x.Assessment, SYNC_DATE = DateTime.UtcNow, Registro = StatusRegistro.NovoOuAtualizado, Opcao = x.Opcao == null ? 0 : x.Opcao.OID, OID = x.OID, MobileID = string.IsNullOrEmpty(x.MobileID) ? Guid.NewGuid().ToString() : x.MobileID }).ToList();
             else
                 return null;
         }

@@ -674,7 +674,7 @@ namespace CalleRo.PCL.Pages.TabsWCM
         /// </summary>
         public void AtualizarRegistro(GridRiscoWCM WCMAssessment)
         {
-            WCMAssessment.Registro = CalleRo.Domain.Enums.StatusRegistro.Novo;
+            WCMAssessment.Registro = CalleRo.Domain.Enums.StatusRegistro.NovoOuAtualizado;
             WCMAssessment.Modificado = TipoModificado.Modificado;
 
             LvRiscos.ScrollTo(WCMAssessment, ScrollToPosition.Center, false);
@@ -826,7 +826,7 @@ namespace CalleRo.PCL.Pages.TabsWCM
                     Depois = x.TipoAvaliacao == TipoControleAntesDepois.Depois,
                     Assessment = x.Assessment,
                     SYNC_DATE = DateTime.UtcNow,
-                    Registro = CalleRo.Domain.Enums.StatusRegistro.Novo,
+                    Registro = CalleRo.Domain.Enums.StatusRegistro.NovoOuAtualizado,
                     Opcao = x.Opcao == null ? 0 : x.Opcao.OID,
                     OID = x.OID,
                     MobileID = string.IsNullOrEmpty(x.MobileID) ? Guid.NewGuid().ToString() : x.MobileID

@@ -1,6 +1,5 @@
 using CalleRo.Domain.Entidades;
 using CalleRo.PCL.Controls.EntryComponents;
-using Syncfusion.XForms.Buttons;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -14,7 +14,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Plugin.DeviceInfo;
-using Syncfusion.XForms.Buttons;
 using CalleRo.Domain.Entidades.GenericaModalidade;
 
 namespace CalleRo.PCL.Pages.Tarefa
@@ -376,7 +375,7 @@ namespace CalleRo.PCL.Pages.Tarefa
                         {
                             // Here the WCM record is keyed by the server OID. In the offline path
                             // it is keyed by the unit's MobileID.
-                            TarefaWCMRepository.Insert(new TarefaWCM { Tarefa = unidadeinsert.OID.ToString(), Registro = StatusRegistro.Novo, MobileID = Guid.NewGuid().ToString() }); 
+                            TarefaWCMRepository.Insert(new TarefaWCM { Tarefa = unidadeinsert.OID.ToString(), Registro = StatusRegistro.NovoOuAtualizado, MobileID = Guid.NewGuid().ToString() }); 
                             unidadeinsert.TarefaWCM = TarefaWCMRepository.RetornarPorOID(unidadeinsert.OID.ToString());
                             // The new WCM task is also added to the shared in-memory list.
                             TarefaWCMAuxiliar.TodasTarefasWCM.Add(unidadeinsert.TarefaWCM);

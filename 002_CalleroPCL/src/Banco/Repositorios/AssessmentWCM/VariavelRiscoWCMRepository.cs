@@ -25,7 +25,7 @@ namespace CalleRo.PCL.Banco.Repositorios.AssessmentWCM
         {
             // Only rows whose Metodo equals the Assessment value of MetodosWCM are returned; other
             // methods' variables stay in the table but are filtered out.
-            return db.Table<VariavelRisco>().Where(x => x.Metodo == (int)MetodosWCM.Assessment).ToList();
+            return db.Table<VariavelRisco>().Where(x => x.Metodo == (int)Domain.Enums.MetodosWCM.Assessment).ToList();
         }
 
         /// <summary>

@@ -134,7 +134,7 @@ namespace CalleRo.PCL.Banco.Repositorios.AssessmentWCM
                     Registro = ?,
                     Antes = ?,
                     Depois = ?
-                    where OID = ?", Obj.Assessment, Obj.Opcao, Obj.MobileID, Obj.SYNC_DATE, Obj.Acao, StatusRegistro.ATUALIZAR, Obj.Antes, Obj.Depois, Obj.OID);
+                    where OID = ?", Obj.Assessment, Obj.Opcao, Obj.MobileID, Obj.SYNC_DATE, Obj.Acao, StatusRegistro.Processado, Obj.Antes, Obj.Depois, Obj.OID);
             }
             catch (Exception ex)
             {
@@ -160,7 +160,7 @@ namespace CalleRo.PCL.Banco.Repositorios.AssessmentWCM
                     Registro = ?,
                     Antes = ?,
                     Depois = ?
-                    where MobileID = ?", Obj.Assessment, Obj.Opcao, Obj.OID, Obj.SYNC_DATE, Obj.Acao, StatusRegistro.ATUALIZAR, Obj.Antes, Obj.Depois, Obj.MobileID);
+                    where MobileID = ?", Obj.Assessment, Obj.Opcao, Obj.OID, Obj.SYNC_DATE, Obj.Acao, StatusRegistro.Processado, Obj.Antes, Obj.Depois, Obj.MobileID);
             }
             catch (Exception ex)
             {

@@ -17,7 +17,7 @@ namespace CalleRo.PCL.Banco.Repositorios.LOTOQuerys
         {
             // Blocks waiting to be sent are those with status Transferir, including soft-deleted
             // ones.
-            return db.Table<BloqueioLOTO>().Where(x => x.StatusRegistro == StatusRegistro.Transferir).ToList();
+            return db.Table<BloqueioLOTO>().Where(x => x.StatusRegistro == StatusRegistro.NovoOuAtualizado).ToList();
         }
 
         public static List<BloqueioLOTO> RetornarLOTOsBloqueioLOTO(int Loto, string MobileLOTO)
@@ -72,7 +72,7 @@ namespace CalleRo.PCL.Banco.Repositorios.LOTOQuerys
 
                 // The && binds tighter than ||: a record is kept when it is not an "D" action with
                 // no GCRecord, or when it is pending transfer with GCRecord "999".
-                List<BloqueioLOTO> ListaInserir = Lista.Where(x => x.Acao != "D" && String.IsNullOrEmpty(x.GCRecord) || x.StatusRegistro == StatusRegistro.Transferir && x.GCRecord == "999").ToList();
+                List<BloqueioLOTO> ListaInserir = Lista.Where(x => x.Acao != "D" && String.IsNullOrEmpty(x.GCRecord) || x.StatusRegistro == StatusRegistro.NovoOuAtualizado && x.GCRecord == "999").ToList();
                 // Existing rows matching any incoming OID or MobileID are deleted first, so the
                 // insert below acts as a replace. On an empty table the deletes are skipped.
                 if (db.Table<BloqueioLOTO>().FirstOrDefault() != null)
@@ -189,7 +189,7 @@ namespace CalleRo.PCL.Banco.Repositorios.LOTOQuerys
         {
             // Soft delete: the row is marked with gcrecord '9999' and queued for transfer instead
             // of removed. MobileID is used only for rows never given a server OID.
-            db.Execute("update BloqueioLOTO set gcrecord = '9999', StatusRegistro = ? where (OID > 0 and OID = ?) or (OID = 0 and MobileId != '' and MobileId = ?)", StatusRegistro.Transferir, OID, MobileID);
+            db.Execute("update BloqueioLOTO set gcrecord = '9999', StatusRegistro = ? where (OID > 0 and OID = ?) or (OID = 0 and MobileId != '' and MobileId = ?)", StatusRegistro.NovoOuAtualizado, OID, MobileID);
         }
     }
 }

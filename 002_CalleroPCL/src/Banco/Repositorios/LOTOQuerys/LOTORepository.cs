@@ -41,7 +41,7 @@ namespace CalleRo.PCL.Banco.Repositorios.LOTOQuerys
         
         public static List<LOTO> RetornarLOTOsEnvio()
         {
-            return db.Table<LOTO>().Where(x => x.StatusRegistro == StatusRegistro.Pendente_Envio).ToList();
+            return db.Table<LOTO>().Where(x => x.StatusRegistro == StatusRegistro.NovoOuAtualizado).ToList();
         }
         
         public static List<LOTO> RetornarLOTOsMaquina(int Maquina)
@@ -213,7 +213,7 @@ namespace CalleRo.PCL.Banco.Repositorios.LOTOQuerys
                     x.MobileIDLOTO = MobileIDLOTO;
                     x.SYNC_DATE = DateTime.UtcNow;
                     x.LOTO = 0;
-                    x.StatusRegistro = StatusRegistro.Pendente_Envio;
+                    x.StatusRegistro = StatusRegistro.NovoOuAtualizado;
                     // The photo is downloaded only when no local upload exists but a URL does.
                     // .Result blocks until the download completes.
                     x.UploadImagem1 = x.UploadImagem1 == null && !string.IsNullOrEmpty(x.URLImagem1) ? ImagemAuxiliar.BaixarImagem(x.URLImagem1).Result : x.UploadImagem1;

@@ -1,0 +1,127 @@
+// The start: does what Forms.Init and the phone head would do, then shows the app on a text
+// screen. Settings: URLLogin (server address), CALLERO_DATA (data folder),
+// CALLERO_REACHABLE_HOST (host:port standing in for the outside host the app probes).
+using System;
+using System.Linq;
+using CalleRo.Host.Dependencias;
+using CalleRo.Host.Plataforma;
+using CalleRo.PCL;
+using Xamarin.Forms;
+
+namespace CalleRo.Host
+{
+    public static class Program
+    {
+        public const string URLLoginPadrao = "http://127.0.0.1:5080/SELSAVIO/ws/api/";
+
+        static readonly TimeSpan Calma = TimeSpan.FromMilliseconds(300);
+        static readonly TimeSpan EsperaMaxima = TimeSpan.FromSeconds(30);
+
+        public static int Main()
+        {
+            var plataforma = PlataformaHost.Iniciar();
+            var tela = new Tela(plataforma);
+            plataforma.DialogoAberto += dialogo => Console.WriteLine(dialogo);
+            plataforma.Laco.ErroNaoTratado += ex => Console.WriteLine($"[unhandled exception] {ex}");
+
+            Registro.Registrar();
+            App.URLLogin = Environment.GetEnvironmentVariable("URLLogin") ?? URLLoginPadrao;
+
+            plataforma.Laco.Invocar(() =>
+            {
+                var app = new App();
+                Application.Current = app;
+                app.SendStart();
+            });
+            Mostrar(plataforma, tela);
+
+            string linha;
+            while ((linha = Console.ReadLine()) != null)
+            {
+                linha = linha.Trim();
+                if (linha.Length == 0)
+                    continue;
+                if (linha == "quit")
+                    break;
+                try
+                {
+                    Executar(plataforma, tela, linha);
+                }
+                catch (InvalidOperationException ex)
+                {
+                    Console.WriteLine($"! {ex.Message}");
+                }
+                Mostrar(plataforma, tela);
+            }
+            return 0;
+        }
+
+        static void Mostrar(PlataformaHost plataforma, Tela tela)
+        {
+            plataforma.Laco.AguardarOcioso(Calma, EsperaMaxima);
+            Console.Write(tela.Descrever());
+        }
+
+        static void Executar(PlataformaHost plataforma, Tela tela, string linha)
+        {
+            var partes = linha.Split(new[] { ' ' }, 2);
+            var comando = partes[0];
+            var resto = partes.Length > 1 ? partes[1].Trim() : "";
+
+            switch (comando)
+            {
+                case "show":
+                    return;
+                case "tap":
+                    // "tap LIST N" taps row N of a list; otherwise the rest is the view's name or text.
+                    var ultimo = resto.LastIndexOf(' ');
+                    if (ultimo > 0 && int.TryParse(resto.Substring(ultimo + 1), out var linhaLista)
+                        && tela.Achar(resto) == null)
+                        tela.TocarLinha(resto.Substring(0, ultimo), linhaLista);
+                    else
+                        tela.Tocar(Exigir(resto, "tap NAME"));
+                    return;
+                case "type":
+                    var nomeTexto = resto.Split(new[] { ' ' }, 2);
+                    tela.Digitar(Exigir(nomeTexto[0], "type NAME TEXT"), nomeTexto.Length > 1 ? nomeTexto[1] : "");
+                    return;
+                case "pick":
+                    var nomeIndice = resto.Split(' ');
+                    if (nomeIndice.Length != 2 || !int.TryParse(nomeIndice[1], out var item))
+                        throw new InvalidOperationException("usage: pick NAME N");
+                    tela.Escolher(nomeIndice[0], item);
+                    return;
+                case "ok":
+                    AguardarDialogo(plataforma);
+                    tela.Ok();
+                    return;
+                case "cancel":
+                    AguardarDialogo(plataforma);
+                    tela.Cancelar();
+                    return;
+                case "choose":
+                    if (!int.TryParse(resto, out var opcao))
+                        throw new InvalidOperationException("usage: choose N");
+                    AguardarDialogo(plataforma);
+                    tela.Opcao(opcao);
+                    return;
+                case "back":
+                    tela.Voltar();
+                    return;
+                default:
+                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, quit");
+            }
+        }
+
+        static string Exigir(string valor, string uso) =>
+            string.IsNullOrEmpty(valor) ? throw new InvalidOperationException($"usage: {uso}") : valor;
+
+        /// <summary>An answer typed ahead (e.g. from a script) waits for the alert it answers.</summary>
+        static void AguardarDialogo(PlataformaHost plataforma)
+        {
+            var fim = DateTime.UtcNow + EsperaMaxima;
+            while (plataforma.DialogoNoTopo == null && DateTime.UtcNow < fim)
+                System.Threading.Thread.Sleep(20);
+        }
+    }
+}
