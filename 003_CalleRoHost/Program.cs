@@ -15,7 +15,7 @@ namespace CalleRo.Host
         public const string URLLoginPadrao = "http://127.0.0.1:5080/SELSAVIO/ws/api/";
 
         static readonly TimeSpan Calma = TimeSpan.FromMilliseconds(300);
-        static readonly TimeSpan EsperaMaxima = TimeSpan.FromSeconds(30);
+        static readonly TimeSpan EsperaMaxima = TimeSpan.FromSeconds(10);
 
         public static int Main()
         {
@@ -27,12 +27,14 @@ namespace CalleRo.Host
             Registro.Registrar();
             App.URLLogin = Environment.GetEnvironmentVariable("URLLogin") ?? URLLoginPadrao;
 
-            plataforma.Laco.Invocar(() =>
+            try
             {
-                var app = new App();
-                Application.Current = app;
-                app.SendStart();
-            });
+                IniciarApp(plataforma);
+            }
+            catch (InvalidOperationException ex)
+            {
+                Console.WriteLine($"[app start failed] {ex.Message}: {ex.InnerException}");
+            }
             Mostrar(plataforma, tela);
 
             string linha;
@@ -41,6 +43,8 @@ namespace CalleRo.Host
                 linha = linha.Trim();
                 if (linha.Length == 0)
                     continue;
+                if (Console.IsInputRedirected)
+                    Console.WriteLine($"> {linha}");
                 if (linha == "quit")
                     break;
                 try
@@ -51,10 +55,43 @@ namespace CalleRo.Host
                 {
                     Console.WriteLine($"! {ex.Message}");
                 }
+                catch (Exception ex)
+                {
+                    // Thrown by the app's own handler of the tapped control (a phone app would crash here).
+                    Console.WriteLine($"[unhandled exception] {ex}");
+                }
                 Mostrar(plataforma, tela);
             }
             return 0;
         }
+
+        /// <summary>
+        /// <c>new App()</c> on the main loop, made the current application and started, as the
+        /// phone head does. App() swallows its own exceptions: when it sets no main page, the
+        /// first exception it met is thrown as the inner exception.
+        /// </summary>
+        public static App IniciarApp(PlataformaHost plataforma) => plataforma.Laco.Invocar(() =>
+        {
+            Exception primeiroErro = null;
+            EventHandler<System.Runtime.ExceptionServices.FirstChanceExceptionEventArgs> observar =
+                (s, e) => primeiroErro = primeiroErro ?? e.Exception;
+            AppDomain.CurrentDomain.FirstChanceException += observar;
+            App app;
+            try
+            {
+                app = new App();
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.FirstChanceException -= observar;
+            }
+
+            Application.Current = app;
+            if (app.MainPage == null)
+                throw new InvalidOperationException("App() set no main page", primeiroErro);
+            app.SendStart();
+            return app;
+        });
 
         static void Mostrar(PlataformaHost plataforma, Tela tela)
         {
@@ -92,17 +129,17 @@ namespace CalleRo.Host
                     tela.Escolher(nomeIndice[0], item);
                     return;
                 case "ok":
-                    AguardarDialogo(plataforma);
+                    plataforma.AguardarDialogo(EsperaMaxima);
                     tela.Ok();
                     return;
                 case "cancel":
-                    AguardarDialogo(plataforma);
+                    plataforma.AguardarDialogo(EsperaMaxima);
                     tela.Cancelar();
                     return;
                 case "choose":
                     if (!int.TryParse(resto, out var opcao))
                         throw new InvalidOperationException("usage: choose N");
-                    AguardarDialogo(plataforma);
+                    plataforma.AguardarDialogo(EsperaMaxima);
                     tela.Opcao(opcao);
                     return;
                 case "back":
@@ -115,13 +152,5 @@ namespace CalleRo.Host
 
         static string Exigir(string valor, string uso) =>
             string.IsNullOrEmpty(valor) ? throw new InvalidOperationException($"usage: {uso}") : valor;
-
-        /// <summary>An answer typed ahead (e.g. from a script) waits for the alert it answers.</summary>
-        static void AguardarDialogo(PlataformaHost plataforma)
-        {
-            var fim = DateTime.UtcNow + EsperaMaxima;
-            while (plataforma.DialogoNoTopo == null && DateTime.UtcNow < fim)
-                System.Threading.Thread.Sleep(20);
-        }
     }
 }

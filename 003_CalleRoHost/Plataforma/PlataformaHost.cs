@@ -36,12 +36,18 @@ namespace CalleRo.Host.Plataforma
 
         PlataformaHost() { }
 
+        /// <summary>The platform part installed in this process, if any.</summary>
+        public static PlataformaHost Atual { get; private set; }
+
         /// <summary>
-        /// Installs the platform part; call once per process, before any Xamarin.Forms object is made.
+        /// Installs the platform part (once per process; later calls return the same one), before
+        /// any Xamarin.Forms object is made.
         /// </summary>
         public static PlataformaHost Iniciar()
         {
-            var plataforma = new PlataformaHost();
+            if (Atual != null)
+                return Atual;
+            var plataforma = Atual = new PlataformaHost();
             Device.PlatformServices = plataforma;
             Device.Info = new InfoDispositivo();
             Device.SetIdiom(TargetIdiom.Phone);
@@ -74,6 +80,15 @@ namespace CalleRo.Host.Plataforma
         public Dialogo DialogoNoTopo
         {
             get { lock (dialogos) return dialogos.LastOrDefault(); }
+        }
+
+        /// <summary>Waits (off the loop thread) up to <paramref name="maximo"/> for a dialog to be open; returns the one on top or null.</summary>
+        public Dialogo AguardarDialogo(TimeSpan maximo)
+        {
+            var fim = DateTime.UtcNow + maximo;
+            while (DialogoNoTopo == null && DateTime.UtcNow < fim)
+                Thread.Sleep(20);
+            return DialogoNoTopo;
         }
 
         /// <summary>Closes the dialog on top with the given answer (on the loop thread, like a tap).</summary>
@@ -151,8 +166,13 @@ namespace CalleRo.Host.Plataforma
 
             foreach (var raiz in new[] { app.MainPage }.Concat(app.MainPage.Navigation.ModalStack))
                 foreach (var pagina in TodasPaginas(raiz))
+                {
                     if (!(bool)propIsPlatformEnabled.GetValue(pagina))
                         propIsPlatformEnabled.SetValue(pagina, true);
+                    // On a phone the flyout menu slides over the detail and can be closed (back button).
+                    if (pagina is IFlyoutPageController flyout && !flyout.CanChangeIsPresented)
+                        flyout.CanChangeIsPresented = true;
+                }
 
             var mostradas = PaginasMostradas();
             if (mostradas.SequenceEqual(paginasVisiveis))

@@ -37,7 +37,7 @@ namespace CalleRo.Host.Plataforma
             texto.AppendLine($"== {string.Join(" > ", mostradas.Select(p => p.GetType().Name))}"
                 + (string.IsNullOrEmpty(pagina.Title) ? "" : $"  \"{pagina.Title}\""));
 
-            var nomes = NomesDe(pagina);
+            var nomes = NomesDe(mostradas.First());
             foreach (var elemento in ElementosVisiveis(pagina))
             {
                 var linha = DescreverElemento(elemento, nomes);
@@ -135,7 +135,7 @@ namespace CalleRo.Host.Plataforma
             }
         }
 
-        /// <summary>Every x:Name in the page and in the views with their own XAML inside it.</summary>
+        /// <summary>Every x:Name in the page (the shown root page, whose XAML may hold the inner pages) and in the views with their own XAML inside it.</summary>
         static Dictionary<Element, string> NomesDe(Element raiz)
         {
             var nomes = new Dictionary<Element, string>();
@@ -260,13 +260,13 @@ namespace CalleRo.Host.Plataforma
             if (pagina == null)
                 return null;
 
-            var nomes = NomesDe(pagina);
+            var nomes = NomesDe(mostradas.First());
             var visiveis = ElementosVisiveis(pagina).ToList();
             var barra = ItensDeBarra(mostradas).Cast<Element>().ToList();
             var candidatos = visiveis.Concat(barra).ToList();
 
             return candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && n == nome)
-                ?? nomes.Where(p => p.Value == nome).Select(p => p.Key).FirstOrDefault(e => barra.Contains(e))
+                ?? candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && string.Equals(n, nome, StringComparison.OrdinalIgnoreCase))
                 ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase)
                                                   && (e is Button || e is MenuItem || TemToque(e)))
                 ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase));
@@ -397,12 +397,19 @@ namespace CalleRo.Host.Plataforma
             });
         }
 
-        /// <summary>The phone's back button: the page on top handles it, else the modal or navigation page pops.</summary>
+        /// <summary>The phone's back button: an open menu closes, else the page on top handles it, else the modal page pops.</summary>
         public void Voltar() => plataforma.Laco.Invocar(() =>
         {
             var app = Application.Current;
             var modal = app.MainPage.Navigation.ModalStack.LastOrDefault();
             var raiz = modal ?? app.MainPage;
+            // An open flyout menu closes first, as the phone's drawer does.
+            var menuAberto = PlataformaHost.PaginasMostradas().OfType<FlyoutPage>().FirstOrDefault(f => f.IsPresented);
+            if (menuAberto != null)
+            {
+                menuAberto.IsPresented = false;
+                return;
+            }
             if (raiz.SendBackButtonPressed())
                 return;
             if (modal != null)
