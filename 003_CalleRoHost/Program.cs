@@ -62,6 +62,8 @@ namespace CalleRo.Host
                 }
                 Mostrar(plataforma, tela);
             }
+            // Leaving the app: the phone tells it it goes to sleep.
+            plataforma.Laco.Invocar(() => Application.Current?.SendSleep());
             return 0;
         }
 
