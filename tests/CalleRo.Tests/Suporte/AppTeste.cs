@@ -4,6 +4,8 @@ using CalleRo.Host;
 using CalleRo.Host.Dependencias;
 using CalleRo.Host.Plataforma;
 using CalleRo.PCL;
+using CalleRo.PCL.Banco.Repositorios.Generico;
+using CalleRo.PCL.Dependency;
 using Xamarin.Forms;
 
 namespace CalleRo.Tests.Suporte
@@ -28,12 +30,7 @@ namespace CalleRo.Tests.Suporte
         public static Tela Iniciar(Servidor servidor = null)
         {
             servidor = servidor ?? Servidor.Compartilhado;
-            if (Plataforma == null)
-            {
-                Plataforma = PlataformaHost.Iniciar();
-                Registro.Registrar(PastaDados);
-                Tela = new Tela(Plataforma);
-            }
+            Preparar();
             Environment.SetEnvironmentVariable("CALLERO_REACHABLE_HOST", servidor.HostPorta);
             App.URLLogin = servidor.URLLogin;
             Program.IniciarApp(Plataforma);
@@ -41,15 +38,50 @@ namespace CalleRo.Tests.Suporte
             return Tela;
         }
 
-        /// <summary>Signs in from LoginPage with the given seed user.</summary>
+        static string ultimoLogado;
+
+        /// <summary>The platform and the device services, once per process.</summary>
+        static void Preparar()
+        {
+            if (Plataforma != null)
+                return;
+            Plataforma = PlataformaHost.Iniciar();
+            Registro.Registrar(PastaDados);
+            Tela = new Tela(Plataforma);
+        }
+
+        /// <summary>
+        /// Signs in from LoginPage with the given seed user. The stored session is ended first (so the
+        /// login form shows); when the user differs from the last one, the device starts empty, as a
+        /// new phone would (no switch-user question).
+        /// </summary>
         public static Tela Logar(string usuario, string senha, Servidor servidor = null)
         {
+            Preparar();
+            if (ultimoLogado != usuario)
+                DispositivoNovo();
+            Plataforma.Laco.Invocar(() => DependencyService.Get<ISalvaUsuario>().Logout());
+            ultimoLogado = usuario;
             Iniciar(servidor);
             Tela.Digitar("txtLoginUsername", usuario);
             Tela.Digitar("txtLoginPassword", senha);
             Tela.Tocar("btnBasicLogin");
             Aguardar();
             return Tela;
+        }
+
+        /// <summary>Empty tables and no saved or last user on the device.</summary>
+        public static void DispositivoNovo()
+        {
+            Preparar();
+            Plataforma.Laco.Invocar(() =>
+            {
+                AuxiliarRepository.DropTables();
+                AuxiliarRepository.CreateTables();
+                DependencyService.Get<ISalvaUsuario>().Logout();
+            });
+            File.Delete(Path.Combine(PastaDados, "ultimo_usuario.txt"));
+            ultimoLogado = null;
         }
 
         /// <summary>Lets the main loop run until it has been quiet for a moment.</summary>
