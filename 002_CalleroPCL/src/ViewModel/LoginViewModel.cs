@@ -49,6 +49,10 @@ namespace CalleRo.PCL.ViewModel
                 // happens and the login page stays.
                 if (usuarioLogado != null && !string.IsNullOrEmpty(usuarioLogado.Password) && !string.IsNullOrEmpty(usuarioLogado.UrlServidor) && !string.IsNullOrEmpty(usuarioLogado.UserName))
                 {
+                    App.UsuarioLogado = usuarioLogado;
+                    App.URLServidor = usuarioLogado.UrlServidor;
+                    App.TokenAutenticacao = usuarioLogado.TokenAutenticacao;
+
                     var LogarAutomaticamente = DependencyService.Get<IDisco>().RetornaDisco("Login");
 
                     // Only users with an expiring login are tested for expiry; for others the
