@@ -147,8 +147,12 @@ namespace CalleRo.Host
                 case "back":
                     tela.Voltar();
                     return;
+                case "resume":
+                    // The app goes to the background and comes back, as when the phone's user switches away and back.
+                    plataforma.Laco.Invocar(() => { Application.Current.SendSleep(); Application.Current.SendResume(); });
+                    return;
                 default:
-                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, quit");
+                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, resume, quit");
             }
         }
 
