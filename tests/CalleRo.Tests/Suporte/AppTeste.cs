@@ -70,7 +70,7 @@ namespace CalleRo.Tests.Suporte
             return Tela;
         }
 
-        /// <summary>Empty tables and no saved or last user on the device.</summary>
+        /// <summary>Empty tables and no saved or last user (nor the last user's module) on the device.</summary>
         public static void DispositivoNovo()
         {
             Preparar();
@@ -80,7 +80,8 @@ namespace CalleRo.Tests.Suporte
                 AuxiliarRepository.CreateTables();
                 DependencyService.Get<ISalvaUsuario>().Logout();
             });
-            File.Delete(Path.Combine(PastaDados, "ultimo_usuario.txt"));
+            File.Delete(Path.Combine(PastaDados, "usuario", "ultimo_usuario.txt"));
+            File.Delete(Path.Combine(PastaDados, "disco", "Sistema.json"));
             ultimoLogado = null;
         }
 
