@@ -48,6 +48,9 @@ namespace CalleRo.Host.Plataforma
             foreach (var item in ItensDeBarra(mostradas))
                 texto.AppendLine($"  [toolbar] {NomeOuTexto(item, nomes)}");
 
+            foreach (var aba in mostradas.OfType<TabbedPage>().SelectMany(t => t.Children))
+                texto.AppendLine($"  [tab] \"{aba.Title}\"{(mostradas.Contains(aba) ? " (shown)" : "")}");
+
             foreach (var dialogo in plataforma.DialogosAbertos)
                 texto.AppendLine(dialogo.ToString());
             return texto.ToString();
@@ -116,7 +119,8 @@ namespace CalleRo.Host.Plataforma
         static string TextoPorBinding(object item, BindingBase binding)
         {
             var rotulo = new Label { BindingContext = item };
-            rotulo.SetBinding(Label.TextProperty, binding);
+            // A binding instance serves one target only (the picker's own), so a copy is used.
+            rotulo.SetBinding(Label.TextProperty, binding is Binding b ? new Binding(b.Path, b.Mode, b.Converter, b.ConverterParameter, b.StringFormat) : binding);
             return rotulo.Text;
         }
 
@@ -166,7 +170,7 @@ namespace CalleRo.Host.Plataforma
         static string NomeOuTexto(Element elemento, Dictionary<Element, string> nomes)
         {
             nomes.TryGetValue(elemento, out var nome);
-            var texto = (elemento as MenuItem)?.Text;
+            var texto = TextoDe(elemento);
             return nome != null ? $"{nome} \"{texto}\"" : $"\"{texto}\"";
         }
 
@@ -203,7 +207,7 @@ namespace CalleRo.Host.Plataforma
             switch (celula)
             {
                 case TextCell t: return string.Join(" | ", new[] { t.Text, t.Detail }.Where(x => !string.IsNullOrEmpty(x)));
-                case ViewCell v: return TextoDaView(v.View);
+                case ViewCell v: return TextoDaView(v.View) + (v.HasContextActions && v.ContextActions.Any() ? " | menu: " + string.Join(", ", v.ContextActions.Select(m => m.Text)) : "");
                 default: return celula.GetType().Name;
             }
         }
@@ -269,11 +273,12 @@ namespace CalleRo.Host.Plataforma
                 ?? candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && string.Equals(n, nome, StringComparison.OrdinalIgnoreCase))
                 ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase)
                                                   && (e is Button || e is MenuItem || TemToque(e)))
-                ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase));
+                ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase))
+                ?? mostradas.OfType<TabbedPage>().SelectMany(t => t.Children).FirstOrDefault(a => string.Equals(a.Title, nome, StringComparison.OrdinalIgnoreCase));
         });
 
         static string TextoDe(Element e) =>
-            e is Label l ? l.Text : e is Button b ? b.Text : e is MenuItem m ? m.Text
+            e is Label l ? l.Text : e is Button b ? b.Text : e is MenuItem m ? (string.IsNullOrEmpty(m.Text) ? (m.IconImageSource as FileImageSource)?.File : m.Text)
             : e.GetType().GetProperty("Text", typeof(string))?.GetValue(e) as string;
 
         Element AcharOuFalhar(string nome) =>
@@ -284,11 +289,17 @@ namespace CalleRo.Host.Plataforma
         #region Acting
 
         /// <summary>Taps a button, toolbar item or a view with a tap gesture (its own or its container's).</summary>
-        public void Tocar(string nome)
+        public void Tocar(string nome) => Acionar(AcharOuFalhar(nome), nome);
+
+        void Acionar(Element elemento, string nome)
         {
-            var elemento = AcharOuFalhar(nome);
             plataforma.Laco.Invocar(() =>
             {
+                if (elemento is Page aba && aba.Parent is TabbedPage abas)
+                {
+                    abas.CurrentPage = aba;
+                    return;
+                }
                 if (elemento is MenuItem item)
                 {
                     if (!item.IsEnabled)
@@ -324,6 +335,13 @@ namespace CalleRo.Host.Plataforma
                         }
                     }
                 }
+                // A named container (frame, grid) taps the one tappable view inside it.
+                var dentro = TodosElementos(elemento).Where(e => e is Button || TemToque(e)).ToList();
+                if (dentro.Count == 1)
+                {
+                    Acionar(dentro[0], nome);
+                    return;
+                }
                 throw new InvalidOperationException($"\"{nome}\" cannot be tapped");
             });
         }
@@ -331,7 +349,12 @@ namespace CalleRo.Host.Plataforma
         /// <summary>Taps row <paramref name="indice"/> of a list (ListView: ItemTapped and ItemSelected).</summary>
         public void TocarLinha(string nomeLista, int indice)
         {
-            var elemento = AcharOuFalhar(nomeLista);
+            var elemento = Achar(nomeLista);
+            if (elemento == null)
+            {
+                TocarNaLinha(nomeLista, indice);
+                return;
+            }
             plataforma.Laco.Invocar(() =>
             {
                 if (elemento is VisualElement ve && !ve.IsEnabled)
@@ -365,6 +388,34 @@ namespace CalleRo.Host.Plataforma
                     throw new InvalidOperationException($"\"{nomeLista}\" has no row {indice}");
                 tocarItem.Invoke(elemento, new object[] { indice });
             });
+        }
+
+        /// <summary>Taps the button or row menu item (context action) named <paramref name="nome"/> in row <paramref name="indice"/> of a list on the page.</summary>
+        void TocarNaLinha(string nome, int indice)
+        {
+            var alvo = plataforma.Laco.Invocar(() =>
+            {
+                var pagina = PlataformaHost.PaginaNoTopo();
+                foreach (var lista in ElementosVisiveis(pagina).OfType<ListView>())
+                {
+                    var celulas = CelulasDaLista(lista);
+                    if (indice < 0 || indice >= celulas.Count)
+                        continue;
+                    var celula = celulas[indice];
+                    var acao = celula.ContextActions.FirstOrDefault(m => string.Equals(m.Text, nome, StringComparison.OrdinalIgnoreCase));
+                    if (acao != null)
+                        return (Element)acao;
+                    if (celula is ViewCell vc)
+                    {
+                        var botao = new[] { (Element)vc.View }.Concat(TodosElementos(vc.View))
+                            .FirstOrDefault(e => (!(e is VisualElement ve) || ve.IsVisible) && string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase) && (e is Button || TemToque(e)));
+                        if (botao != null)
+                            return botao;
+                    }
+                }
+                return null;
+            });
+            Acionar(alvo ?? throw new InvalidOperationException($"no view \"{nome}\" in row {indice} of a list on the page on top"), nome);
         }
 
         /// <summary>Types the text into an entry, editor or search bar (replacing its text).</summary>

@@ -362,8 +362,8 @@ namespace CalleRo.PCL.Pages.LOTOPages
                 LocaisBloqueio = LOTOSAuxiliar.SplitOpcoesLOTO(BloqueioAtual.Locais);
                 MetodosBloqueio = LOTOSAuxiliar.SplitOpcoesLOTO(BloqueioAtual.Metodos);
 
-                // Only energies with a non-empty GCRecord are offered in the picker.
-                TodasEnergias = LOTOEnergiaRepository.GetAll().Where(x => !string.IsNullOrEmpty(x.GCRecord)).ToList();
+                // Only live energies (empty GCRecord) are offered in the picker.
+                TodasEnergias = LOTOEnergiaRepository.GetAll().Where(x => string.IsNullOrEmpty(x.GCRecord)).ToList();
 
                 this.pkEnergia.ItemsSource = TodasEnergias;
 
