@@ -80,7 +80,7 @@ namespace CalleRo.Tests.Suporte
                 AuxiliarRepository.CreateTables();
                 DependencyService.Get<ISalvaUsuario>().Logout();
             });
-            File.Delete(Path.Combine(PastaDados, "ultimo_usuario.txt"));
+            File.Delete(Path.Combine(PastaDados, "usuario", "ultimo_usuario.txt"));
             ultimoLogado = null;
         }
 
