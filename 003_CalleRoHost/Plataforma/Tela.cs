@@ -390,7 +390,7 @@ namespace CalleRo.Host.Plataforma
             });
         }
 
-        /// <summary>Taps the button or row menu item (context action) named <paramref name="nome"/> in row <paramref name="indice"/> of a list on the page.</summary>
+        /// <summary>Taps the button (by its text or icon file) or row menu item (context action) named <paramref name="nome"/> in row <paramref name="indice"/> of a list on the page.</summary>
         void TocarNaLinha(string nome, int indice)
         {
             var alvo = plataforma.Laco.Invocar(() =>
@@ -408,7 +408,8 @@ namespace CalleRo.Host.Plataforma
                     if (celula is ViewCell vc)
                     {
                         var botao = new[] { (Element)vc.View }.Concat(TodosElementos(vc.View))
-                            .FirstOrDefault(e => (!(e is VisualElement ve) || ve.IsVisible) && string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase) && (e is Button || TemToque(e)));
+                            .FirstOrDefault(e => (!(e is VisualElement ve) || ve.IsVisible) && (e is Button || TemToque(e))
+                                && (string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase) || TodosElementos(e).OfType<Image>().Any(i => (i.Source as FileImageSource)?.File == nome)));
                         if (botao != null)
                             return botao;
                     }
