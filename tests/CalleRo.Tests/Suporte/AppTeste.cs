@@ -31,6 +31,9 @@ namespace CalleRo.Tests.Suporte
         {
             servidor = servidor ?? Servidor.Compartilhado;
             Preparar();
+            // A new start has none of the previous run's alerts open.
+            foreach (var dialogo in Plataforma.DialogosAbertos)
+                Plataforma.Responder(dialogo, d => { if (d.Alerta != null) d.Alerta.SetResult(false); else d.Folha.SetResult(d.Folha.Cancel); });
             Environment.SetEnvironmentVariable("CALLERO_REACHABLE_HOST", servidor.HostPorta);
             App.URLLogin = servidor.URLLogin;
             Program.IniciarApp(Plataforma);
