@@ -252,7 +252,7 @@ namespace CalleRo.Host.Plataforma
 
         #region Finding views
 
-        /// <summary>A view by x:Name, or else a toolbar item, button or label by its text.</summary>
+        /// <summary>A view by x:Name, or else a toolbar item, button or label by its text; "-" is the first list without a name.</summary>
         public Element Achar(string nome) => plataforma.Laco.Invocar(() =>
         {
             var mostradas = PlataformaHost.PaginasMostradas();
@@ -269,7 +269,8 @@ namespace CalleRo.Host.Plataforma
                 ?? candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && string.Equals(n, nome, StringComparison.OrdinalIgnoreCase))
                 ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase)
                                                   && (e is Button || e is MenuItem || TemToque(e)))
-                ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase));
+                ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase))
+                ?? (nome == "-" ? candidatos.FirstOrDefault(e => !nomes.ContainsKey(e) && (e is ListView || ListaDeItens(e) != null)) : null);
         });
 
         static string TextoDe(Element e) =>
@@ -283,7 +284,7 @@ namespace CalleRo.Host.Plataforma
 
         #region Acting
 
-        /// <summary>Taps a button, toolbar item or a view with a tap gesture (its own or its container's).</summary>
+        /// <summary>Taps a button, toolbar item, switch (toggles it) or a view with a tap gesture (its own, its container's or, for a container, the one inside it).</summary>
         public void Tocar(string nome)
         {
             var elemento = AcharOuFalhar(nome);
@@ -297,11 +298,18 @@ namespace CalleRo.Host.Plataforma
                     return;
                 }
 
-                for (var atual = elemento; atual != null && !(atual is Page); atual = atual.Parent)
+                // A container with nothing to tap on it passes the tap to the tappable view inside it (e.g. a button in a frame).
+                var inicio = TemToque(elemento) ? elemento : TodosElementos(elemento).FirstOrDefault(TemToque) ?? elemento;
+                for (var atual = inicio; atual != null && !(atual is Page); atual = atual.Parent)
                 {
                     if (atual is VisualElement ve && !ve.IsEnabled)
                         throw new InvalidOperationException($"\"{nome}\" is disabled");
 
+                    if (atual is Switch chave)
+                    {
+                        chave.IsToggled = !chave.IsToggled;
+                        return;
+                    }
                     if (atual is Button botao)
                     {
                         botao.SendClicked();

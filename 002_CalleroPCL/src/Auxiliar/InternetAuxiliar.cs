@@ -22,10 +22,10 @@ namespace CalleRo.PCL.Auxiliar
 		public async static void CheckarConexao()
 		{
 			// Outside iOS the connectivity plugin is used: when connected, a 5-second reachability
-			// check decides App.Internet.
+			// check decides App.Internet. The menu switch (SimularNetDesligada) counts as no connection.
 			if (Device.RuntimePlatform != Device.iOS)
 			{
-				if (CrossConnectivity.Current.IsConnected)
+				if (CrossConnectivity.Current.IsConnected && !App.SimularNetDesligada)
 				{
 					App.Internet = await CrossConnectivity.Current.IsRemoteReachable("https://www.google.com.br/", 80, 5000);
 				}
@@ -43,7 +43,7 @@ namespace CalleRo.PCL.Auxiliar
 			}
 			else {
 				// On iOS the check goes through the platform ICheckConnection service instead.
-				App.Internet = DependencyService.Get<ICheckConnection>().CheckInternet("https://www.google.com.br/");
+				App.Internet = !App.SimularNetDesligada && DependencyService.Get<ICheckConnection>().CheckInternet("https://www.google.com.br/");
 
 				if (!App.Internet && App.Sincronizando)
 				{

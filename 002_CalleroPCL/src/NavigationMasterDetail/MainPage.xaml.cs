@@ -304,6 +304,7 @@ namespace CalleRo.NavigationMasterDetail
         {
             // When on, the app treats the connection as off.
             App.SimularNetDesligada = e.Value;
+            InternetAuxiliar.CheckarConexao();
         }
     }
 }
