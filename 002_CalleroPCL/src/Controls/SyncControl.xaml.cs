@@ -515,8 +515,9 @@ namespace CalleRo.PCL.Controls {
 
                 lblStatus.Text = "Sincronizado";
 
-                // This chains another sync when DoInserts has just reset the local data.
-                if (App.AtualizaDados) {
+                // This chains another sync when DoInserts has just reset the local data. In
+                // maintenance DoInserts did not run, and chaining would repeat the call endlessly.
+                if (App.AtualizaDados && !App.ServidorEmManutencao) {
                     Device.StartTimer(TimeSpan.FromSeconds(0.3), () => {
                         Sync_Tapped(this, new EventArgs());
                         return false;
