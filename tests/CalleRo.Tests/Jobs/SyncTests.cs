@@ -104,23 +104,37 @@ namespace CalleRo.Tests.Jobs
         }
 
         [Fact]
-        public void J06_RecordMadeOnTheDeviceGoesUpAndComesBackWithItsServerId()
+        public void J06_RecordsMadeOnTheDeviceGoUpAndComeBackWithServerIds()
         {
             Entrar();
+            // A new task type and a task of that type, as TarefaPrincipalPage stores them offline, and an error log.
             var texto = "Tarefa " + Guid.NewGuid().ToString("N").Substring(0, 8);
-            var nova = new TarefaCaracterizacao
+            var tipo = new TarefaCaracterizacao
             {
                 Descricao_ptBR = texto, Descricao_enUS = texto, Descricao_esES = texto, Descricao_itIT = texto, Descricao_ruRU = texto, Descricao_skSK = texto, Descricao_zhHans = texto,
                 SYNC_DATE = DateTime.UtcNow, NovoRegistro = true, MobileID = Guid.NewGuid().ToString()
             };
-            Assert.True(TarefaCaracterizacaoRepository.InserirTarefa(nova));
+            Assert.True(TarefaCaracterizacaoRepository.InserirTarefa(tipo));
+            var setor = UnidadeRepository.GetUnidade().First(u => u.Tipo == 100);
+            var tarefa = new Unidade
+            {
+                OID = 0, Tipo = 1, Descricao = texto, Superior = setor.OID, SYNC_DATE = DateTime.UtcNow.ToString("o"), Ambientes = "",
+                MobileID = Guid.NewGuid().ToString(), Caracterizacao = tipo.MobileID, NumeroPessoas = 2, UsuarioCadastro = App.UsuarioLogado.UserName, NovoRegistro = true
+            };
+            UnidadeRepository.Insert(tarefa);
+            LogAuxiliar.InserirErro(new Exception("falha de teste"), "SyncTests");
 
             Sincronizar();
 
-            var local = TarefaCaracterizacaoRepository.GetByMobileId(nova.MobileID);
-            Assert.True(local.OID > 0);
-            Assert.False(local.NovoRegistro);
-            Assert.DoesNotContain(TarefaCaracterizacaoRepository.GetNovosRegistros(), x => x.MobileID == nova.MobileID);
+            var tipoLocal = TarefaCaracterizacaoRepository.GetByMobileId(tipo.MobileID);
+            Assert.True(tipoLocal.OID > 0);
+            Assert.False(tipoLocal.NovoRegistro);
+            var tarefaLocal = UnidadeRepository.Get().Single(u => u.MobileID == tarefa.MobileID);
+            Assert.True(tarefaLocal.OID > 0);
+            Assert.Equal(tipoLocal.OID.ToString(), tarefaLocal.Caracterizacao);
+            Assert.Empty(UnidadeRepository.GetTarefaForPost());
+            Assert.Empty(TarefaCaracterizacaoRepository.GetNovosRegistros());
+            Assert.Equal("", LogAuxiliar.RetornarDetalhesParaUpload());
         }
 
         [Fact]
