@@ -73,7 +73,7 @@ namespace CalleRo.Tests.Suporte
             return Tela;
         }
 
-        /// <summary>Empty tables and no saved or last user (nor the last user's module) on the device.</summary>
+        /// <summary>Empty tables, no saved or last user (nor the last user's module) and no last sync time on the device.</summary>
         public static void DispositivoNovo()
         {
             Preparar();
@@ -82,9 +82,11 @@ namespace CalleRo.Tests.Suporte
                 AuxiliarRepository.DropTables();
                 AuxiliarRepository.CreateTables();
                 DependencyService.Get<ISalvaUsuario>().Logout();
+                ((Disco)DependencyService.Get<IDisco>()).RemoverDisco("UltimaSync");
             });
             File.Delete(Path.Combine(PastaDados, "usuario", "ultimo_usuario.txt"));
             File.Delete(Path.Combine(PastaDados, "disco", "Sistema.json"));
+            File.Delete(Path.Combine(PastaDados, "ultimo_sync.txt"));
             ultimoLogado = null;
         }
 
