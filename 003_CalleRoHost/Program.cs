@@ -120,6 +120,18 @@ namespace CalleRo.Host
                     else
                         tela.Tocar(Exigir(resto, "tap NAME"));
                     return;
+                case "menu":
+                    // "menu LIST N ITEM": long-press row N of a list and tap its context action ITEM.
+                    var partesMenu = resto.Split(new[] { ' ' }, 3);
+                    if (partesMenu.Length != 3 || !int.TryParse(partesMenu[1], out var linhaMenu))
+                        throw new InvalidOperationException("usage: menu LIST N ITEM");
+                    tela.MenuDaLinha(partesMenu[0], linhaMenu, partesMenu[2]);
+                    return;
+                case "tab":
+                    if (!int.TryParse(resto, out var aba))
+                        throw new InvalidOperationException("usage: tab N");
+                    tela.Aba(aba);
+                    return;
                 case "type":
                     var nomeTexto = resto.Split(new[] { ' ' }, 2);
                     tela.Digitar(Exigir(nomeTexto[0], "type NAME TEXT"), nomeTexto.Length > 1 ? nomeTexto[1] : "");
@@ -148,7 +160,7 @@ namespace CalleRo.Host
                     tela.Voltar();
                     return;
                 default:
-                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, quit");
+                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, menu LIST N ITEM, tab N, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, quit");
             }
         }
 

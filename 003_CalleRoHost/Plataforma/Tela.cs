@@ -37,6 +37,9 @@ namespace CalleRo.Host.Plataforma
             texto.AppendLine($"== {string.Join(" > ", mostradas.Select(p => p.GetType().Name))}"
                 + (string.IsNullOrEmpty(pagina.Title) ? "" : $"  \"{pagina.Title}\""));
 
+            foreach (var abas in mostradas.OfType<TabbedPage>())
+                texto.AppendLine("  [tabs] " + string.Join(", ", abas.Children.Select((p, i) => $"{i}={p.Title}{(p == abas.CurrentPage ? "*" : "")}")));
+
             var nomes = NomesDe(mostradas.First());
             foreach (var elemento in ElementosVisiveis(pagina))
             {
@@ -86,6 +89,7 @@ namespace CalleRo.Host.Plataforma
                 case ProgressBar pb: valor = pb.Progress.ToString(); break;
                 case ActivityIndicator ai: if (!ai.IsRunning) return null; valor = "running"; break;
                 case Image im: if (nome == null) return null; valor = im.Source?.ToString(); break;
+                case OxyPlot.Xamarin.Forms.PlotView pv: valor = DescreverGrafico(pv.Model); break;
                 case ListView lv: return $"[list] {nome ?? "-"}{estado}" + string.Concat(LinhasDaLista(lv).Select((x, i) => $"\n      {i}: {x}"));
             }
 
@@ -102,6 +106,20 @@ namespace CalleRo.Host.Plataforma
             if (nome == null && !tocavel && valor == null)
                 return null;
             return $"{(tocavel ? "[tap] " : "")}{nome ?? "-"} {tipo}{(valor != null ? $" \"{valor}\"" : "")}{estado}";
+        }
+
+        /// <summary>A chart as text: its title, then each series with its values.</summary>
+        static string DescreverGrafico(OxyPlot.PlotModel modelo)
+        {
+            if (modelo == null)
+                return null;
+            return modelo.Title + string.Concat(modelo.Series.Select(serie =>
+            {
+                var valores = serie is OxyPlot.Series.ColumnSeries col ? col.Items.Select(x => x.Value)
+                    : serie is OxyPlot.Series.DataPointSeries pts ? pts.Points.Select(x => x.Y)
+                    : Enumerable.Empty<double>();
+                return $" | {serie.GetType().Name}: {string.Join(" ", valores)}";
+            }));
         }
 
         static List<string> ItensDoPicker(Picker p)
@@ -366,6 +384,34 @@ namespace CalleRo.Host.Plataforma
                 tocarItem.Invoke(elemento, new object[] { indice });
             });
         }
+
+        /// <summary>Long-presses row <paramref name="indice"/> of a ListView and taps its context action <paramref name="acao"/> (by text).</summary>
+        public void MenuDaLinha(string nomeLista, int indice, string acao)
+        {
+            var elemento = AcharOuFalhar(nomeLista);
+            plataforma.Laco.Invocar(() =>
+            {
+                if (!(elemento is ListView lista))
+                    throw new InvalidOperationException($"\"{nomeLista}\" is not a list with row menus");
+                var celulas = CelulasDaLista(lista);
+                if (indice < 0 || indice >= celulas.Count)
+                    throw new InvalidOperationException($"\"{nomeLista}\" has no row {indice}");
+                var itens = celulas[indice].ContextActions;
+                var item = itens.FirstOrDefault(m => string.Equals(m.Text, acao, StringComparison.OrdinalIgnoreCase))
+                    ?? throw new InvalidOperationException($"row {indice} has no menu \"{acao}\"; its menu: {string.Join(", ", itens.Select(m => m.Text))}");
+                ((IMenuItemController)item).Activate();
+            });
+        }
+
+        /// <summary>Opens tab <paramref name="indice"/> of the tabbed page on top.</summary>
+        public void Aba(int indice) => plataforma.Laco.Invocar(() =>
+        {
+            var abas = PlataformaHost.PaginasMostradas().OfType<TabbedPage>().LastOrDefault()
+                ?? throw new InvalidOperationException("no tabbed page is shown");
+            if (indice < 0 || indice >= abas.Children.Count)
+                throw new InvalidOperationException($"there is no tab {indice}");
+            abas.CurrentPage = abas.Children[indice];
+        });
 
         /// <summary>Types the text into an entry, editor or search bar (replacing its text).</summary>
         public void Digitar(string nome, string texto)
