@@ -21,7 +21,7 @@ namespace CalleRo.Tests.Jobs
         [Fact]
         public void J22_ConsultasOfAUnitDrawsTheServersRiskEvolution()
         {
-            AppTeste.Logar("rlapa", "rlapa123");
+            Entrar();
 
             AppTeste.Tela.MenuDaLinha("LvUnidades", 0, LangHelperPCL.GetText("lblConsultas"));
             AppTeste.Dialogo();
@@ -52,7 +52,7 @@ namespace CalleRo.Tests.Jobs
         [Fact]
         public void AnEmptyYearGivesZeroColumnsNoFactorPointsAndTwelveZeroMatrices()
         {
-            AppTeste.Logar("rlapa", "rlapa123");
+            Entrar();
             var servidor = FatorRiscoService.Get(App.URLServidor + "ConsultaSELSAVIO/EvolucaoRisco/1/" + DateTime.Now.Year + "/2", App.TokenAutenticacao);
             var vazia = new EvolucaoSELSAVIO { Unidade = 1, Sumarios = new List<SumarioMensal>(), Classes = servidor.Classes, Metas = new List<Meta>(), MatrizPxS = servidor.MatrizPxS };
 
@@ -69,6 +69,15 @@ namespace CalleRo.Tests.Jobs
             var meses = AppTeste.Plataforma.Laco.Invocar(() => matriz.FindByName<StackLayout>("StkGrids").Children.Cast<StackLayout>().ToList());
             Assert.Equal(12, meses.Count);
             Assert.All(meses, m => Assert.All(((Grid)m.Children[1]).Children.OfType<Label>().Where(l => l.FontSize == 13), l => Assert.Equal("0", l.Text)));
+        }
+
+        /// <summary>Signs in the seed RLAPA user and waits for the home to list the synced units.</summary>
+        static void Entrar()
+        {
+            AppTeste.Logar("rlapa", "rlapa123");
+            var relogio = Stopwatch.StartNew();
+            while (!AppTeste.Plataforma.Laco.Invocar(() => AppTeste.Topo() is InicioPage p && p.ListaUnidades?.Count > 0) && relogio.Elapsed < TimeSpan.FromSeconds(15))
+                AppTeste.Aguardar();
         }
 
         /// <summary>The chart the page shows once its model is set (built off the main thread).</summary>

@@ -70,7 +70,7 @@ namespace CalleRo.Tests.Suporte
             return Tela;
         }
 
-        /// <summary>Empty tables and no saved or last user on the device.</summary>
+        /// <summary>Empty tables, no saved or last user and none of the app's stored keys (IDisco) on the device.</summary>
         public static void DispositivoNovo()
         {
             Preparar();
@@ -80,7 +80,9 @@ namespace CalleRo.Tests.Suporte
                 AuxiliarRepository.CreateTables();
                 DependencyService.Get<ISalvaUsuario>().Logout();
             });
-            File.Delete(Path.Combine(PastaDados, "ultimo_usuario.txt"));
+            File.Delete(Path.Combine(PastaDados, "usuario", "ultimo_usuario.txt"));
+            foreach (var chave in Directory.GetFiles(Path.Combine(PastaDados, "disco")))
+                File.Delete(chave);
             ultimoLogado = null;
         }
 
