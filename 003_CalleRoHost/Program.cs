@@ -112,9 +112,12 @@ namespace CalleRo.Host
                 case "show":
                     return;
                 case "tap":
-                    // "tap LIST N" taps row N of a list; otherwise the rest is the view's name or text.
+                    // "tap LIST N" taps row N of a list, "tap LIST N VIEW" a view inside that row; otherwise the rest is the view's name or text.
                     var ultimo = resto.LastIndexOf(' ');
-                    if (ultimo > 0 && int.TryParse(resto.Substring(ultimo + 1), out var linhaLista)
+                    var partesLinha = resto.Split(new[] { ' ' }, 3);
+                    if (partesLinha.Length == 3 && int.TryParse(partesLinha[1], out var linhaView) && tela.Achar(resto) == null)
+                        tela.TocarNaLinha(partesLinha[0], linhaView, partesLinha[2]);
+                    else if (ultimo > 0 && int.TryParse(resto.Substring(ultimo + 1), out var linhaLista)
                         && tela.Achar(resto) == null)
                         tela.TocarLinha(resto.Substring(0, ultimo), linhaLista);
                     else
@@ -160,7 +163,7 @@ namespace CalleRo.Host
                     tela.Voltar();
                     return;
                 default:
-                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, menu LIST N ITEM, tab N, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, quit");
+                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, tap LIST N VIEW, menu LIST N ITEM, tab N, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, quit");
             }
         }
 

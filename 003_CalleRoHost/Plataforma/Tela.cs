@@ -302,9 +302,31 @@ namespace CalleRo.Host.Plataforma
         #region Acting
 
         /// <summary>Taps a button, toolbar item or a view with a tap gesture (its own or its container's).</summary>
-        public void Tocar(string nome)
+        public void Tocar(string nome) => TocarElemento(AcharOuFalhar(nome), nome);
+
+        /// <summary>Taps the view named <paramref name="nome"/> (x:Name in the row template) or showing it as text, inside row <paramref name="indice"/> of a ListView.</summary>
+        public void TocarNaLinha(string nomeLista, int indice, string nome)
         {
-            var elemento = AcharOuFalhar(nome);
+            var elemento = AcharOuFalhar(nomeLista);
+            var alvo = plataforma.Laco.Invocar(() =>
+            {
+                if (!(elemento is ListView lista))
+                    throw new InvalidOperationException($"\"{nomeLista}\" is not a list");
+                var celulas = CelulasDaLista(lista);
+                if (indice < 0 || indice >= celulas.Count)
+                    throw new InvalidOperationException($"\"{nomeLista}\" has no row {indice}");
+                var nomes = NomesDe(celulas[indice]);
+                var raiz = (celulas[indice] as ViewCell)?.View;
+                var visiveis = raiz == null ? new List<Element>() : new Element[] { raiz }.Concat(ElementosVisiveis(raiz)).ToList();
+                return visiveis.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && n == nome)
+                    ?? visiveis.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase))
+                    ?? throw new InvalidOperationException($"no view \"{nome}\" in row {indice} of \"{nomeLista}\"");
+            });
+            TocarElemento(alvo, nome);
+        }
+
+        void TocarElemento(Element elemento, string nome)
+        {
             plataforma.Laco.Invocar(() =>
             {
                 if (elemento is MenuItem item)

@@ -97,8 +97,7 @@ namespace CalleRo.NavigationMasterDetail
             catch (Exception) { }
 
 
-            // A Prediction-only user matches neither branch, so Detail keeps whatever the XAML
-            // set.
+            // A Prediction-only user matches neither branch and gets the prediction home.
             if (SELSAVIO)
             {
                 Detail = new NavigationPage(new InicioPage(this));
@@ -107,6 +106,7 @@ namespace CalleRo.NavigationMasterDetail
             {
                 Detail = new NavigationPage(new InicioPageWCM(this));
             }
+            else Detail = new NavigationPage(new PredictionPage(this));
 
             InternetAuxiliar.CheckarConexao();
         }
