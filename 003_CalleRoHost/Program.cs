@@ -112,13 +112,28 @@ namespace CalleRo.Host
                 case "show":
                     return;
                 case "tap":
-                    // "tap LIST N" taps row N of a list; otherwise the rest is the view's name or text.
+                    // "tap LIST N" taps row N of a list, "tap LIST N VIEW" a view inside that row; otherwise the rest is the view's name or text.
                     var ultimo = resto.LastIndexOf(' ');
-                    if (ultimo > 0 && int.TryParse(resto.Substring(ultimo + 1), out var linhaLista)
+                    var partesLinha = resto.Split(new[] { ' ' }, 3);
+                    if (partesLinha.Length == 3 && int.TryParse(partesLinha[1], out var linhaView) && tela.Achar(resto) == null)
+                        tela.TocarNaLinha(partesLinha[0], linhaView, partesLinha[2]);
+                    else if (ultimo > 0 && int.TryParse(resto.Substring(ultimo + 1), out var linhaLista)
                         && tela.Achar(resto) == null)
                         tela.TocarLinha(resto.Substring(0, ultimo), linhaLista);
                     else
                         tela.Tocar(Exigir(resto, "tap NAME"));
+                    return;
+                case "menu":
+                    // "menu LIST N ITEM": long-press row N of a list and tap its context action ITEM.
+                    var partesMenu = resto.Split(new[] { ' ' }, 3);
+                    if (partesMenu.Length != 3 || !int.TryParse(partesMenu[1], out var linhaMenu))
+                        throw new InvalidOperationException("usage: menu LIST N ITEM");
+                    tela.MenuDaLinha(partesMenu[0], linhaMenu, partesMenu[2]);
+                    return;
+                case "tab":
+                    if (!int.TryParse(resto, out var aba))
+                        throw new InvalidOperationException("usage: tab N");
+                    tela.Aba(aba);
                     return;
                 case "type":
                     var nomeTexto = resto.Split(new[] { ' ' }, 2);
@@ -152,7 +167,7 @@ namespace CalleRo.Host
                     plataforma.Laco.Invocar(() => { Application.Current.SendSleep(); Application.Current.SendResume(); });
                     return;
                 default:
-                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, resume, quit");
+                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, tap LIST N VIEW, tap TEXT N, menu LIST N ITEM, tab N, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, resume, quit");
             }
         }
 

@@ -73,7 +73,7 @@ namespace CalleRo.Tests.Suporte
             return Tela;
         }
 
-        /// <summary>Empty tables, no saved or last user (nor the last user's module) and no last sync time on the device.</summary>
+        /// <summary>Empty tables, no saved or last user, none of the app's stored keys (IDisco) and no last sync time on the device.</summary>
         public static void DispositivoNovo()
         {
             Preparar();
@@ -85,7 +85,8 @@ namespace CalleRo.Tests.Suporte
                 ((Disco)DependencyService.Get<IDisco>()).RemoverDisco("UltimaSync");
             });
             File.Delete(Path.Combine(PastaDados, "usuario", "ultimo_usuario.txt"));
-            File.Delete(Path.Combine(PastaDados, "disco", "Sistema.json"));
+            foreach (var chave in Directory.GetFiles(Path.Combine(PastaDados, "disco")))
+                File.Delete(chave);
             File.Delete(Path.Combine(PastaDados, "ultimo_sync.txt"));
             ultimoLogado = null;
         }
