@@ -112,9 +112,13 @@ namespace CalleRo.Host
                 case "show":
                     return;
                 case "tap":
-                    // "tap LIST N" taps row N of a list; otherwise the rest is the view's name or text.
+                    // "tap LIST N" taps row N of a list, "tap LIST N WHAT" the view WHAT (AutomationId or text) in that row;
+                    // otherwise the rest is the view's name or text.
+                    var naLinha = resto.Split(new[] { ' ' }, 3);
                     var ultimo = resto.LastIndexOf(' ');
-                    if (ultimo > 0 && int.TryParse(resto.Substring(ultimo + 1), out var linhaLista)
+                    if (naLinha.Length == 3 && int.TryParse(naLinha[1], out var linhaAlvo) && tela.Achar(resto) == null)
+                        tela.TocarNaLinha(naLinha[0], linhaAlvo, naLinha[2]);
+                    else if (ultimo > 0 && int.TryParse(resto.Substring(ultimo + 1), out var linhaLista)
                         && tela.Achar(resto) == null)
                         tela.TocarLinha(resto.Substring(0, ultimo), linhaLista);
                     else
@@ -148,7 +152,7 @@ namespace CalleRo.Host
                     tela.Voltar();
                     return;
                 default:
-                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, quit");
+                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, tap LIST N WHAT, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, quit");
             }
         }
 

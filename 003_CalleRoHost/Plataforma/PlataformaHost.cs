@@ -172,6 +172,8 @@ namespace CalleRo.Host.Plataforma
                     // On a phone the flyout menu slides over the detail and can be closed (back button).
                     if (pagina is IFlyoutPageController flyout && !flyout.CanChangeIsPresented)
                         flyout.CanChangeIsPresented = true;
+                    if (pagina is NavigationPage nav && navegacoes.Add(nav))
+                        ((INavigationPageController)nav).PopRequested += PopComAnimacao;
                 }
 
             var mostradas = PaginasMostradas();
@@ -186,6 +188,19 @@ namespace CalleRo.Host.Plataforma
                 pagina.SendAppearing();
 
             PaginaMudou?.Invoke(mostradas.Last());
+        }
+
+        readonly HashSet<NavigationPage> navegacoes = new HashSet<NavigationPage>();
+
+        /// <summary>
+        /// The phone's renderer takes the page off the stack only after its pop animation: a pop
+        /// asked for in the meantime (e.g. by the page being popped) waits for it and pops the next page.
+        /// </summary>
+        void PopComAnimacao(object sender, NavigationRequestedEventArgs e)
+        {
+            var animacao = new TaskCompletionSource<bool>();
+            Laco.Postar(() => animacao.SetResult(true));
+            e.Task = animacao.Task;
         }
 
         #endregion

@@ -48,6 +48,9 @@ namespace CalleRo.Host.Plataforma
             foreach (var item in ItensDeBarra(mostradas))
                 texto.AppendLine($"  [toolbar] {NomeOuTexto(item, nomes)}");
 
+            foreach (var abas in mostradas.OfType<TabbedPage>())
+                texto.AppendLine("  [tabs] " + string.Join(", ", abas.Children.Select(a => (nomes.TryGetValue(a, out var n) ? n + " " : "") + $"\"{a.Title}\"")));
+
             foreach (var dialogo in plataforma.DialogosAbertos)
                 texto.AppendLine(dialogo.ToString());
             return texto.ToString();
@@ -116,6 +119,9 @@ namespace CalleRo.Host.Plataforma
         static string TextoPorBinding(object item, BindingBase binding)
         {
             var rotulo = new Label { BindingContext = item };
+            // A binding applied once cannot be applied again: each label gets its own copy.
+            if (binding is Binding b)
+                binding = new Binding(b.Path, b.Mode, b.Converter, b.ConverterParameter, b.StringFormat);
             rotulo.SetBinding(Label.TextProperty, binding);
             return rotulo.Text;
         }
@@ -146,6 +152,14 @@ namespace CalleRo.Host.Plataforma
                     foreach (var par in registrados)
                         if (par.Value is Element e && !nomes.ContainsKey(e))
                             nomes[e] = par.Key;
+                // A page built in code (no XAML name scope) names its views by its fields.
+                if (elemento is Page && NameScope.GetNameScope(elemento) == null)
+                    foreach (var campo in elemento.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (campo.GetValue(elemento) is Element e && e != elemento && !campo.Name.StartsWith("<") && !nomes.ContainsKey(e))
+                            nomes[e] = campo.Name;
+                // A view without a name goes by its AutomationId.
+                if (!string.IsNullOrEmpty(elemento.AutomationId) && !nomes.ContainsKey(elemento))
+                    nomes[elemento] = elemento.AutomationId;
             }
             return nomes;
         }
@@ -263,7 +277,8 @@ namespace CalleRo.Host.Plataforma
             var nomes = NomesDe(mostradas.First());
             var visiveis = ElementosVisiveis(pagina).ToList();
             var barra = ItensDeBarra(mostradas).Cast<Element>().ToList();
-            var candidatos = visiveis.Concat(barra).ToList();
+            var abas = mostradas.OfType<TabbedPage>().SelectMany(t => t.Children).Cast<Element>();
+            var candidatos = visiveis.Concat(barra).Concat(abas).ToList();
 
             return candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && n == nome)
                 ?? candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && string.Equals(n, nome, StringComparison.OrdinalIgnoreCase))
@@ -274,7 +289,7 @@ namespace CalleRo.Host.Plataforma
 
         static string TextoDe(Element e) =>
             e is Label l ? l.Text : e is Button b ? b.Text : e is MenuItem m ? m.Text
-            : e.GetType().GetProperty("Text", typeof(string))?.GetValue(e) as string;
+            : e is Page p ? p.Title : e.GetType().GetProperty("Text", typeof(string))?.GetValue(e) as string;
 
         Element AcharOuFalhar(string nome) =>
             Achar(nome) ?? throw new InvalidOperationException($"no view \"{nome}\" on the page on top");
@@ -284,11 +299,36 @@ namespace CalleRo.Host.Plataforma
         #region Acting
 
         /// <summary>Taps a button, toolbar item or a view with a tap gesture (its own or its container's).</summary>
-        public void Tocar(string nome)
+        public void Tocar(string nome) => TocarElemento(AcharOuFalhar(nome), nome);
+
+        /// <summary>Taps the view with AutomationId or text <paramref name="alvo"/> inside row <paramref name="indice"/> of a list view.</summary>
+        public void TocarNaLinha(string nomeLista, int indice, string alvo)
         {
-            var elemento = AcharOuFalhar(nome);
+            var lista = AcharOuFalhar(nomeLista) as ListView ?? throw new InvalidOperationException($"\"{nomeLista}\" is not a list view");
+            var elemento = plataforma.Laco.Invocar(() =>
+            {
+                var celulas = CelulasDaLista(lista);
+                if (indice < 0 || indice >= celulas.Count)
+                    throw new InvalidOperationException($"\"{nomeLista}\" has no row {indice}");
+                var view = (celulas[indice] as ViewCell)?.View;
+                var dentro = view == null ? new List<Element>()
+                    : new[] { (Element)view }.Concat(TodosElementos(view)).Where(e => !(e is VisualElement ve) || ve.IsVisible).ToList();
+                return dentro.FirstOrDefault(e => e.AutomationId == alvo) ?? dentro.FirstOrDefault(e => TextoDe(e) == alvo)
+                    ?? throw new InvalidOperationException($"row {indice} of \"{nomeLista}\" has no \"{alvo}\"");
+            });
+            TocarElemento(elemento, alvo);
+        }
+
+        void TocarElemento(Element elemento, string nome)
+        {
             plataforma.Laco.Invocar(() =>
             {
+                // A tab of a tabbed page is tapped by its name or title.
+                if (elemento is Page aba && aba.Parent is TabbedPage abas)
+                {
+                    abas.CurrentPage = aba;
+                    return;
+                }
                 if (elemento is MenuItem item)
                 {
                     if (!item.IsEnabled)
@@ -296,6 +336,11 @@ namespace CalleRo.Host.Plataforma
                     ((IMenuItemController)item).Activate();
                     return;
                 }
+
+                // A view inside a disabled layout or list cell gets no touch either.
+                for (var acima = elemento; acima != null && !(acima is Page); acima = acima.Parent)
+                    if (acima is VisualElement va && !va.IsEnabled || acima is Cell celula && !celula.IsEnabled)
+                        throw new InvalidOperationException($"\"{nome}\" is disabled");
 
                 for (var atual = elemento; atual != null && !(atual is Page); atual = atual.Parent)
                 {
