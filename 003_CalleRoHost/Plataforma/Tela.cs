@@ -298,7 +298,7 @@ namespace CalleRo.Host.Plataforma
 
         #region Acting
 
-        /// <summary>Taps a button, toolbar item or a view with a tap gesture (its own or its container's).</summary>
+        /// <summary>Taps a button, toolbar item, tab or a view with a tap gesture (its own or its container's).</summary>
         public void Tocar(string nome) => TocarElemento(AcharOuFalhar(nome), nome);
 
         /// <summary>Taps the view with AutomationId or text <paramref name="alvo"/> inside row <paramref name="indice"/> of a list view.</summary>

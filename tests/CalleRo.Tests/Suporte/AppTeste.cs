@@ -80,7 +80,10 @@ namespace CalleRo.Tests.Suporte
                 AuxiliarRepository.CreateTables();
                 DependencyService.Get<ISalvaUsuario>().Logout();
             });
-            File.Delete(Path.Combine(PastaDados, "ultimo_usuario.txt"));
+            File.Delete(Path.Combine(PastaDados, "usuario", "ultimo_usuario.txt"));
+            // Nor the values kept on disk (module of the last user, last sync, login attempts).
+            foreach (var arquivo in Directory.GetFiles(Path.Combine(PastaDados, "disco")))
+                File.Delete(arquivo);
             ultimoLogado = null;
         }
 
