@@ -168,6 +168,14 @@ namespace CalleRo.Host.Plataforma
                     foreach (var par in registrados)
                         if (par.Value is Element e && !nomes.ContainsKey(e))
                             nomes[e] = par.Key;
+                // A page built in code (no XAML name scope) names its views by its fields.
+                if (elemento is Page && NameScope.GetNameScope(elemento) == null)
+                    foreach (var campo in elemento.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (campo.GetValue(elemento) is Element e && e != elemento && !campo.Name.StartsWith("<") && !nomes.ContainsKey(e))
+                            nomes[e] = campo.Name;
+                // A view without a name goes by its AutomationId.
+                if (!string.IsNullOrEmpty(elemento.AutomationId) && !nomes.ContainsKey(elemento))
+                    nomes[elemento] = elemento.AutomationId;
             }
             return nomes;
         }
@@ -285,7 +293,8 @@ namespace CalleRo.Host.Plataforma
             var nomes = NomesDe(mostradas.First());
             var visiveis = ElementosVisiveis(pagina).ToList();
             var barra = ItensDeBarra(mostradas).Cast<Element>().ToList();
-            var candidatos = visiveis.Concat(barra).ToList();
+            var abas = mostradas.OfType<TabbedPage>().SelectMany(t => t.Children).Cast<Element>();
+            var candidatos = visiveis.Concat(barra).Concat(abas).ToList();
 
             return candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && n == nome)
                 ?? candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && string.Equals(n, nome, StringComparison.OrdinalIgnoreCase))
@@ -298,7 +307,7 @@ namespace CalleRo.Host.Plataforma
 
         static string TextoDe(Element e) =>
             e is Label l ? l.Text : e is Button b ? b.Text : e is MenuItem m ? (string.IsNullOrEmpty(m.Text) ? (m.IconImageSource as FileImageSource)?.File : m.Text)
-            : e.GetType().GetProperty("Text", typeof(string))?.GetValue(e) as string;
+            : e is Page p ? p.Title : e.GetType().GetProperty("Text", typeof(string))?.GetValue(e) as string;
 
         Element AcharOuFalhar(string nome) =>
             Achar(nome) ?? throw new InvalidOperationException($"no view \"{nome}\" on the page on top");
@@ -325,6 +334,7 @@ namespace CalleRo.Host.Plataforma
                 var raiz = (celulas[indice] as ViewCell)?.View;
                 var visiveis = raiz == null ? new List<Element>() : new Element[] { raiz }.Concat(ElementosVisiveis(raiz)).ToList();
                 return visiveis.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && n == nome)
+                    ?? visiveis.FirstOrDefault(e => e.AutomationId == nome)
                     ?? visiveis.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase))
                     ?? throw new InvalidOperationException($"no view \"{nome}\" in row {indice} of \"{nomeLista}\"");
             });
@@ -335,6 +345,7 @@ namespace CalleRo.Host.Plataforma
         {
             plataforma.Laco.Invocar(() =>
             {
+                // A tab of a tabbed page is tapped by its name or title.
                 if (elemento is Page aba && aba.Parent is TabbedPage abas)
                 {
                     abas.CurrentPage = aba;
@@ -347,6 +358,11 @@ namespace CalleRo.Host.Plataforma
                     ((IMenuItemController)item).Activate();
                     return;
                 }
+
+                // A view inside a disabled layout or list cell gets no touch either.
+                for (var acima = elemento; acima != null && !(acima is Page); acima = acima.Parent)
+                    if (acima is VisualElement va && !va.IsEnabled || acima is Cell celula && !celula.IsEnabled)
+                        throw new InvalidOperationException($"\"{nome}\" is disabled");
 
                 // A container with nothing to tap on it passes the tap to the tappable view inside it (e.g. a button in a frame).
                 var inicio = TemToque(elemento) ? elemento : TodosElementos(elemento).FirstOrDefault(TemToque) ?? elemento;
