@@ -71,6 +71,10 @@ namespace CalleRo.Tests.Jobs
                 return (PerigosPDCPage)raiz.Children[2];
             });
             AppTeste.Aguardar();
+            // Only a hazard marked applicable can be rated.
+            if (!AppTeste.Plataforma.Laco.Invocar(() => ((List<GridRiscoWCM>)perigos.FindByName<ListView>("LvRiscos").ItemsSource)[0].Aplicavel))
+                tela.TocarNaLinha("LvRiscos", 0, "swtAplicavel");
+            AppTeste.Aguardar();
 
             tela.TocarNaLinha("LvRiscos", 0, "lblProb" + lado);
             tela.TocarLinha("lstItens", probabilidade);
