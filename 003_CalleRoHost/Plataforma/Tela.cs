@@ -115,8 +115,10 @@ namespace CalleRo.Host.Plataforma
 
         static string TextoPorBinding(object item, BindingBase binding)
         {
+            // A binding instance serves one target only, so the picker's own is copied.
+            var b = (Binding)binding;
             var rotulo = new Label { BindingContext = item };
-            rotulo.SetBinding(Label.TextProperty, binding);
+            rotulo.SetBinding(Label.TextProperty, new Binding(b.Path, b.Mode, b.Converter, b.ConverterParameter, b.StringFormat));
             return rotulo.Text;
         }
 
@@ -289,6 +291,10 @@ namespace CalleRo.Host.Plataforma
             var elemento = AcharOuFalhar(nome);
             plataforma.Laco.Invocar(() =>
             {
+                // A named container (e.g. a Frame around a button) taps its only tappable view.
+                if (!TemToque(elemento) && TodosElementos(elemento).Count(TemToque) == 1)
+                    elemento = TodosElementos(elemento).First(TemToque);
+
                 if (elemento is MenuItem item)
                 {
                     if (!item.IsEnabled)
