@@ -56,6 +56,8 @@ namespace CalleRo.Host.Plataforma
         string DescreverElemento(Element elemento, Dictionary<Element, string> nomes)
         {
             nomes.TryGetValue(elemento, out var nome);
+            // Views built in code have no x:Name; their AutomationId names them.
+            nome = nome ?? elemento.AutomationId;
             var ve = elemento as VisualElement;
             var estado = ve != null && !ve.IsEnabled ? " (disabled)" : "";
             string valor = null;
@@ -71,7 +73,7 @@ namespace CalleRo.Host.Plataforma
                     else valor = $"\"{valor}\"";
                     return $"{nome ?? "-"} {tipo} {valor}{estado}";
                 case Editor ed: valor = ed.Text; break;
-                case SearchBar sb: valor = sb.Text; break;
+                case SearchBar sb: valor = sb.Text ?? ""; break;
                 case Picker p:
                     var itens = ItensDoPicker(p);
                     valor = $"{(p.SelectedIndex >= 0 && p.SelectedIndex < itens.Count ? $"\"{itens[p.SelectedIndex]}\"" : "(none)")}"
@@ -254,7 +256,10 @@ namespace CalleRo.Host.Plataforma
 
         #region Finding views
 
-        /// <summary>A view by x:Name, or else a toolbar item, button or label by its text.</summary>
+        /// <summary>
+        /// A view by x:Name, or else a toolbar item, button or label by its text, or else by AutomationId or type name;
+        /// "NAME#N" is the N-th (0-based) of the views so named or showing that text.
+        /// </summary>
         public Element Achar(string nome) => plataforma.Laco.Invocar(() =>
         {
             var mostradas = PlataformaHost.PaginasMostradas();
@@ -267,11 +272,21 @@ namespace CalleRo.Host.Plataforma
             var barra = ItensDeBarra(mostradas).Cast<Element>().ToList();
             var candidatos = visiveis.Concat(barra).ToList();
 
+            var marca = nome.LastIndexOf('#');
+            if (marca > 0 && int.TryParse(nome.Substring(marca + 1), out var ordem))
+            {
+                var base_ = nome.Substring(0, marca);
+                return candidatos.Where(e => (nomes.TryGetValue(e, out var n) ? n : e.AutomationId) == base_ || TextoDe(e) == base_)
+                    .Skip(ordem).FirstOrDefault();
+            }
+
             return candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && n == nome)
                 ?? candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && string.Equals(n, nome, StringComparison.OrdinalIgnoreCase))
                 ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase)
                                                   && (e is Button || e is MenuItem || TemToque(e)))
-                ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase));
+                ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase))
+                ?? candidatos.FirstOrDefault(e => e.AutomationId == nome)
+                ?? candidatos.FirstOrDefault(e => e.GetType().Name == nome);
         });
 
         static string TextoDe(Element e) =>
@@ -294,6 +309,9 @@ namespace CalleRo.Host.Plataforma
                 // A named container (e.g. a Frame around a button) taps its only tappable view.
                 if (!TemToque(elemento) && TodosElementos(elemento).Count(TemToque) == 1)
                     elemento = TodosElementos(elemento).First(TemToque);
+                // A view under a see-through button laid over it in the same grid (e.g. a picker) taps that button.
+                else if (!TemToque(elemento) && elemento.Parent is Grid grade && grade.Children.Count(TemToque) == 1)
+                    elemento = grade.Children.First(TemToque);
 
                 if (elemento is MenuItem item)
                 {
