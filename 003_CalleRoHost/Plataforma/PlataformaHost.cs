@@ -239,7 +239,7 @@ namespace CalleRo.Host.Plataforma
         }
 
         public IIsolatedStorageFile GetUserStoreForApplication() =>
-            throw new NotSupportedException("image caching belongs to renderers, which this host does not have");
+            new ArmazemArquivos(Path.Combine(Path.GetTempPath(), "CalleRo.Host.cache"));
 
         public void OpenUriAction(Uri uri) => Console.WriteLine($"[open uri] {uri}");
 
@@ -261,6 +261,23 @@ namespace CalleRo.Host.Plataforma
             new SizeRequest(new Size(0, 0));
 
         #endregion
+    }
+
+    /// <summary>Stand-in for the phone's per-app file store (Forms keeps downloaded images there): a folder on this machine.</summary>
+    sealed class ArmazemArquivos : IIsolatedStorageFile
+    {
+        readonly string raiz;
+
+        public ArmazemArquivos(string raiz) { this.raiz = raiz; Directory.CreateDirectory(raiz); }
+
+        string Caminho(string caminho) => Path.Combine(raiz, caminho);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Caminho(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Caminho(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Caminho(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult((DateTimeOffset)File.GetLastWriteTimeUtc(Caminho(path)));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(File.Open(Caminho(path), mode, access));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(Caminho(path), mode, access, share));
     }
 
     /// <summary>Stand-in for the phone's screen metrics (a 360x640 phone at scale 1).</summary>

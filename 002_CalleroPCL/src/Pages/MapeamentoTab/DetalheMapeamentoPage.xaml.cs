@@ -433,7 +433,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
             {
                 Enable = true;
                 MapSave = new MapeamentoSalvar();
-                MapeamentoAtual = new Mapeamento();
+                MapeamentoAtual = MapSave.Mapeamento;
                 MapSave.Mapeamento.MobileID_Avaliacao = Guid.NewGuid().ToString();
                 MapSave.Mapeamento.MobileID_Mapeamento = Guid.NewGuid().ToString();
                 MapSave.Mapeamento.StatusRegistro = StatusRegistro.NovoOuAtualizado;
