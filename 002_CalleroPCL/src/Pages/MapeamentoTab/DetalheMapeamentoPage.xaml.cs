@@ -973,7 +973,8 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                 // is told which unit to refresh through OnSalvarClicado with
                 // UnidadeSelecionada.Superior.
                 MedidaControleRepository.InsertOrUpdateMedidasControles(MapSave.ControlesSelecionados);
-                JustificativaAlteracaoRepository.InsertAll(MapSave.Evidencias);
+                // The change justification is stored already (SalvarJustificativa); only rows not yet stored are inserted.
+                JustificativaAlteracaoRepository.InsertAll(MapSave.Evidencias.Where(x => x.JustificativaAlteracaoId == 0).ToList());
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     OnSalvarClicado?.Invoke(UnidadeSelecionada.Superior);
