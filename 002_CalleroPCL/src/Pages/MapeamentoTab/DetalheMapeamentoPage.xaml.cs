@@ -1802,6 +1802,8 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
             else
             {
                 stackPopUpFrame.IsVisible = false;
+                // The popup's animation loops run until its Sincronismo is cleared.
+                stackPopUpFrame.Children.OfType<CalleRoPopUpFrame>().ForEach(x => x.Sincronismo = false);
                 stackPopUpFrame.Children.Clear();
             }
         }
