@@ -70,7 +70,7 @@ namespace CalleRo.Tests.Suporte
             return Tela;
         }
 
-        /// <summary>Empty tables and no saved or last user on the device.</summary>
+        /// <summary>Empty tables, no saved or last user and no last sync time on the device.</summary>
         public static void DispositivoNovo()
         {
             Preparar();
@@ -79,8 +79,10 @@ namespace CalleRo.Tests.Suporte
                 AuxiliarRepository.DropTables();
                 AuxiliarRepository.CreateTables();
                 DependencyService.Get<ISalvaUsuario>().Logout();
+                ((Disco)DependencyService.Get<IDisco>()).RemoverDisco("UltimaSync");
             });
             File.Delete(Path.Combine(PastaDados, "ultimo_usuario.txt"));
+            File.Delete(Path.Combine(PastaDados, "ultimo_sync.txt"));
             ultimoLogado = null;
         }
 
