@@ -264,6 +264,49 @@ namespace CalleRo.Tests.Jobs
         }
 
         [Fact]
+        public void J15_AssessmentOfATaskStillOnlyOnTheDeviceSendsTheTaskFirst()
+        {
+            // A server of its own: the task it receives stays out of the shared one.
+            using (var servidor = new Servidor())
+            {
+                try
+                {
+                    var circunstancias = "J15 tarefa local " + Guid.NewGuid();
+                    AppTeste.DispositivoNovo();
+                    Entrar(servidor);
+                    // The task as an offline J12 leaves it: no server OID, known by its MobileID.
+                    var tarefa = new Unidade
+                    {
+                        Tipo = 1, Superior = 10, Nivel = 4, Descricao = "Tarefa local " + circunstancias.Substring(18, 8), MobileID = Guid.NewGuid().ToString(),
+                        Caracterizacao = "2", Ambientes = "1", NumeroPessoas = 1, UsuarioCadastro = "rlapa", NovoRegistro = true, SYNC_DATE = DateTime.UtcNow.ToString("o"),
+                    };
+                    Na(() =>
+                    {
+                        UnidadeRepository.Insert(tarefa);
+                        // As InicioPage does when J12 reports the new task.
+                        UnidadeAuxiliar.TodasUnidades = UnidadeRepository.Get();
+                        return 0;
+                    });
+                    AbrirTarefa(tarefa.Descricao);
+                    NovaAvaliacao();
+                    Mapear(circunstancias);
+                    Avaliar("lblProbabilidade", "btnProbabilidade", "Provável");
+                    Avaliar("lblSeveridade", "btnSeveridade", "Moderada");
+                    Salvar();
+
+                    var enviada = Na(() => UnidadeRepository.RetornarUnidadePorMobileETipo(tarefa.MobileID, 1));
+                    Assert.True(enviada.OID > 0);
+                    var salvo = Gravado(circunstancias);
+                    Assert.Equal((enviada.OID.ToString(), StatusRegistro.Processado, 3), (salvo.Unidade, salvo.StatusRegistro, salvo.ClasseRisco));
+                }
+                finally
+                {
+                    AppTeste.DispositivoNovo();
+                }
+            }
+        }
+
+        [Fact]
         public void J16_ChosenControlsWithTheirQualityAreSavedWithTheAssessment()
         {
             var circunstancias = "J16 " + Guid.NewGuid();
