@@ -433,7 +433,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
             {
                 Enable = true;
                 MapSave = new MapeamentoSalvar();
-                MapeamentoAtual = new Mapeamento();
+                MapeamentoAtual = MapSave.Mapeamento;
                 MapSave.Mapeamento.MobileID_Avaliacao = Guid.NewGuid().ToString();
                 MapSave.Mapeamento.MobileID_Mapeamento = Guid.NewGuid().ToString();
                 MapSave.Mapeamento.StatusRegistro = StatusRegistro.NovoOuAtualizado;
@@ -973,7 +973,8 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                 // is told which unit to refresh through OnSalvarClicado with
                 // UnidadeSelecionada.Superior.
                 MedidaControleRepository.InsertOrUpdateMedidasControles(MapSave.ControlesSelecionados);
-                JustificativaAlteracaoRepository.InsertAll(MapSave.Evidencias);
+                // The change justification is stored already (SalvarJustificativa); only rows not yet stored are inserted.
+                JustificativaAlteracaoRepository.InsertAll(MapSave.Evidencias.Where(x => x.JustificativaAlteracaoId == 0).ToList());
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     OnSalvarClicado?.Invoke(UnidadeSelecionada.Superior);
@@ -1801,6 +1802,8 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
             else
             {
                 stackPopUpFrame.IsVisible = false;
+                // The popup's animation loops run until its Sincronismo is cleared.
+                stackPopUpFrame.Children.OfType<CalleRoPopUpFrame>().ForEach(x => x.Sincronismo = false);
                 stackPopUpFrame.Children.Clear();
             }
         }
