@@ -112,13 +112,28 @@ namespace CalleRo.Host
                 case "show":
                     return;
                 case "tap":
-                    // "tap LIST N" taps row N of a list; otherwise the rest is the view's name or text.
+                    // "tap LIST N WHAT [K]" taps WHAT inside row N (the K-th if several); "tap LIST N" taps row N
+                    // of a list; otherwise the rest is the view's name or text.
+                    var palavras = resto.Split(' ');
+                    if (palavras.Length >= 3 && int.TryParse(palavras[1], out var linhaDentro) && tela.Achar(resto) == null)
+                    {
+                        var ocorrencia = 0;
+                        var fim = palavras.Length > 3 && int.TryParse(palavras[palavras.Length - 1], out ocorrencia) ? palavras.Length - 1 : palavras.Length;
+                        tela.TocarNaLinha(palavras[0], linhaDentro, string.Join(" ", palavras, 2, fim - 2), ocorrencia);
+                        return;
+                    }
                     var ultimo = resto.LastIndexOf(' ');
                     if (ultimo > 0 && int.TryParse(resto.Substring(ultimo + 1), out var linhaLista)
                         && tela.Achar(resto) == null)
                         tela.TocarLinha(resto.Substring(0, ultimo), linhaLista);
                     else
                         tela.Tocar(Exigir(resto, "tap NAME"));
+                    return;
+                case "drag":
+                    var arraste = resto.Split(' ');
+                    if (arraste.Length != 3 || !int.TryParse(arraste[1], out var de) || !int.TryParse(arraste[2], out var para))
+                        throw new InvalidOperationException("usage: drag LIST N M");
+                    tela.Arrastar(arraste[0], de, para);
                     return;
                 case "type":
                     var nomeTexto = resto.Split(new[] { ' ' }, 2);
@@ -148,7 +163,7 @@ namespace CalleRo.Host
                     tela.Voltar();
                     return;
                 default:
-                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, quit");
+                    throw new InvalidOperationException("commands: show, tap NAME, tap LIST N, tap LIST N WHAT [K], drag LIST N M, type NAME TEXT, pick NAME N, ok, cancel, choose N, back, quit");
             }
         }
 

@@ -284,9 +284,10 @@ namespace CalleRo.Host.Plataforma
         #region Acting
 
         /// <summary>Taps a button, toolbar item or a view with a tap gesture (its own or its container's).</summary>
-        public void Tocar(string nome)
+        public void Tocar(string nome) => TocarElemento(AcharOuFalhar(nome), nome);
+
+        void TocarElemento(Element elemento, string nome)
         {
-            var elemento = AcharOuFalhar(nome);
             plataforma.Laco.Invocar(() =>
             {
                 if (elemento is MenuItem item)
@@ -364,6 +365,48 @@ namespace CalleRo.Host.Plataforma
                 if (indice < 0 || indice >= itensLista.Count)
                     throw new InvalidOperationException($"\"{nomeLista}\" has no row {indice}");
                 tocarItem.Invoke(elemento, new object[] { indice });
+            });
+        }
+
+        /// <summary>
+        /// Taps, inside row <paramref name="indice"/> of a ListView, a view or an item of the row's long-press menu
+        /// (context actions) whose AutomationId, text or image file is <paramref name="nome"/>; the
+        /// <paramref name="ocorrencia"/>-th (0-based) when several match.
+        /// </summary>
+        public void TocarNaLinha(string nomeLista, int indice, string nome, int ocorrencia = 0)
+        {
+            var lista = AcharOuFalhar(nomeLista) as ListView
+                ?? throw new InvalidOperationException($"\"{nomeLista}\" is not a list with rows to open");
+            var alvo = plataforma.Laco.Invocar(() =>
+            {
+                var celulas = CelulasDaLista(lista);
+                if (indice < 0 || indice >= celulas.Count)
+                    throw new InvalidOperationException($"\"{nomeLista}\" has no row {indice}");
+                var celula = celulas[indice];
+                var achados = celula.ContextActions.Cast<Element>().Concat(ElementosVisiveis(celula))
+                    .Where(e => e.AutomationId == nome || string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase)
+                                || (e as Image)?.Source is FileImageSource arquivo && arquivo.File == nome)
+                    .ToList();
+                if (ocorrencia < 0 || ocorrencia >= achados.Count)
+                    throw new InvalidOperationException($"row {indice} of \"{nomeLista}\" has no \"{nome}\" {ocorrencia}");
+                return achados[ocorrencia];
+            });
+            TocarElemento(alvo, nome);
+        }
+
+        /// <summary>Drags row <paramref name="de"/> of a list (the list stand-in) and drops it at row <paramref name="para"/>.</summary>
+        public void Arrastar(string nomeLista, int de, int para)
+        {
+            var elemento = AcharOuFalhar(nomeLista);
+            plataforma.Laco.Invocar(() =>
+            {
+                var arrastar = elemento.GetType().GetMethod("SendItemDragged", new[] { typeof(int), typeof(int) })
+                    ?? throw new InvalidOperationException($"\"{nomeLista}\" has no rows to drag");
+                var itens = ListaDeItens(elemento).Cast<object>().Count();
+                if (de < 0 || de >= itens || para < 0 || para >= itens)
+                    throw new InvalidOperationException($"\"{nomeLista}\" has no rows {de} and {para}");
+                if (!(bool)arrastar.Invoke(elemento, new object[] { de, para }))
+                    throw new InvalidOperationException($"dragging is off in \"{nomeLista}\"");
             });
         }
 
