@@ -90,10 +90,7 @@ app.MapPost(api + "Mobile/Sincronizar", ComToken<SyncUpload>((u, p) => banco.Sin
 app.MapPost(api + "AvaliacaoRisco/Sincronizar", ComToken<SyncAvaliacaoRisco>((u, p) => banco.SincronizarAvaliacao(u, p ?? new SyncAvaliacaoRisco())));
 app.MapPost(api + "Tarefa/Sincronizar", ComToken<SELSAVIOTarefa>((u, p) => banco.SincronizarTarefa(u, p ?? new SELSAVIOTarefa())));
 app.MapPost(api + "LOTO/SincronizarMapa", ComToken<MapaLOTO>((u, p) => banco.SincronizarMapa(u, p ?? new MapaLOTO())));
-// The app's re-ordering client posts to ".../api/QA/Unidade/Sequenciar"; both forms are served.
-var sequenciar = ComToken<List<UnidadeSequencia>>((u, p) => banco.Sequenciar(p));
-app.MapPost(api + "Unidade/Sequenciar", sequenciar);
-app.MapPost(api + "QA/Unidade/Sequenciar", sequenciar);
+app.MapPost(api + "Unidade/Sequenciar", ComToken<List<UnidadeSequencia>>((u, p) => banco.Sequenciar(p)));
 app.MapPost(api + "Bug", ComToken<JObject>((u, p) => banco.RegistrarChamado((string)p?["Username"] ?? u.UserName, (string)p?["Texto"])));
 
 app.MapGet(api + "ConsultaSELSAVIO/EvolucaoRisco/{unidade:int}/{ano:int}/{anos:int}", IResult (HttpRequest r, int unidade, int ano, int anos) =>

@@ -605,7 +605,7 @@ namespace Callero.Service
 				App.ErrorMessage.Clear();
 				if (Post != null)
 				{
-					var Objeto = UnidadeSequenciaService.Post("https://api.example/SELSAVIO/ws/api/QA/Unidade/Sequenciar", App.TokenAutenticacao, Post);
+					var Objeto = UnidadeSequenciaService.Post(App.URLServidor + "Unidade/Sequenciar", App.TokenAutenticacao, Post);
 					// Sequences are marked sent right after the post returns, without looking at
 					// the reply. If the post throws, they stay pending.
 					UnidadeSequenciaRepository.AtualizarSequenciasParaEnviado(Post);
