@@ -171,7 +171,8 @@ namespace CalleRo.Host.Plataforma
         }
 
         static bool TemToque(Element elemento) =>
-            elemento is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
+            elemento is CheckBox
+            || elemento is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
             || elemento.GetType().GetMethod("SendClicked", Type.EmptyTypes) != null;
 
         #endregion
@@ -252,7 +253,7 @@ namespace CalleRo.Host.Plataforma
 
         #region Finding views
 
-        /// <summary>A view by x:Name, or else a toolbar item, button or label by its text.</summary>
+        /// <summary>A view by x:Name, or else a toolbar item, button or label by its text, or "list" for the only list.</summary>
         public Element Achar(string nome) => plataforma.Laco.Invocar(() =>
         {
             var mostradas = PlataformaHost.PaginasMostradas();
@@ -269,7 +270,10 @@ namespace CalleRo.Host.Plataforma
                 ?? candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && string.Equals(n, nome, StringComparison.OrdinalIgnoreCase))
                 ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase)
                                                   && (e is Button || e is MenuItem || TemToque(e)))
-                ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase));
+                ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase))
+                // "list": the page's only list, when it has no name.
+                ?? (nome == "list" && visiveis.Count(e => e is ListView || ListaDeItens(e) != null) == 1
+                    ? visiveis.First(e => e is ListView || ListaDeItens(e) != null) : null);
         });
 
         static string TextoDe(Element e) =>
@@ -283,7 +287,7 @@ namespace CalleRo.Host.Plataforma
 
         #region Acting
 
-        /// <summary>Taps a button, toolbar item or a view with a tap gesture (its own or its container's).</summary>
+        /// <summary>Taps a button, check box, toolbar item or a view with a tap gesture (its own, its container's or its only tappable child's).</summary>
         public void Tocar(string nome) => TocarElemento(AcharOuFalhar(nome), nome);
 
         void TocarElemento(Element elemento, string nome)
@@ -298,11 +302,17 @@ namespace CalleRo.Host.Plataforma
                     return;
                 }
 
+            inicio:
                 for (var atual = elemento; atual != null && !(atual is Page); atual = atual.Parent)
                 {
                     if (atual is VisualElement ve && !ve.IsEnabled)
                         throw new InvalidOperationException($"\"{nome}\" is disabled");
 
+                    if (atual is CheckBox caixa)
+                    {
+                        caixa.IsChecked = !caixa.IsChecked;
+                        return;
+                    }
                     if (atual is Button botao)
                     {
                         botao.SendClicked();
@@ -325,7 +335,12 @@ namespace CalleRo.Host.Plataforma
                         }
                     }
                 }
-                throw new InvalidOperationException($"\"{nome}\" cannot be tapped");
+                // A view that holds a single tappable view (e.g. a frame around a button) taps that one.
+                var dentro = ElementosVisiveis(elemento).Where(TemToque).ToList();
+                if (dentro.Count != 1)
+                    throw new InvalidOperationException($"\"{nome}\" cannot be tapped");
+                elemento = dentro[0];
+                goto inicio;
             });
         }
 
@@ -370,7 +385,7 @@ namespace CalleRo.Host.Plataforma
 
         /// <summary>
         /// Taps, inside row <paramref name="indice"/> of a ListView, a view or an item of the row's long-press menu
-        /// (context actions) whose AutomationId, text or image file is <paramref name="nome"/>; the
+        /// (context actions) whose AutomationId, type name, text or image file is <paramref name="nome"/>; the
         /// <paramref name="ocorrencia"/>-th (0-based) when several match.
         /// </summary>
         public void TocarNaLinha(string nomeLista, int indice, string nome, int ocorrencia = 0)
@@ -384,7 +399,7 @@ namespace CalleRo.Host.Plataforma
                     throw new InvalidOperationException($"\"{nomeLista}\" has no row {indice}");
                 var celula = celulas[indice];
                 var achados = celula.ContextActions.Cast<Element>().Concat(ElementosVisiveis(celula))
-                    .Where(e => e.AutomationId == nome || string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase)
+                    .Where(e => e.AutomationId == nome || e.GetType().Name == nome || string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase)
                                 || (e as Image)?.Source is FileImageSource arquivo && arquivo.File == nome)
                     .ToList();
                 if (ocorrencia < 0 || ocorrencia >= achados.Count)
