@@ -253,7 +253,7 @@ namespace CalleRo.Host.Plataforma
 
         #region Finding views
 
-        /// <summary>A view by x:Name, or else a toolbar item, button or label by its text, or "list" for the only list.</summary>
+        /// <summary>A view by x:Name, or else a toolbar item, button or label by its text, an image by its file, or "list" for the only list.</summary>
         public Element Achar(string nome) => plataforma.Laco.Invocar(() =>
         {
             var mostradas = PlataformaHost.PaginasMostradas();
@@ -271,6 +271,7 @@ namespace CalleRo.Host.Plataforma
                 ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase)
                                                   && (e is Button || e is MenuItem || TemToque(e)))
                 ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase))
+                ?? candidatos.FirstOrDefault(e => (e as Image)?.Source is FileImageSource arquivo && arquivo.File == nome)
                 // "list": the page's only list, when it has no name.
                 ?? (nome == "list" && visiveis.Count(e => e is ListView || ListaDeItens(e) != null) == 1
                     ? visiveis.First(e => e is ListView || ListaDeItens(e) != null) : null);
@@ -287,7 +288,7 @@ namespace CalleRo.Host.Plataforma
 
         #region Acting
 
-        /// <summary>Taps a button, check box, toolbar item or a view with a tap gesture (its own, its container's or its only tappable child's).</summary>
+        /// <summary>Taps (focuses) a text field, or taps a button, check box, toolbar item or a view with a tap gesture (its own, its container's or its only tappable child's).</summary>
         public void Tocar(string nome) => TocarElemento(AcharOuFalhar(nome), nome);
 
         void TocarElemento(Element elemento, string nome)
@@ -308,6 +309,14 @@ namespace CalleRo.Host.Plataforma
                     if (atual is VisualElement ve && !ve.IsEnabled)
                         throw new InvalidOperationException($"\"{nome}\" is disabled");
 
+                    if (atual is InputView campo)
+                    {
+                        // A tapped text field gets the focus, as the phone reports it (again when it has it).
+                        if (campo.IsFocused)
+                            campo.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                        campo.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                        return;
+                    }
                     if (atual is CheckBox caixa)
                     {
                         caixa.IsChecked = !caixa.IsChecked;
