@@ -158,8 +158,8 @@ namespace CalleRo.PCL.Banco.Repositorios
 
 		public static List<MedidaControle> GetMedidaControleForPost()
 		{
-			// Selects rows already marked Enviado that have both a Controle and a Qualidade set.
-			return db.Table<MedidaControle>().Where(a => a.StatusRegistro == StatusRegistro.Enviado && a.Controle != 0 && a.Qualidade != 0).ToList();
+			// Selects rows still to send (new, changed or soft-deleted on the device) that have both a Controle and a Qualidade set.
+			return db.Table<MedidaControle>().Where(a => a.StatusRegistro == StatusRegistro.NovoOuAtualizado && a.Controle != 0 && a.Qualidade != 0).ToList();
 		}
 
 		public static MedidaControle GetByControle(int Controle, int? avaliacaoId, string AvaliacaoId)
