@@ -241,11 +241,9 @@ namespace CalleRo.PCL.Banco.Repositorios
 
 		public static List<Mapeamento> GetMapeamentoForPost()
 		{
-			// && binds tighter than ||, so this selects unsent rows that have no server OID plus
-			// every row marked PendenteAnexar, whatever its OID or other status. The soft deletes
-			// made by DeletaGCRecord reach this list through that second branch.
-			return db.Table<Mapeamento>().Where(a => (a.OIDMapeamento == 0)
-													  && a.StatusRegistro != StatusRegistro.Enviado
+			// Selects every row created, changed or soft-deleted on the device (NovoOuAtualizado),
+			// whatever its OID, plus every row marked PendenteAnexar by DeletaGCRecord.
+			return db.Table<Mapeamento>().Where(a => a.StatusRegistro == StatusRegistro.NovoOuAtualizado
 													  || a.StatusRegistro == StatusRegistro.PendenteAnexar
 													).ToList();
 		}
