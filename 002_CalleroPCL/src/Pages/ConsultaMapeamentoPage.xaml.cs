@@ -238,8 +238,9 @@ namespace CalleRo.PCL.Pages
         public void menuDeletar_Clicked(object sender, EventArgs e)
         {
             var item = (MenuItem)sender;
-            // CommandParameter carries the mapping ID as text, so it is parsed back to an int.
-            var mapid = int.Parse(item.CommandParameter.ToString());
+            // CommandParameter carries the row's assessment OID (the query rows have no local mapping ID), so the
+            // local mapping ID is looked up from it.
+            var mapid = MapeamentoRepository.GetMapeamentoByAvaliacao(int.Parse(item.CommandParameter.ToString())).MapeamentoId;
             this.MenuDeletar(mapid);
         }
 
