@@ -518,6 +518,10 @@ namespace CalleRo.PCL.Banco.Repositorios
 						// Variável que soma o total delete.
 						int loteDeletar = 0;
 
+						// The batches are cut from a copy, so the caller's list (still used by the
+						// deletes after this call) is left whole.
+						Lista = new List<Mapeamento>(Lista);
+
 						// Este "for" separar a lista em listas menores de 499 itens cada.
 						for (int i = 0, sizelist = Lista.Count; i < sizelist; i++)
 						{
