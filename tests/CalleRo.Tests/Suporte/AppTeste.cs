@@ -70,7 +70,7 @@ namespace CalleRo.Tests.Suporte
             return Tela;
         }
 
-        /// <summary>Empty tables and no saved or last user on the device.</summary>
+        /// <summary>Empty tables, no saved or last user and no stored values (e.g. the last sync time) on the device.</summary>
         public static void DispositivoNovo()
         {
             Preparar();
@@ -81,6 +81,9 @@ namespace CalleRo.Tests.Suporte
                 DependencyService.Get<ISalvaUsuario>().Logout();
             });
             File.Delete(Path.Combine(PastaDados, "ultimo_usuario.txt"));
+            File.Delete(Path.Combine(PastaDados, "ultimo_sync.txt"));
+            foreach (var guardado in Directory.GetFiles(Path.Combine(PastaDados, "disco")))
+                File.Delete(guardado);
             ultimoLogado = null;
         }
 
