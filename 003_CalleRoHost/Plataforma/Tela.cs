@@ -203,7 +203,8 @@ namespace CalleRo.Host.Plataforma
         }
 
         static bool TemToque(Element elemento) =>
-            elemento is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
+            elemento is CheckBox
+            || elemento is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()
             || elemento.GetType().GetMethod("SendClicked", Type.EmptyTypes) != null;
 
         #endregion
@@ -285,8 +286,8 @@ namespace CalleRo.Host.Plataforma
         #region Finding views
 
         /// <summary>
-        /// A view by x:Name, or else a toolbar item, button or label by its text, or else by AutomationId or type name;
-        /// "NAME#N" is the N-th (0-based) of the views so named or showing that text; "-" is the first list without a name.
+        /// A view by x:Name, or else a toolbar item, button or label by its text, or else by AutomationId or type name, an image by its file;
+        /// "NAME#N" is the N-th (0-based) of the views so named or showing that text; "-" or "list" is the page's first (only) list without a name.
         /// </summary>
         public Element Achar(string nome) => plataforma.Laco.Invocar(() =>
         {
@@ -317,7 +318,11 @@ namespace CalleRo.Host.Plataforma
                 ?? mostradas.OfType<TabbedPage>().SelectMany(t => t.Children).FirstOrDefault(a => string.Equals(a.Title, nome, StringComparison.OrdinalIgnoreCase))
                 ?? (nome == "-" ? candidatos.FirstOrDefault(e => !nomes.ContainsKey(e) && (e is ListView || ListaDeItens(e) != null)) : null)
                 ?? candidatos.FirstOrDefault(e => e.AutomationId == nome)
-                ?? candidatos.FirstOrDefault(e => e.GetType().Name == nome);
+                ?? candidatos.FirstOrDefault(e => e.GetType().Name == nome)
+                ?? candidatos.FirstOrDefault(e => (e as Image)?.Source is FileImageSource arquivo && arquivo.File == nome)
+                // "list": the page's only list, when it has no name.
+                ?? (nome == "list" && visiveis.Count(e => e is ListView || ListaDeItens(e) != null) == 1
+                    ? visiveis.First(e => e is ListView || ListaDeItens(e) != null) : null);
         });
 
         static string TextoDe(Element e) =>
@@ -333,28 +338,6 @@ namespace CalleRo.Host.Plataforma
 
         /// <summary>Taps a button, toolbar item, tab, switch (toggles it) or a view with a tap gesture (its own, its container's or, for a container, the one inside it).</summary>
         public void Tocar(string nome) => Acionar(AcharOuFalhar(nome), nome);
-
-        /// <summary>Taps the view named <paramref name="nome"/> (x:Name in the row template) or showing it as text, inside row <paramref name="indice"/> of a ListView.</summary>
-        public void TocarNaLinha(string nomeLista, int indice, string nome)
-        {
-            var elemento = AcharOuFalhar(nomeLista);
-            var alvo = plataforma.Laco.Invocar(() =>
-            {
-                if (!(elemento is ListView lista))
-                    throw new InvalidOperationException($"\"{nomeLista}\" is not a list");
-                var celulas = CelulasDaLista(lista);
-                if (indice < 0 || indice >= celulas.Count)
-                    throw new InvalidOperationException($"\"{nomeLista}\" has no row {indice}");
-                var nomes = NomesDe(celulas[indice]);
-                var raiz = (celulas[indice] as ViewCell)?.View;
-                var visiveis = raiz == null ? new List<Element>() : new Element[] { raiz }.Concat(ElementosVisiveis(raiz)).ToList();
-                return visiveis.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && n == nome)
-                    ?? visiveis.FirstOrDefault(e => e.AutomationId == nome)
-                    ?? visiveis.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase))
-                    ?? throw new InvalidOperationException($"no view \"{nome}\" in row {indice} of \"{nomeLista}\"");
-            });
-            Acionar(alvo, nome);
-        }
 
         void Acionar(Element elemento, string nome)
         {
@@ -393,6 +376,19 @@ namespace CalleRo.Host.Plataforma
                     if (atual is VisualElement ve && !ve.IsEnabled)
                         throw new InvalidOperationException($"\"{nome}\" is disabled");
 
+                    if (atual is InputView campo)
+                    {
+                        // A tapped text field gets the focus, as the phone reports it (again when it has it).
+                        if (campo.IsFocused)
+                            campo.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                        campo.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                        return;
+                    }
+                    if (atual is CheckBox caixa)
+                    {
+                        caixa.IsChecked = !caixa.IsChecked;
+                        return;
+                    }
                     if (atual is Switch chave)
                     {
                         chave.IsToggled = !chave.IsToggled;
@@ -532,6 +528,50 @@ namespace CalleRo.Host.Plataforma
                 throw new InvalidOperationException($"there is no tab {indice}");
             abas.CurrentPage = abas.Children[indice];
         });
+
+
+        /// <summary>
+        /// Taps, inside row <paramref name="indice"/> of a ListView, a view or an item of the row's long-press menu
+        /// (context actions) whose AutomationId, type name, text or image file is <paramref name="nome"/>; the
+        /// <paramref name="ocorrencia"/>-th (0-based) when several match.
+        /// </summary>
+        public void TocarNaLinha(string nomeLista, int indice, string nome, int ocorrencia = 0)
+        {
+            var lista = AcharOuFalhar(nomeLista) as ListView
+                ?? throw new InvalidOperationException($"\"{nomeLista}\" is not a list with rows to open");
+            var alvo = plataforma.Laco.Invocar(() =>
+            {
+                var celulas = CelulasDaLista(lista);
+                if (indice < 0 || indice >= celulas.Count)
+                    throw new InvalidOperationException($"\"{nomeLista}\" has no row {indice}");
+                var celula = celulas[indice];
+                var nomes = NomesDe(celula);
+                var achados = celula.ContextActions.Cast<Element>().Concat(ElementosVisiveis(celula))
+                    .Where(e => nomes.TryGetValue(e, out var n) && n == nome || e.AutomationId == nome || e.GetType().Name == nome || string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase)
+                                || (e as Image)?.Source is FileImageSource arquivo && arquivo.File == nome)
+                    .ToList();
+                if (ocorrencia < 0 || ocorrencia >= achados.Count)
+                    throw new InvalidOperationException($"row {indice} of \"{nomeLista}\" has no \"{nome}\" {ocorrencia}");
+                return achados[ocorrencia];
+            });
+            Acionar(alvo, nome);
+        }
+
+        /// <summary>Drags row <paramref name="de"/> of a list (the list stand-in) and drops it at row <paramref name="para"/>.</summary>
+        public void Arrastar(string nomeLista, int de, int para)
+        {
+            var elemento = AcharOuFalhar(nomeLista);
+            plataforma.Laco.Invocar(() =>
+            {
+                var arrastar = elemento.GetType().GetMethod("SendItemDragged", new[] { typeof(int), typeof(int) })
+                    ?? throw new InvalidOperationException($"\"{nomeLista}\" has no rows to drag");
+                var itens = ListaDeItens(elemento).Cast<object>().Count();
+                if (de < 0 || de >= itens || para < 0 || para >= itens)
+                    throw new InvalidOperationException($"\"{nomeLista}\" has no rows {de} and {para}");
+                if (!(bool)arrastar.Invoke(elemento, new object[] { de, para }))
+                    throw new InvalidOperationException($"dragging is off in \"{nomeLista}\"");
+            });
+        }
 
         /// <summary>Types the text into an entry, editor or search bar (replacing its text).</summary>
         public void Digitar(string nome, string texto)
