@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using CalleRo;
 using CalleRo.Host;
 using CalleRo.Host.Dependencias;
 using CalleRo.Host.Plataforma;
@@ -69,7 +70,11 @@ namespace CalleRo.Tests.Suporte
             Tela.Digitar("txtLoginUsername", usuario);
             Tela.Digitar("txtLoginPassword", senha);
             Tela.Tocar("btnBasicLogin");
-            Aguardar();
+            // The sign-in waits on the server: done when the login page is gone or answers with an alert.
+            var fim = DateTime.UtcNow + EsperaMaxima;
+            do
+                Aguardar();
+            while (Topo() is LoginPage && Plataforma.DialogoNoTopo == null && DateTime.UtcNow < fim);
             return Tela;
         }
 
