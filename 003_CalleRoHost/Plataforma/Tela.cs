@@ -85,7 +85,7 @@ namespace CalleRo.Host.Plataforma
                 case Stepper st: valor = st.Value.ToString(); break;
                 case ProgressBar pb: valor = pb.Progress.ToString(); break;
                 case ActivityIndicator ai: if (!ai.IsRunning) return null; valor = "running"; break;
-                case Image im: if (nome == null) return null; valor = im.Source?.ToString(); break;
+                case Image im: if (nome == null && !TemToque(im)) return null; valor = im.Source?.ToString(); break;
                 case ListView lv: return $"[list] {nome ?? "-"}{estado}" + string.Concat(LinhasDaLista(lv).Select((x, i) => $"\n      {i}: {x}"));
             }
 
@@ -116,6 +116,9 @@ namespace CalleRo.Host.Plataforma
         static string TextoPorBinding(object item, BindingBase binding)
         {
             var rotulo = new Label { BindingContext = item };
+            // A binding applied once cannot be applied again: each label gets its own copy.
+            if (binding is Binding b)
+                binding = new Binding(b.Path, b.Mode, b.Converter, b.ConverterParameter, b.StringFormat);
             rotulo.SetBinding(Label.TextProperty, binding);
             return rotulo.Text;
         }
@@ -269,7 +272,8 @@ namespace CalleRo.Host.Plataforma
                 ?? candidatos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && string.Equals(n, nome, StringComparison.OrdinalIgnoreCase))
                 ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase)
                                                   && (e is Button || e is MenuItem || TemToque(e)))
-                ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase));
+                ?? candidatos.FirstOrDefault(e => string.Equals(TextoDe(e), nome, StringComparison.OrdinalIgnoreCase))
+                ?? candidatos.FirstOrDefault(e => (e as Image)?.Source is FileImageSource arquivo && arquivo.File == nome);
         });
 
         static string TextoDe(Element e) =>
