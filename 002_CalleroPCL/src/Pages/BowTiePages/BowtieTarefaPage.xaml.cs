@@ -137,7 +137,7 @@ namespace CalleRo.PCL.Pages.BowTiePages
                 if (BowT == null) return;
                 List<BowTieGroupList> bowTieGroups = (this.lvItens.ItemsSource as List<BowTieGroupList>);
                 if (bowTieGroups == null) return;
-                BowTieGroupList bowTieGroup = bowTieGroups.Where(x => x.BowTieHeader.ocorrencia == BowT.ocorrencia).FirstOrDefault();                
+                BowTieGroupList bowTieGroup = bowTieGroups.Where(x => x.BowTieHeader.ocorrencia == BowT.ocorrencia && x.BowTieHeader.controle == BowT.controle).FirstOrDefault();                
                 int index = bowTieGroup.IndexOf(bowTieGroup.Where(x => x.id == BowT.id).FirstOrDefault());
                 if (bowTieGroup[index] == null) throw new Exception("Bowtie Inexistente (" + BowT.id + ")");
 
