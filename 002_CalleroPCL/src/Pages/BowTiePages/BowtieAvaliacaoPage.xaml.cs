@@ -423,6 +423,7 @@ namespace CalleRo.PCL.Pages.BowTiePages
 				return;
 			}
 			stackPopUpFrame.IsVisible = false;
+			foreach (var popUp in stackPopUpFrame.Children) ((CalleRoPopUpFrame)popUp).Sincronismo = false;
 			stackPopUpFrame.Children.Clear();
 		}
 
