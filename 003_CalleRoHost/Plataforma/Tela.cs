@@ -93,7 +93,7 @@ namespace CalleRo.Host.Plataforma
                 case Stepper st: valor = st.Value.ToString(); break;
                 case ProgressBar pb: valor = pb.Progress.ToString(); break;
                 case ActivityIndicator ai: if (!ai.IsRunning) return null; valor = "running"; break;
-                case Image im: if (nome == null) return null; valor = im.Source?.ToString(); break;
+                case Image im: if (nome == null && !TemToque(im)) return null; valor = im.Source?.ToString(); break;
                 case OxyPlot.Xamarin.Forms.PlotView pv: valor = DescreverGrafico(pv.Model); break;
                 case ListView lv: return $"[list] {nome ?? "-"}{estado}" + string.Concat(LinhasDaLista(lv).Select((x, i) => $"\n      {i}: {x}"));
             }
