@@ -10,7 +10,7 @@ namespace CalleRo.Host.Plataforma
 {
     public sealed class LacoPrincipal : SynchronizationContext
     {
-        readonly BlockingCollection<Action> fila = new BlockingCollection<Action>();
+        readonly BlockingCollection<(Action acao, bool atividade)> fila = new BlockingCollection<(Action, bool)>();
         readonly Stopwatch relogio = Stopwatch.StartNew();
         readonly Thread thread;
         int pendentes;
@@ -33,7 +33,7 @@ namespace CalleRo.Host.Plataforma
         void Rodar()
         {
             SetSynchronizationContext(this);
-            foreach (var acao in fila.GetConsumingEnumerable())
+            foreach (var (acao, atividade) in fila.GetConsumingEnumerable())
             {
                 try
                 {
@@ -51,6 +51,8 @@ namespace CalleRo.Host.Plataforma
                 {
                     ErroNaoTratado?.Invoke(ex);
                 }
+                if (!atividade)
+                    continue;
                 Interlocked.Exchange(ref ultimaAtividade, relogio.ElapsedMilliseconds);
                 Interlocked.Decrement(ref pendentes);
             }
@@ -59,8 +61,14 @@ namespace CalleRo.Host.Plataforma
         public void Postar(Action acao)
         {
             Interlocked.Increment(ref pendentes);
-            fila.Add(acao);
+            fila.Add((acao, true));
         }
+
+        /// <summary>
+        /// Queues an animation frame: it runs like any work, but a screen that only animates counts as
+        /// idle for <see cref="AguardarOcioso"/> (pages left spinning would otherwise keep it busy for ever).
+        /// </summary>
+        public void PostarQuadro(Action acao) => fila.Add((acao, false));
 
         public override void Post(SendOrPostCallback d, object state) => Postar(() => d(state));
 

@@ -319,7 +319,7 @@ namespace CalleRo.Host.Plataforma
 
         protected override void EnableTimer()
         {
-            timer = new Timer(_ => laco.Postar(() => SendSignals()), null, 16, 16);
+            timer = new Timer(_ => laco.PostarQuadro(() => SendSignals()), null, 16, 16);
         }
 
         protected override void DisableTimer()
