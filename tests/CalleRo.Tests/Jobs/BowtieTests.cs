@@ -39,8 +39,7 @@ namespace CalleRo.Tests.Jobs
         {
             AbrirMenuBowtie(servidor);
             AppTeste.Tela.Tocar("stkBtnBowtieMinhaAcoes");
-            AppTeste.Aguardar();
-            Assert.IsType<InicioBowtiePage>(AppTeste.Topo());
+            Esperar(() => AppTeste.Topo() is InicioBowtiePage);
             return AppTeste.Tela;
         }
 
