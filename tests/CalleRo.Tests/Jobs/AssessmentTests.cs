@@ -415,6 +415,7 @@ namespace CalleRo.Tests.Jobs
                     Tocar("btnSalvar");
                     Assert.Equal("Preencha a justificativa de alteração", AppTeste.Dialogo().Alerta.Message);
                     AppTeste.Tela.Ok();
+                    AppTeste.Ate<JustificativaAlteracaoPage>();
                     Assert.IsType<JustificativaAlteracaoPage>(AppTeste.Topo());
                     Assert.Empty(Na(() => JustificativaAlteracaoRepository.Get()));
 

@@ -36,6 +36,7 @@ namespace CalleRo.Tests.Jobs
             AppTeste.Tela.TocarLinha("LVItemSelected", 0);
             AppTeste.Aguardar();
 
+            AppTeste.Ate<InicioPage>();
             Assert.IsType<InicioPage>(AppTeste.Topo());
             Assert.Equal(email, App.UsuarioLogado.UserName);
         }
@@ -57,6 +58,7 @@ namespace CalleRo.Tests.Jobs
 
             Assert.Equal("Erro ao tentar logar com Azure", AppTeste.Dialogo().Alerta.Message);
             AppTeste.Tela.Ok();
+            AppTeste.Ate<LoginPage>();
             Assert.IsType<LoginPage>(AppTeste.Topo());
         }
     }

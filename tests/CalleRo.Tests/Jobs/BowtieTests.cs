@@ -95,6 +95,7 @@ namespace CalleRo.Tests.Jobs
 
             tela.TocarLinha("ListViewBowtie", 0);
             AppTeste.Aguardar();
+            AppTeste.Ate<NavegacaoBowtiePage>();
             Assert.IsType<NavegacaoBowtiePage>(AppTeste.Topo());
             Assert.Equal(new[] { "Queda de altura:2" }, Grupos());
 
@@ -281,6 +282,7 @@ namespace CalleRo.Tests.Jobs
                 Assert.Equal(LangHelperPCL.GetText("AlteracaoSemSalvar"), AppTeste.Dialogo().Alerta.Message);
                 tela.Cancelar();
                 AppTeste.Aguardar();
+                AppTeste.Ate<BowtieAvaliacaoPage>();
                 Assert.IsType<BowtieAvaliacaoPage>(AppTeste.Topo());
                 Assert.Equal(avaliacao, Texto("TXTAvaliacao"));
             }
@@ -302,6 +304,7 @@ namespace CalleRo.Tests.Jobs
 
             Assert.StartsWith("Aconteceu um erro", AppTeste.Dialogo().Alerta.Message);
             tela.Ok();
+            AppTeste.Ate<BowtieAvaliacaoPage>();
             Assert.IsType<BowtieAvaliacaoPage>(AppTeste.Topo());
             Assert.Equal("Costura gasta", Texto("TXTAvaliacao"));
             App.BowtieLogin.accessToken = token;

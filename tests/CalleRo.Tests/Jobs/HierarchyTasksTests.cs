@@ -156,6 +156,7 @@ namespace CalleRo.Tests.Jobs
 
             tela.TocarNaLinha("lvMapeamentos", 0, "IconeHierarquia.png");
             AppTeste.Aguardar();
+            AppTeste.Ate<LegendaPage>();
             Assert.IsType<LegendaPage>(AppTeste.Topo());
         }
 

@@ -49,6 +49,7 @@ namespace CalleRo.Tests.Jobs
                 TentarLogin(usuario, senha, servidor);
 
                 Assert.Equal(LangHelperPCL.GetText(chave), FecharAlerta());
+                AppTeste.Ate<LoginPage>();
                 Assert.IsType<LoginPage>(AppTeste.Topo());
             }
         }
@@ -78,6 +79,7 @@ namespace CalleRo.Tests.Jobs
             TentarLogin("rlapa", "rlapa123");
 
             Assert.Equal(LangHelperPCL.GetText("LOGIN_TENTATIVASEXCEDIDAS"), FecharAlerta());
+            AppTeste.Ate<LoginPage>();
             Assert.IsType<LoginPage>(AppTeste.Topo());
         }
 
@@ -120,6 +122,7 @@ namespace CalleRo.Tests.Jobs
 
             AppTeste.Iniciar();
 
+            AppTeste.Ate<InicioPage>();
             Assert.IsType<InicioPage>(AppTeste.Topo());
             Assert.Equal("rlapa", App.UsuarioLogado.UserName);
             Assert.Equal(Servidor.Compartilhado.URLLogin, App.URLServidor);
@@ -134,6 +137,7 @@ namespace CalleRo.Tests.Jobs
             using (var servidor = ServidorQueExpira())
             {
                 AppTeste.Logar("temporario", "temp123", servidor);
+                AppTeste.Ate<InicioPage>();
                 Assert.IsType<InicioPage>(AppTeste.Topo());
                 var expiracao = App.UsuarioLogado.Expiracao;
                 while (DateTime.Now < expiracao)
@@ -150,6 +154,7 @@ namespace CalleRo.Tests.Jobs
                 }
 
                 Assert.Equal(LangHelperPCL.GetText("txtSessaoExpirada"), FecharAlerta());
+                AppTeste.Ate<LoginPage>();
                 Assert.IsType<LoginPage>(AppTeste.Topo());
                 Assert.Null(DependencyService.Get<IDisco>().RetornaDisco("usuarioLogado"));
             }
@@ -172,8 +177,10 @@ namespace CalleRo.Tests.Jobs
             AppTeste.Aguardar();
 
             if (aceitar)
+                AppTeste.Ate<InicioPageWCM>();
                 Assert.IsType<InicioPageWCM>(AppTeste.Topo());
             else
+                AppTeste.Ate<LoginPage>();
                 Assert.IsType<LoginPage>(AppTeste.Topo());
             Assert.Equal(aceitar, AppTeste.Plataforma.Laco.Invocar(() => TarefaCaracterizacaoRepository.GetByMobileId(marca) == null));
         }
@@ -186,6 +193,7 @@ namespace CalleRo.Tests.Jobs
             TentarLogin("wcm", "wcm123");
 
             Assert.Equal(LangHelperPCL.GetText("LOGIN_DADOS_PENDENTES").Replace("@", "\"rlapa\""), FecharAlerta());
+            AppTeste.Ate<LoginPage>();
             Assert.IsType<LoginPage>(AppTeste.Topo());
             Assert.Equal("", ((Entry)AppTeste.Tela.Achar("txtLoginUsername")).Text);
         }
@@ -200,10 +208,12 @@ namespace CalleRo.Tests.Jobs
             AppTeste.Tela.Tocar("btnLogin");
             AppTeste.Aguardar();
 
+            AppTeste.Ate<LoginPage>();
             Assert.IsType<LoginPage>(AppTeste.Topo());
             Assert.Null(App.UsuarioLogado);
             Assert.Null(DependencyService.Get<IDisco>().RetornaDisco("usuarioLogado"));
             AppTeste.Iniciar();
+            AppTeste.Ate<LoginPage>();
             Assert.IsType<LoginPage>(AppTeste.Topo());
         }
 

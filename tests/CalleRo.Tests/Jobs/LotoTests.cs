@@ -102,6 +102,7 @@ namespace CalleRo.Tests.Jobs
                 Passo(() => Tela.Voltar());
                 Passo(() => Tela.Tocar("save.png"));
 
+                AppTeste.Ate<MaquinasPage>();
                 Assert.IsType<MaquinasPage>(AppTeste.Topo());
                 var loto = NoLaco(() => LOTORepository.RetornarLOTOsMaquina(Prensa02)).Single();
                 Assert.True(loto.OID > 0);
@@ -128,6 +129,7 @@ namespace CalleRo.Tests.Jobs
                 NovoBloqueio(1);
                 Passo(() => Tela.Tocar("save.png"));
 
+                AppTeste.Ate<MaquinasPage>();
                 Assert.IsType<MaquinasPage>(AppTeste.Topo());
                 var loto = NoLaco(() => LOTORepository.RetornarLOTOsEnvio()).Single(x => x.Maquina == Prensa02);
                 Assert.Equal(StatusLOTO.EmAberto, loto.Status);

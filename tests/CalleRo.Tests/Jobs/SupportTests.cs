@@ -24,7 +24,8 @@ namespace CalleRo.Tests.Jobs
                 AppTeste.Aguardar();
             tela.Tocar("btnMenu");
             tela.Tocar("stkBtnRelatar");
-            AppTeste.Aguardar();
+            AppTeste.Ate<SuportePage>();
+            AppTeste.Ate<SuportePage>();
             Assert.IsType<SuportePage>(AppTeste.Topo());
             return tela;
         }
@@ -114,6 +115,7 @@ namespace CalleRo.Tests.Jobs
                 tela.Tocar("btnQrcode");
                 AppTeste.Aguardar();
 
+                AppTeste.Ate<QrCodePage>();
                 Assert.IsType<QrCodePage>(AppTeste.Topo());
                 Assert.Equal("Prensa 42 - Linha 3", Texto("lblResultado"));
             }
@@ -130,11 +132,13 @@ namespace CalleRo.Tests.Jobs
             var tela = AbrirQrCode();
             tela.Tocar("btnQrcode");
             AppTeste.Aguardar();
+            AppTeste.Ate<QrCodeView>();
             Assert.IsType<QrCodeView>(AppTeste.Topo());
 
             tela.Tocar("Cancelar");
             AppTeste.Aguardar();
 
+            AppTeste.Ate<QrCodePage>();
             Assert.IsType<QrCodePage>(AppTeste.Topo());
         }
 

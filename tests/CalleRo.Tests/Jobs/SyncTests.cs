@@ -151,6 +151,7 @@ namespace CalleRo.Tests.Jobs
                 AppTeste.Tela.Tocar("STErro");
                 AppTeste.Aguardar();
 
+                AppTeste.Ate<LogErrosSyncPage>();
                 Assert.IsType<LogErrosSyncPage>(AppTeste.Topo());
                 Assert.Equal($"Erros ({App.ErrorMessage.Count})", Texto("lblTitulo"));
                 Assert.Contains(semUnidade, AppTeste.Tela.Descrever());
@@ -190,6 +191,7 @@ namespace CalleRo.Tests.Jobs
                 AppTeste.Tela.TocarLinha("lvMapeamentos", 0);
                 AppTeste.Aguardar();
 
+                AppTeste.Ate<DetalheMapeamentoPage>();
                 Assert.IsType<DetalheMapeamentoPage>(AppTeste.Topo());
                 Assert.Equal(icone, Na(() => ((FileImageSource)((Image)AppTeste.Tela.Achar("imgConectividade")).Source).File));
                 AppTeste.Tela.Tocar("imgConectividade");
@@ -321,6 +323,7 @@ namespace CalleRo.Tests.Jobs
 
             AppTeste.Tela.Tocar("PopUpInfo");
             AppTeste.Aguardar();
+            AppTeste.Ate<CalleRo.LoginPage>();
             Assert.IsType<CalleRo.LoginPage>(AppTeste.Topo());
         }
 

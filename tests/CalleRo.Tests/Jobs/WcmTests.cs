@@ -159,6 +159,7 @@ namespace CalleRo.Tests.Jobs
 
             Assert.Equal("Preencha todas as variaveis", AppTeste.Dialogo().Alerta.Message);
             AppTeste.Tela.Ok();
+            AppTeste.Ate<ComboCategoriaPage>();
             Assert.IsType<ComboCategoriaPage>(AppTeste.Topo());
         }
 

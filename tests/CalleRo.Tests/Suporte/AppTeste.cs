@@ -102,6 +102,14 @@ namespace CalleRo.Tests.Suporte
         /// <summary>The alert or action sheet the app opens next.</summary>
         public static Dialogo Dialogo() => Plataforma.AguardarDialogo(EsperaMaxima);
 
+        /// <summary>Waits until a page of type T is on top (navigation finishes after the tap returns).</summary>
+        public static void Ate<T>() where T : Page
+        {
+            var fim = DateTime.UtcNow + EsperaMaxima;
+            while (!(Topo() is T) && DateTime.UtcNow < fim)
+                System.Threading.Thread.Sleep(50);
+        }
+
         /// <summary>The page on top, read on the main loop.</summary>
         public static Page Topo() => Plataforma.Laco.Invocar(() => PlataformaHost.PaginaNoTopo());
     }
