@@ -177,10 +177,11 @@ namespace CalleRo.Tests.Jobs
             AppTeste.Aguardar();
 
             if (aceitar)
+            {
                 AppTeste.Ate<InicioPageWCM>();
                 Assert.IsType<InicioPageWCM>(AppTeste.Topo());
+            }
             else
-                AppTeste.Ate<LoginPage>();
                 Assert.IsType<LoginPage>(AppTeste.Topo());
             Assert.Equal(aceitar, AppTeste.Plataforma.Laco.Invocar(() => TarefaCaracterizacaoRepository.GetByMobileId(marca) == null));
         }
