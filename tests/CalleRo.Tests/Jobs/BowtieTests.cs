@@ -40,6 +40,7 @@ namespace CalleRo.Tests.Jobs
             AbrirMenuBowtie(servidor);
             AppTeste.Tela.Tocar("stkBtnBowtieMinhaAcoes");
             Esperar(() => AppTeste.Topo() is InicioBowtiePage);
+            AppTeste.Aguardar();
             return AppTeste.Tela;
         }
 
