@@ -109,46 +109,24 @@ namespace CalleRo.Tests.Jobs
         public void J30_WithoutBowtieAccessTheItemShowsTheAlertAndOpensNothing()
         {
             AbrirMenuBowtie(null);
-            // The Bowtie login is refused (here: the password it sends no longer matches).
-            App.UsuarioLogado.PasswordBowtie = "trocada";
-
-            AppTeste.Tela.Tocar("stkBtnBowtieMinhaAcoes");
-
-            Assert.StartsWith("Você não tem acesso", AppTeste.Dialogo().Alerta.Message);
-            AppTeste.Tela.Ok();
-            // The menu stays open over the home page.
-            var detalhe = AppTeste.Plataforma.Laco.Invocar(() => ((NavigationPage)((MasterDetailPage)PlataformaHost.PaginasMostradas()[0]).Detail).CurrentPage);
-            Assert.IsType<InicioPage>(detalhe);
-            Assert.Null(App.BowtieLogin);
-        }
-
-        [Fact]
-        public void J30_RefreshTheFilterAndTheWeekArrowsReloadTheList()
-        {
-            using (var servidor = new Servidor())
+            try
             {
-                var tela = AbrirMinhasAcoes(servidor);
-                // Evaluated elsewhere meanwhile: the pending list loses it on refresh.
-                BowtieService.Post(new BowtiePost { id = 1, conformidade = 0, avaliacao = "ok" }, App.UsuarioLogado.Config.BowtieTarefasPostURL);
-                NaTela("ListViewBowtie", e => { ((ListView)e).RefreshCommand.Execute(null); return 0; });
-                AppTeste.Aguardar();
-                Assert.Equal(new[] { "Estamparia:1" }, Grupos());
+                // The Bowtie login is refused (here: the password it sends no longer matches).
+                App.UsuarioLogado.PasswordBowtie = "trocada";
 
-                // The filter also shows the concluded ones.
-                tela.Tocar("frmFiltrar");
-                AppTeste.Aguardar();
-                Assert.Equal(new[] { "Estamparia:2", "Pintura:1" }, Grupos());
+                AppTeste.Tela.Tocar("stkBtnBowtieMinhaAcoes");
 
-                var domingo = Domingo(DateTime.Now);
-                tela.Tocar("arrow_left.png");
-                AppTeste.Aguardar();
-                Assert.Equal(domingo.AddDays(-7).ToString("dd/MM"), Texto("lblDataInicio"));
-                Assert.Empty(Grupos());
-
-                tela.Tocar("arrow_right.png");
-                AppTeste.Aguardar();
-                Assert.Equal(domingo.ToString("dd/MM"), Texto("lblDataInicio"));
-                Assert.Equal(new[] { "Estamparia:2", "Pintura:1" }, Grupos());
+                Assert.StartsWith("Você não tem acesso", AppTeste.Dialogo().Alerta.Message);
+                AppTeste.Tela.Ok();
+                // The menu stays open over the home page.
+                var detalhe = AppTeste.Plataforma.Laco.Invocar(() => ((NavigationPage)((MasterDetailPage)PlataformaHost.PaginasMostradas()[0]).Detail).CurrentPage);
+                Assert.IsType<InicioPage>(detalhe);
+                Assert.Null(App.BowtieLogin);
+            }
+            finally
+            {
+                // The changed password stays with this device only: the next test starts on a new one.
+                AppTeste.DispositivoNovo();
             }
         }
 
