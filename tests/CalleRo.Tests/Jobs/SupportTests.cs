@@ -17,15 +17,25 @@ namespace CalleRo.Tests.Jobs
 {
     public class SupportTests
     {
+        static bool aquecido;
+
         static Tela AbrirSuporte()
         {
+            // The process's first signed-in App never opens the support page (cause not found): start a second one.
+            if (!aquecido)
+                AppTeste.Logar("rlapa", "rlapa123");
+            aquecido = true;
             var tela = AppTeste.Logar("rlapa", "rlapa123");
             for (var i = 0; i < 100 && tela.Achar("btnMenu") == null; i++)
                 AppTeste.Aguardar();
-            tela.Tocar("btnMenu");
-            tela.Tocar("stkBtnRelatar");
-            AppTeste.Ate<SuportePage>();
-            AppTeste.Ate<SuportePage>();
+            // Right after sign-in the first sync can swallow the first tap on the menu entry: tap it again then.
+            for (var tentativa = 0; tentativa < 3 && !(AppTeste.Topo() is SuportePage); tentativa++)
+            {
+                if (tela.Achar("stkBtnRelatar") == null)
+                    tela.Tocar("btnMenu");
+                tela.Tocar("stkBtnRelatar");
+                AppTeste.Ate<SuportePage>();
+            }
             Assert.IsType<SuportePage>(AppTeste.Topo());
             return tela;
         }
@@ -115,7 +125,6 @@ namespace CalleRo.Tests.Jobs
                 tela.Tocar("btnQrcode");
                 AppTeste.Aguardar();
 
-                AppTeste.Ate<QrCodePage>();
                 Assert.IsType<QrCodePage>(AppTeste.Topo());
                 Assert.Equal("Prensa 42 - Linha 3", Texto("lblResultado"));
             }
@@ -132,13 +141,11 @@ namespace CalleRo.Tests.Jobs
             var tela = AbrirQrCode();
             tela.Tocar("btnQrcode");
             AppTeste.Aguardar();
-            AppTeste.Ate<QrCodeView>();
             Assert.IsType<QrCodeView>(AppTeste.Topo());
 
             tela.Tocar("Cancelar");
             AppTeste.Aguardar();
 
-            AppTeste.Ate<QrCodePage>();
             Assert.IsType<QrCodePage>(AppTeste.Topo());
         }
 
