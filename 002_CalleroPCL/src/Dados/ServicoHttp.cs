@@ -8,7 +8,7 @@ using System.Text;
 namespace CalleRo.PCL.Dados
 {
     /// <summary>
-    /// Transporte comum dos serviços desta pasta (UnidadeSequenciaService incluído): gzip,
+    /// Transporte comum dos serviços desta pasta: gzip,
     /// timeout de 9999 min, chamada bloqueante, status fora de 2xx vira Exception(ReasonPhrase)
     /// e toda falha é relançada como "Método: X <br/> Classe: Y <br/> " + mensagem.
     /// </summary>
