@@ -178,7 +178,7 @@ namespace CalleRo
                         {
                             var Sistema = Disco.RetornaDisco("Sistema");
 
-                            if ((UltimoUsuario == null || this.txtLoginUsername.Text.ToUpper() == UltimoUsuario.ToUpper())
+                            if ((UltimoUsuario == null || Username.ToUpper() == UltimoUsuario.ToUpper())
                                 && (Sistema == null || Sistema.ToString() != "WCM" || App.UsuarioLogado.AssessmentWCM)
                                 && (Sistema == null || Sistema.ToString() != "SELSAVIO" || App.UsuarioLogado.AssessmentORLAPAWCM))
                             {

@@ -52,6 +52,7 @@ namespace CalleRo.PCL.ViewModel
                     App.UsuarioLogado = usuarioLogado;
                     App.URLServidor = usuarioLogado.UrlServidor;
                     App.TokenAutenticacao = usuarioLogado.TokenAutenticacao;
+                    LanguageHelper.SetLanguage(usuarioLogado.Idioma);
 
                     var LogarAutomaticamente = DependencyService.Get<IDisco>().RetornaDisco("Login");
 

@@ -19,9 +19,15 @@ namespace CalleRo.Tests.Jobs
         {
             Environment.SetEnvironmentVariable("CALLERO_AZURE_EMAIL", email);
             AppTeste.DispositivoNovo();
-            var tela = AppTeste.Iniciar();
-            tela.Tocar("BtnLoginAzure");
-            var lista = (ListView)tela.Achar("LVItemSelected");
+            AppTeste.Iniciar();
+            return TocarAzure();
+        }
+
+        /// <summary>Taps the Azure button of the login page on top and waits for the organisations from the server.</summary>
+        internal static ListView TocarAzure()
+        {
+            AppTeste.Tela.Tocar("BtnLoginAzure");
+            var lista = (ListView)AppTeste.Tela.Achar("LVItemSelected");
             for (var i = 0; i < 100 && AppTeste.Plataforma.Laco.Invocar(() => (lista.ItemsSource as IList)?.Count ?? 0) == 0; i++)
                 Thread.Sleep(50);
             return lista;

@@ -127,6 +127,7 @@ namespace CalleRo.Tests.Jobs
             Assert.Equal("rlapa", App.UsuarioLogado.UserName);
             Assert.Equal(Servidor.Compartilhado.URLLogin, App.URLServidor);
             Assert.Equal("rlapa;rlapa123", App.TokenAutenticacao);
+            Assert.Equal("ptBR", LanguageHelper.Lang);
         }
 
         [Theory]
@@ -197,6 +198,26 @@ namespace CalleRo.Tests.Jobs
             AppTeste.Ate<LoginPage>();
             Assert.IsType<LoginPage>(AppTeste.Topo());
             Assert.Equal("", ((Entry)AppTeste.Tela.Achar("txtLoginUsername")).Text);
+        }
+
+        [Theory]
+        [InlineData(true, "LOGIN_DADOS_PENDENTES")]
+        [InlineData(false, "LOGIN_TROCA_USUARIO")]
+        public void J04_AnAzureSignInOfAnotherUserIsCheckedAsATypedOne(bool naoEnviada, string chave)
+        {
+            GuardarCaracterizacaoDoUsuarioAnterior(naoEnviada);
+            Environment.SetEnvironmentVariable("CALLERO_AZURE_EMAIL", $"azure-{Guid.NewGuid():N}@demo.example");
+            PaginaDeLogin();
+
+            AzureLoginTests.TocarAzure();
+            AppTeste.Tela.TocarLinha("LVItemSelected", 0);
+            AppTeste.Aguardar();
+
+            var alerta = AppTeste.Dialogo().Alerta;
+            Assert.Equal(LangHelperPCL.GetText(chave).Replace("@", "\"rlapa\""), alerta.Message);
+            AppTeste.Tela.Cancelar();
+            AppTeste.Aguardar();
+            Assert.NotNull(AppTeste.Plataforma.Laco.Invocar(() => TarefaCaracterizacaoRepository.GetByMobileId(marca)));
         }
 
         [Fact]
