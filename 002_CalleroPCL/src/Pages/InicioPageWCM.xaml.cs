@@ -323,7 +323,7 @@ namespace CalleRo.PCL.Pages
 
                 if (AssessmentCarregado != null && AssessmentCarregado.Tipo == (int)Domain.Enums.TipoUnidade.Processo)
                 {
-                    ProcessoWCM ProcessoPage = new ProcessoWCM(GetHierarquia() + AssessmentCarregado.TextoNavegacao.Replace(">", ""), AssessmentCarregado, UnidadeAuxiliar.TodasUnidades);
+                    ProcessoWCM ProcessoPage = new ProcessoWCM(GetHierarquia() + AssessmentCarregado.TextoNavegacao.Replace(">", ""), AssessmentCarregado, UnidadeAuxiliar.TodasUnidades.Where(x => x.Superior == AssessmentCarregado.OID).ToList());
 
                     ProcessoPage.ClickSalvar += Page_ClickSalvar;
 

@@ -36,6 +36,13 @@ namespace CalleRo.Tests.Jobs
             var aceitavel = Na(() => estamparia.Single(l => ((ResultadoAssessmentUnidade)l.Tag).Classe == Aceitavel));
             Assert.True(Na(() => ((ResultadoAssessmentUnidade)aceitavel.Tag).Qtde) >= 1);
 
+            var semAvaliacoes = Na(() => Faixa(Linha("Pintura")).First(l => ((ResultadoAssessmentUnidade)l.Tag).Qtde == 0).Text);
+            AppTeste.Tela.TocarNaLinha("LVEstrutura", Linha("Pintura"), semAvaliacoes);
+            Esperar(() => AppTeste.Topo() is ProcessoWCM p && p.Tarefas?.Count > 0);
+            Assert.Equal(new[] { "Pintar peças" }, Na(() => ((ProcessoWCM)AppTeste.Topo()).Tarefas.Select(t => t.Descricao).ToList()));
+            AppTeste.Tela.Voltar();
+            Esperar(() => AppTeste.Topo() is InicioPageWCM);
+
             AppTeste.Tela.Tocar("Planta Modelo > ");
             Esperar(() => Unidades().Contains("Manutenção"));
             Assert.Single(Na(() => ((StackLayout)Inicio().FindByName("stNavegacao")).Children));
