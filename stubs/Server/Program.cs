@@ -112,6 +112,11 @@ app.MapPost(api + "Bowtie/Tarefas", async Task<IResult> (HttpRequest r) =>
     if (filtro == null) return Results.BadRequest();
     lock (banco.Trava) return Json(banco.ChecksBowtie(u, filtro));
 });
+app.MapGet(api + "Bowtie/Tarefas/Responsaveis", IResult (HttpRequest r) =>
+{
+    if (UsuarioBowtie(r) == null) return Results.Unauthorized();
+    lock (banco.Trava) return Json(banco.ResponsaveisBowtie());
+});
 app.MapGet(api + "Bowtie/Tarefas/{id:int}", IResult (HttpRequest r, int id) =>
 {
     var u = UsuarioBowtie(r);

@@ -1,3 +1,4 @@
+using CalleRo.Domain;
 using CalleRo.Domain.Entidades.BowtieEntidades;
 using System.Collections.Generic;
 using System.Net.Http.Headers;
@@ -36,6 +37,13 @@ namespace CalleRo.PCL.Dados
         {
             var URL = App.UsuarioLogado.Config.BowtieTarefasGetURL + "/" + id;
             return Task.FromResult(ServicoHttp.Get<Bowtie>(URL, TokenBowtie(), "GetBowtieEdit", "BowtieService"));
+        }
+
+        /// <summary>Usuários que podem responder por uma ação: GET BowtieTarefasGetURL + "/Responsaveis".</summary>
+        public static List<Usuario> GetUsuarios()
+        {
+            var URL = App.UsuarioLogado.Config.BowtieTarefasGetURL + "/Responsaveis";
+            return ServicoHttp.Get<List<Usuario>>(URL, TokenBowtie(), "GetUsuarios", "BowtieService");
         }
     }
 }

@@ -4,11 +4,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using CalleRo.Domain;
 using CalleRo.Domain.Entidades.BowtieEntidades;
 using CalleRo.Host.Plataforma;
 using CalleRo.PCL;
 using CalleRo.PCL.Auxiliar;
 using CalleRo.PCL.Auxiliar.BowtieAuxiliar;
+using CalleRo.PCL.Controls;
 using CalleRo.PCL.Dados;
 using CalleRo.PCL.Langs;
 using CalleRo.PCL.Pages;
@@ -219,6 +221,12 @@ namespace CalleRo.Tests.Jobs
                     tela.Digitar("TXTAcaoImediata", "Cinto trocado");
                     tela.Escolher("PKTratamento", 2);
                     tela.Digitar("TXTJustificativa", "Substituído");
+                    Esperar(() => NaTela("PKResponsavel", e => ((Picker)e).ItemsSource?.Count > 0));
+                    tela.Tocar("PKResponsavel");
+                    Esperar(() => AppTeste.Topo() is ComboListPage);
+                    tela.TocarLinha("ListaItens", NaTela("ListaItens", e => ((IEnumerable<Usuario>)((ListView)e).ItemsSource).ToList().FindIndex(u => u.Nome == "Bruno Lima")));
+                    Esperar(() => AppTeste.Topo() is BowtieAvaliacaoPage);
+                    var responsavel = NaTela("PKResponsavel", e => ((Usuario)((Picker)e).SelectedItem).Oid.ToString());
                     tela.Tocar("imgEvidencia1");
                     tela.Opcao(0);
                     Esperar(() => AppTeste.Topo() is EditorImagemPage);
@@ -229,7 +237,7 @@ namespace CalleRo.Tests.Jobs
 
                     Esperar(() => AppTeste.Topo() is BowtieTarefaPage);
                     var salvo = NoServidor(1);
-                    Assert.Equal((2, "Cinto trocado", "2", "Substituído"), (salvo.conformidade, salvo.PlanoAcao, salvo.tratamento, salvo.Justificativa));
+                    Assert.Equal((2, "Cinto trocado", "2", "Substituído", responsavel), (salvo.conformidade, salvo.PlanoAcao, salvo.tratamento, salvo.Justificativa, salvo.responsavel));
                     using (var http = new HttpClient())
                         Assert.NotEmpty(http.GetByteArrayAsync(salvo.Evidencia1).Result);
                     // Not conforming stays in the list, in its place.

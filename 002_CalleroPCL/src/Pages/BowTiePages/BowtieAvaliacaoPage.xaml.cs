@@ -78,6 +78,16 @@ namespace CalleRo.PCL.Pages.BowTiePages
 
 		public async void GetUsuarios()
 		{
+			try
+			{
+				Usuarios = await Task.Run(() => BowtieService.GetUsuarios());
+				PKResponsavel.ItemDisplayBinding = new Binding("Descricao");
+				PKResponsavel.ItemsSource = Usuarios;
+			}
+			catch (Exception exc)
+			{
+				await DisplayAlert(LangHelperPCL.GetText("TituloAlerta"), "Aconteceu um erro: " + exc.Message, LangHelperPCL.GetText("BotaoAlerta"));
+			}
 		}
 
 		private void ConfigInical()
