@@ -11,8 +11,8 @@ namespace CalleRo.Domain.Enums
         Arquivado = 2,
         EmAberto = 3,
         Pendente = 4,
-        Renovado = 5,
-        ComLitigio = 6,
+        Renovado = Arquivado,
+        ComLitigio = Arquivado,
         Erro = 7,
         Planejado = 8
     }

@@ -43,6 +43,9 @@ namespace CalleRo.Tests.Jobs
             if (dispositivoNovo)
                 AppTeste.DispositivoNovo();
             AppTeste.Logar("lotobowtie", "loto123", servidor);
+            // The menu refuses to navigate while the sign-in's sync runs.
+            for (int i = 0; i < 200 && NoLaco(() => CalleRo.PCL.App.Sincronizando); i++)
+                AppTeste.Aguardar();
             Passo(() => Tela.Tocar("btnMenu"));
             Passo(() => Tela.Tocar("stkBtnLoto"));
             for (int nivel = 0; nivel < 3; nivel++)
@@ -252,6 +255,17 @@ namespace CalleRo.Tests.Jobs
                     Assert.Equal((0, original.Identificacao, original.Locais, original.Metodos), (copia.OID, copia.Identificacao, copia.Locais, copia.Metodos));
                     Assert.Equal(StatusRegistro.NovoOuAtualizado, copia.StatusRegistro);
                     Assert.NotEmpty(copia.UploadImagem1);
+
+                    Passo(() => Tela.Tocar("save.png"));
+                    AppTeste.Ate<MaquinasPage>();
+                    var pagina = Assert.IsType<MaquinasPage>(AppTeste.Topo());
+                    Assert.Equal(novo.MobileID, NoLaco(() => pagina.MaquinasLoto.Single(m => m.OIDMaquina == Prensa01).MobileIDLOTO));
+                    Passo(() => Tela.TocarLinha("Visualizar mapa LOTO", 0));
+                    Assert.Equal(novo.MobileID, NoLaco(() => LOTOSAuxiliar.LOTOAtual.MobileID));
+
+                    pagina = AbrirEstamparia(servidor);
+                    Assert.Equal(novo.MobileID, NoLaco(() => pagina.MaquinasLoto.Single(m => m.OIDMaquina == Prensa01).MobileIDLOTO));
+                    Assert.Equal(StatusLOTO.Arquivado, NoLaco(() => LOTORepository.RetornarLOTOsMaquina(Prensa01)).Single(x => x.MobileID == antigo.MobileID).Status);
                 }
             }
             finally
