@@ -53,20 +53,20 @@ namespace CalleRo.Tests.Jobs
         }
 
         /// <summary>Taps the row of a list on the page on top whose text contains the given text.</summary>
-        static void TocarLinha(string lista, string texto)
-        {
-            int linha = -1;
-            Esperar(() =>
-            {
-                var linhas = AppTeste.Tela.Descrever().Split('\n').SkipWhile(l => !l.Contains("[list] " + lista)).Skip(1)
-                    .TakeWhile(l => l.StartsWith("      ")).ToList();
-                linha = linhas.FindIndex(l => l.Contains(texto));
-                return linha >= 0;
-            });
-            AppTeste.Tela.TocarLinha(lista, linha);
-        }
+        static void TocarLinha(string lista, string texto) => AppTeste.Tela.TocarLinha(lista, AppTeste.Linha(lista, texto));
 
         static void Tocar(string nome) => AppTeste.Tela.Tocar(nome);
+
+        /// <summary>From the task's list: edits the synced "Prensamento" assessment, changes its temporality and saves, up to the justification page.</summary>
+        static void MudarTemporalidadeDoPrensamento()
+        {
+            TocarLinha("lvMapeamentos", "Prensamento");
+            Ate<DetalheMapeamentoPage>();
+            Tocar("btnSalvar");
+            Tocar("frmTemporalidade");
+            Tocar("btnSalvar");
+            Ate<JustificativaAlteracaoPage>();
+        }
 
         /// <summary>InicioPage -> Planta Modelo > Produção > Estamparia -> the task's ListaMapeamentos.</summary>
         static void AbrirTarefa(string tarefa)
@@ -404,12 +404,7 @@ namespace CalleRo.Tests.Jobs
                     AppTeste.DispositivoNovo();
                     Entrar(servidor);
                     AbrirTarefa("Operar prensa");
-                    TocarLinha("lvMapeamentos", "Prensamento");
-                    Ate<DetalheMapeamentoPage>();
-                    Tocar("btnSalvar");
-                    Tocar("frmTemporalidade");
-                    Tocar("btnSalvar");
-                    Ate<JustificativaAlteracaoPage>();
+                    MudarTemporalidadeDoPrensamento();
 
                     // The justification's text is required.
                     Tocar("btnSalvar");
@@ -449,12 +444,7 @@ namespace CalleRo.Tests.Jobs
             try
             {
                 SemInternet();
-                TocarLinha("lvMapeamentos", "Prensamento");
-                Ate<DetalheMapeamentoPage>();
-                Tocar("btnSalvar");
-                Tocar("frmTemporalidade");
-                Tocar("btnSalvar");
-                Ate<JustificativaAlteracaoPage>();
+                MudarTemporalidadeDoPrensamento();
                 AppTeste.Tela.Digitar("txtJustificativa", "Sem rede na fábrica");
                 Tocar("btnSalvar");
                 Ate<ListaMapeamentos>();

@@ -56,20 +56,6 @@ namespace CalleRo.Tests.Jobs
             Esperar(() => !((SyncControl)AppTeste.Tela.Achar("SyncServiceControl")).isSyncEnabled);
         }
 
-        /// <summary>The row of a list on the page on top whose text contains the given text.</summary>
-        static int Linha(string lista, string texto)
-        {
-            int linha = -1;
-            Esperar(() =>
-            {
-                var linhas = AppTeste.Tela.Descrever().Split('\n').SkipWhile(l => !l.Contains("[list] " + lista)).Skip(1)
-                    .TakeWhile(l => l.StartsWith("      ")).ToList();
-                linha = linhas.FindIndex(l => l.Contains(texto));
-                return linha >= 0;
-            });
-            return linha;
-        }
-
         /// <summary>A new assessment made on the device for the given unit key (task OID or MobileID).</summary>
         static Mapeamento AvaliacaoNova(string unidade)
         {
@@ -100,7 +86,7 @@ namespace CalleRo.Tests.Jobs
             Assert.StartsWith(LangHelperPCL.GetText("lblSyncCompleted"), Texto("lblStatusSync"));
             var topo = UnidadeRepository.RetornarUnidadeNivel(1);
             Assert.NotEmpty(topo);
-            Assert.True(Linha("LvUnidades", topo.First().Descricao) >= 0);
+            Assert.True(AppTeste.Linha("LvUnidades", topo.First().Descricao) >= 0);
         }
 
         [Fact]
@@ -185,7 +171,7 @@ namespace CalleRo.Tests.Jobs
                 foreach (var u in caminho)
                 {
                     var lista = u.Tipo == 1 ? "lvTarefas" : "LvUnidades";
-                    AppTeste.Tela.TocarLinha(lista, Linha(lista, u.Descricao));
+                    AppTeste.Tela.TocarLinha(lista, AppTeste.Linha(lista, u.Descricao));
                     AppTeste.Aguardar();
                 }
                 AppTeste.Tela.TocarLinha("lvMapeamentos", 0);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using CalleRo;
 using CalleRo.Host;
 using CalleRo.Host.Dependencias;
@@ -108,6 +109,26 @@ namespace CalleRo.Tests.Suporte
             var fim = DateTime.UtcNow + EsperaMaxima;
             while (!(Topo() is T) && DateTime.UtcNow < fim)
                 System.Threading.Thread.Sleep(50);
+        }
+
+        /// <summary>The row of a list on the page on top whose text contains the given text, waited for as long as EsperaMaxima.</summary>
+        public static int Linha(string lista, string texto)
+        {
+            int linha = -1;
+            var fim = DateTime.UtcNow + EsperaMaxima;
+            while (!Plataforma.Laco.Invocar(() =>
+            {
+                var linhas = Tela.Descrever().Split('\n').SkipWhile(l => !l.Contains("[list] " + lista)).Skip(1)
+                    .TakeWhile(l => l.StartsWith("      ")).ToList();
+                linha = linhas.FindIndex(l => l.Contains(texto));
+                return linha >= 0;
+            }))
+            {
+                if (DateTime.UtcNow > fim)
+                    throw new TimeoutException("condition not met:\n" + Tela.Descrever());
+                System.Threading.Thread.Sleep(50);
+            }
+            return linha;
         }
 
         /// <summary>The page on top, read on the main loop.</summary>
