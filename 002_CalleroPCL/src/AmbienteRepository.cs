@@ -29,8 +29,16 @@ public static class AmbienteRepository
 			}
 
 			var InserirOuAtualizar = Lista.Where(x => x.Acao != "D").ToList();
-			// Records marked "D" are split out here but never deleted by this method.
+			// Records marked "D" are split out here and removed from the local database.
 			var Deletar = Lista.Where(x => x.Acao == "D").ToList();
+
+			foreach (var Obj in Deletar)
+			{
+				if (Obj.OID > 0)
+				{
+					db.Execute("DELETE FROM Ambiente WHERE OID = ?", Obj.OID);
+				}
+			}
 
 			//pega os que estao no banco
 			var AmbienteBanco = Get();
