@@ -127,6 +127,8 @@ namespace CalleRo.PCL
             }
             catch (Exception ex)
             {
+                System.Diagnostics.Debug.WriteLine(ex);
+                throw;
             }
         }
 
