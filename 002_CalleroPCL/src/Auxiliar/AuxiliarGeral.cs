@@ -200,11 +200,11 @@ namespace CalleRo.PCL.Auxiliar
             // on each call.
             var syncEnvio = GetDadosParaEnvio();
 
-            // LOTOs, LOTOBloqueios, SequenciasUnidades and Detalhes are not checked, so pending
-            // lockout records alone do not count as pending here.
+            // Detalhes is not checked, so pending details alone do not count as pending here.
             if (syncEnvio.Caracterizacoes == null && syncEnvio.SELSAVIOAvaliacoes == null && syncEnvio.SELSAVIOJustificativas == null
                 && syncEnvio.SELSAVIOMedidasControle == null && syncEnvio.Tarefas == null && syncEnvio.WCMAssessments == null
-                && syncEnvio.WCMControlesTarefa == null && syncEnvio.WCMOpcoes == null && syncEnvio.WCMTarefas == null)
+                && syncEnvio.WCMControlesTarefa == null && syncEnvio.WCMOpcoes == null && syncEnvio.WCMTarefas == null
+                && syncEnvio.LOTOs == null && syncEnvio.LOTOBloqueios == null && syncEnvio.SequenciasUnidades == null)
                 return false;
             else
                 return true;
