@@ -55,7 +55,7 @@ namespace CalleRo.PCL.Banco.Repositorios.LOTOQuerys
             {
                     // Matches on either OID or MobileID, so a record known locally by only one of
                     // them is still archived. Any failure is swallowed and the caller is not told.
-                    db.Execute("Update LOTO set Status = ? where OID = ? OR MobileID = ?", StatusLOTO.Arquivado, loto.OID, loto.MobileID);
+                    db.Execute("Update LOTO set Status = ? where (OID = ? AND OID > 0) OR MobileID = ?", StatusLOTO.Arquivado, loto.OID, loto.MobileID);
             }
             catch (Exception ex)
             {
