@@ -49,8 +49,10 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
 
                 var Inserir_Atualizar = Lista.Where(x => x.Acao != "D").ToList();
-                // "D" records are split off but never deleted here.
+                // "D" records are split off and removed locally by OID.
                 var Excluir = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var Obj in Excluir.Where(x => x.OID > 0))
+                    db.Execute("DELETE FROM LesoesDano WHERE OID = ?", Obj.OID);
 
                 // Only rows with GCRecord 0 take part, so a record matching a hidden row is
                 // inserted as a second row.
