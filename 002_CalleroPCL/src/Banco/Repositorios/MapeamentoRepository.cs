@@ -405,10 +405,9 @@ namespace CalleRo.PCL.Banco.Repositorios
 				// Caso este mapeamento esteja deletado será deletado fisicamente do local
 				if (!string.IsNullOrEmpty(mapeamento.GCRecord_Mapeamento))
 				{
-					// A mapping deleted on the server is removed here by MobileID_Mapeamento,
-					// whether or not a local match was found above. When no row has that MobileID,
-					// Delete receives null and returns 0.
-					Delete(db.Table<Mapeamento>().Where(a => a.MobileID_Mapeamento == mapeamento.MobileID_Mapeamento).FirstOrDefault());
+					// A mapping deleted on the server removes the local match found above. When
+					// no match was found, Delete receives null and returns 0.
+					Delete(registroNoBancoDeDados);
 				}
 				else if (registroNoBancoDeDados == null)
 				{
