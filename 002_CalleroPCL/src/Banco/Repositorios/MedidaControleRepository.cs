@@ -223,16 +223,15 @@ namespace CalleRo.PCL.Banco.Repositorios
 			foreach (MedidaControle medidaControle in medidasControles)
 			{
 				// The && binds tighter than ||, so this matches on the same OID, or on the same
-				// non-empty MobileID. An incoming OID of 0 also matches any local row whose OID is
-				// 0.
-				var medidaDb = (from a in db.Table<MedidaControle>() where a.OID == medidaControle.OID || a.MobileID == medidaControle.MobileID && a.MobileID != "" select a).FirstOrDefault();
+				// non-empty MobileID. An incoming OID of 0 only matches on MobileID.
+				var medidaDb = (from a in db.Table<MedidaControle>() where (medidaControle.OID > 0 && a.OID == medidaControle.OID) || a.MobileID == medidaControle.MobileID && a.MobileID != "" select a).FirstOrDefault();
 
 				// A payload with both Controle and Qualidade at 0 is treated as a removal. The
 				// local row is looked up by OID first, then by MobileID. Delete returns 0 when
 				// neither finds a row.
 				if (medidaControle.Controle == 0 && medidaControle.Qualidade == 0)
 				{
-					var medidaApagar = (from a in db.Table<MedidaControle>() where a.OID == medidaControle.OID select a).FirstOrDefault();
+					var medidaApagar = (from a in db.Table<MedidaControle>() where medidaControle.OID > 0 && a.OID == medidaControle.OID select a).FirstOrDefault();
 					if (medidaApagar == null)
 					{
 						medidaApagar = (from a in db.Table<MedidaControle>() where a.MobileID == medidaControle.MobileID select a).FirstOrDefault();
