@@ -49,7 +49,7 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
 
                 var Inserir_Atualizar = Lista.Where(x => x.Acao != "D").ToList();
-                // Deletion records are separated but left unapplied.
+                // Deletion records are separated and removed from the local table below.
                 var Excluir = Lista.Where(x => x.Acao == "D").ToList();
 
                 // Snapshot taken before the loop; repeated new OIDs in one batch are each
@@ -101,6 +101,10 @@ namespace CalleRo.PCL.Banco.Repositorios
                     InsertAll(LstInserir);
                     //Atualizar
                     UpdateAll(LstAtualizar);
+
+                    //Excluir
+                    foreach (var Obj in Excluir.Where(x => x.OID > 0))
+                        db.Execute("DELETE FROM OrigensPerigo WHERE OID = ?", Obj.OID);
                 }
             }
             catch (Exception ex)
