@@ -43,7 +43,7 @@ namespace CalleRo.PCL.Banco.Repositorios
         }
 
         /// <summary>
-        /// Records with Acao "D" are not written. An incoming record whose local copy is newer is
+        /// Records with Acao "D" remove the local row with the same OID. An incoming record whose local copy is newer is
         /// skipped.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<PessoasExposta> Lista) // Não incluir nas Lista o GC = 1, se existir na sua tabela local, atualiza
@@ -58,6 +58,8 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                 List<PessoasExposta> ListaInserirAterar = Lista.Where(x => x.Acao != "D").ToList();
                 List<PessoasExposta> Excluir = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var ObjExcluir in Excluir.Where(x => x.OID > 0))
+                    db.Execute("DELETE FROM PessoasExposta WHERE OID = ?", ObjExcluir.OID);
                 var ListaLocal = Get(); // Variável que recebe a lista da base de dados SQLite(Listagem Local)
                 List<PessoasExposta> Inserir = new List<PessoasExposta>();
                 List<PessoasExposta> Atualizar = new List<PessoasExposta>();
