@@ -70,9 +70,9 @@ namespace CalleRo.PCL.Banco.Repositorios.Resultados
         {
             var Data = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 01);
 
-            // Uses a strict greater-than, so a row dated exactly the first of the month at
-            // midnight is excluded here, though the delete above removes it.
-            List<ResultadoMapeamentoUnidade> Lista = db.Table<ResultadoMapeamentoUnidade>().Where(X => X.Unidade == Unidade.OID && X.Tipo == Unidade.Tipo && X.MesAno > Data).ToList();
+            // Uses greater-than-or-equal, so a row dated exactly the first of the month at
+            // midnight is included here, matching the delete above.
+            List<ResultadoMapeamentoUnidade> Lista = db.Table<ResultadoMapeamentoUnidade>().Where(X => X.Unidade == Unidade.OID && X.Tipo == Unidade.Tipo && X.MesAno >= Data).ToList();
 
             return Lista;
 
