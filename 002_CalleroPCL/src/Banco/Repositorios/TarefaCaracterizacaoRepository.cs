@@ -43,7 +43,7 @@ namespace CalleRo.PCL.Banco.Repositorios
             var ListaDados = GetList();
             // A match on any one of the seven descriptions counts as a duplicate, so a task that
             // shares only its English text with another is still refused.
-            var Resultado = ListaDados != null && ListaDados.Count > 0 ? ListaDados.Where(x => x.Descricao_enUS == T.Descricao_enUS || x.Descricao_ptBR == T.Descricao_ptBR || x.Descricao_esES == T.Descricao_esES || x.Descricao_itIT == T.Descricao_itIT || x.Descricao_ruRU == T.Descricao_ruRU || x.Descricao_skSK == T.Descricao_skSK || x.Descricao_zhHans == T.Descricao_zhHans).ToList() : null;
+            var Resultado = ListaDados != null && ListaDados.Count > 0 ? ListaDados.Where(x => (!string.IsNullOrEmpty(T.Descricao_enUS) && x.Descricao_enUS == T.Descricao_enUS) || (!string.IsNullOrEmpty(T.Descricao_ptBR) && x.Descricao_ptBR == T.Descricao_ptBR) || (!string.IsNullOrEmpty(T.Descricao_esES) && x.Descricao_esES == T.Descricao_esES) || (!string.IsNullOrEmpty(T.Descricao_itIT) && x.Descricao_itIT == T.Descricao_itIT) || (!string.IsNullOrEmpty(T.Descricao_ruRU) && x.Descricao_ruRU == T.Descricao_ruRU) || (!string.IsNullOrEmpty(T.Descricao_skSK) && x.Descricao_skSK == T.Descricao_skSK) || (!string.IsNullOrEmpty(T.Descricao_zhHans) && x.Descricao_zhHans == T.Descricao_zhHans)).ToList() : null;
             // Returns true only when the row was inserted; false means a duplicate was found and
             // nothing was written.
             if (Resultado == null || Resultado.Count == 0)
