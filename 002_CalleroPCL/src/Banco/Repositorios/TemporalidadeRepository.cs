@@ -28,7 +28,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 
         /// <summary>
         /// Merges a server batch of Temporalidade rows. A null or empty batch is a no-op. Rows
-        /// flagged "D" are collected but not deleted.
+        /// flagged "D" delete the matching local row.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<Temporalidade> Lista)
         {
@@ -76,6 +76,9 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                     TemporalidadeRepository.InsertAll(insert);
                     TemporalidadeRepository.UpdateAll(update);
+
+                    foreach (var Obj in ListDel)
+                        db.Execute("DELETE FROM Temporalidade WHERE OID = ?", Obj.OID);
                 }
             }
             catch (Exception ex)
