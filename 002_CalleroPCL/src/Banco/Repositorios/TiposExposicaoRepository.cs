@@ -40,12 +40,12 @@ namespace CalleRo.PCL.Banco.Repositorios
                 var ListNoDel = Lista.Where(x => x.Acao != "D").ToList();
                 var ListDel = Lista.Where(x => x.Acao == "D").ToList();
 
-                var ListaBase = Get();
+                var ListaBase = db.Table<TiposExposicao>().ToList();
                 var insert = new List<TiposExposicao>();
                 var update = new List<TiposExposicao>();
 
 
-                // An empty active table means a first load, so the whole non-deleted batch is
+                // An empty table means a first load, so the whole non-deleted batch is
                 // inserted as-is.
                 if (ListaBase == null || ListaBase.Count() <= 0)
                     TiposExposicaoRepository.InsertAll(ListNoDel);
@@ -53,8 +53,8 @@ namespace CalleRo.PCL.Banco.Repositorios
                 {
                     foreach (var Obj in ListNoDel)
                     {
-                        // A match requires a positive OID among GCRecord == 0 rows. A local row
-                        // that is soft-deleted is not found, so its OID is inserted again.
+                        // A match requires a positive OID among all local rows, soft-deleted
+                        // ones included.
                         var ObjBase = ListaBase.Where(x => x.OID == Obj.OID && x.OID > 0).FirstOrDefault();
                         // Round-tripping through "G" keeps only whole seconds, so 10:00:00.900 and
                         // 10:00:00.100 compare equal.
