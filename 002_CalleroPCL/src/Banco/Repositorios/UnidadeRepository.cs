@@ -275,11 +275,11 @@ namespace CalleRo.PCL.Banco.Repositorios
                         // each record exactly once instead of stacking a duplicate next to the
                         // stored copy. Units and tasks are deleted separately so that an OID
                         // shared by a unit and a task only removes the matching kind.
-                        List<int> ListaOIDSDeletarOID_IOS = ListaInserirAlterar.Where(x => x.OID > 0 && x.Tipo != 1).Select(x => x.OID).ToList();
-                        List<string> ListaOIDSDeletarMobileID_IOS = ListaInserirAlterar.Where(x => !String.IsNullOrEmpty(x.MobileID) && x.Tipo != 1).Select(x => x.MobileID).ToList();
-                        List<int> ListaOIDSTarefaDeletarOID_IOS = ListaInserirAlterar.Where(x => x.OID > 0 && x.Tipo == 1).Select(x => x.OID).ToList();
-                        List<string> ListaOIDSTarefaDeletarMobileID_IOS = ListaInserirAlterar.Where(x => !String.IsNullOrEmpty(x.MobileID) && x.Tipo == 1).Select(x => x.MobileID).ToList();
-                        List<Unidade> LstPraDeletarUnidade = ListaInserirAlterar.Where(x => String.IsNullOrEmpty(x.MobileID)).ToList();
+                        List<int> ListaOIDSDeletarOID_IOS = Lista.Where(x => x.OID > 0 && x.Tipo != 1).Select(x => x.OID).ToList();
+                        List<string> ListaOIDSDeletarMobileID_IOS = Lista.Where(x => !String.IsNullOrEmpty(x.MobileID) && x.Tipo != 1).Select(x => x.MobileID).ToList();
+                        List<int> ListaOIDSTarefaDeletarOID_IOS = Lista.Where(x => x.OID > 0 && x.Tipo == 1).Select(x => x.OID).ToList();
+                        List<string> ListaOIDSTarefaDeletarMobileID_IOS = Lista.Where(x => !String.IsNullOrEmpty(x.MobileID) && x.Tipo == 1).Select(x => x.MobileID).ToList();
+                        List<Unidade> LstPraDeletarUnidade = Lista.Where(x => String.IsNullOrEmpty(x.MobileID)).ToList();
 
                         DeletarRegistrosOID(ListaOIDSDeletarOID_IOS);
                         DeletarRegistrosMobile(ListaOIDSDeletarMobileID_IOS);
@@ -633,7 +633,7 @@ namespace CalleRo.PCL.Banco.Repositorios
             {
                 // Recomputes ContagemFilhosMaquina for every non-task unit. DADOS gives each unit
                 // its own direct machine count, with 0 when it has no machines. The recursive CTE
-                // walks each row up through its Superior chain, adding the counts along the way.
+                // walks each row up through its Superior chain, carrying its count to each ancestor.
                 // CONTAGEM sums the result per unit. Units with no CONTAGEM row are set to 0. The
                 // return value is the number of rows updated, not a machine count.
                 return db.Execute(
@@ -643,7 +643,7 @@ LEFT JOIN (SELECT M.UNIDADE, COUNT(M.OID) 'MAQUINAS' FROM MAQUINA M GROUP BY M.U
 WHERE EE.TIPO != 1 ),
 CTE AS ( SELECT D.OID, D.SUPERIOR, D.MAQUINAS FROM DADOS D INNER JOIN UNIDADE EE ON EE.OID = D.OID AND EE.TIPO != 1 WHERE EE.Tipo != 1
 UNION ALL 
-SELECT D.OID, D.SUPERIOR, C.MAQUINAS + D.MAQUINAS 'MAQUINAS' FROM DADOS D INNER JOIN CTE C ON D.OID = C.SUPERIOR),
+SELECT D.OID, D.SUPERIOR, C.MAQUINAS 'MAQUINAS' FROM DADOS D INNER JOIN CTE C ON D.OID = C.SUPERIOR),
 CONTAGEM AS (SELECT C.SUPERIOR, EE.OID, EE.Descricao, SUM(C.MAQUINAS) 'QTDE' FROM CTE C INNER JOIN UNIDADE EE ON C.OID = EE.OID AND EE.TIPO != 1 
 GROUP BY EE.OID, C.SUPERIOR, EE.DESCRICAO )
 
