@@ -69,11 +69,11 @@ namespace CalleRo.PCL.Banco.Repositorios
 
         public static void AtualizarSequenciasParaEnviado(List<UnidadeSequencia> Sequencias)
         {
-            // Throws on an empty list, and the first item's Tipo is used for every row.
+            // Throws on an empty list, and each row is matched by its own Tipo.
             string TipoUnidade = Sequencias[0].Tipo;
             foreach (var Item in Sequencias)
             {
-                db.Execute("Update UnidadeSequencia SET Enviado = 1 WHERE Tipo = ? AND Enviado = 0 AND OID = ?", TipoUnidade, Item.OID);
+                db.Execute("Update UnidadeSequencia SET Enviado = 1 WHERE Tipo = ? AND Enviado = 0 AND OID = ?", Item.Tipo, Item.OID);
             }
         }
     }
