@@ -46,9 +46,9 @@ namespace CalleRo
 			{
 				if (Objeto is Unidade)
 				{
-					// Any property change fires this handler, so the labels are built only while
-					// the layout is empty; later changes to Objeto do not rebuild them.
-					if (this.Children.Count <= 0) //carregando risco
+					// Any property change fires this handler, so the labels are built while
+					// the layout is empty and rebuilt when Objeto changes.
+					if (this.Children.Count <= 0 || e.PropertyName == ObjetoProperty.PropertyName) //carregando risco
 					{
 						this.QtdRiscos = MatrizRiscoRepository.RetornarMatrizTipoMetodo(3, 3).Count;
 						this.calcularEspacamentoeWidth(this.QtdRiscos);
@@ -92,6 +92,7 @@ namespace CalleRo
 						resultado = new ResultadoAssessmentUnidade();
 						resultado.Unidade = unidade.OID;
 						resultado.Tipo = unidade.Tipo;
+						resultado.Classe = Matriz.OID;
 					}
 					else
 					{
@@ -110,7 +111,7 @@ namespace CalleRo
 						BackgroundColor = Xamarin.Forms.Color.FromHex((!string.IsNullOrEmpty(Matriz.CorFundo)) ? Matriz.CorFundo : "#FFFFFF"),
 						TextColor = Xamarin.Forms.Color.FromHex((!string.IsNullOrEmpty(Matriz.CorTexto)) ? Matriz.CorTexto : "#FFFFFF"),
 
-						Tag = resultado ?? new ResultadoAssessmentUnidade { Unidade = unidade.OID, Tipo = unidade.Tipo }
+						Tag = resultado ?? new ResultadoAssessmentUnidade { Unidade = unidade.OID, Tipo = unidade.Tipo, Classe = Matriz.OID }
 					};
 
 					TapGestureRecognizer tap = new TapGestureRecognizer();
