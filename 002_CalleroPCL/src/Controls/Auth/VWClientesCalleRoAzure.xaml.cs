@@ -54,7 +54,7 @@ namespace CalleRo.PCL.Controls.Auth
                 // suffix for "azure.json"; both the production and the dev path forms are covered.
                 ClienteDownload = await AuthService.GetClientesLoginAzure(App.URLLogin.Replace("SELSAVIO/ws/api/", "azure.json").Replace("SELSAVIO/wsdev/api/", "azure.json"));
 
-                PreencherData();
+                Device.BeginInvokeOnMainThread(PreencherData);
             }
             catch (Exception ex)
             {
