@@ -160,7 +160,7 @@ namespace CalleRo.PCL.Controls
                     }
                     // Setting Text re-enters this handler; the second pass parses "1.3" again and
                     // yields the same text.
-                    label.Text = Convert.ToDouble(label.Text).ToString("N1");
+                    ((IElementController)label).SetValueFromRenderer(Label.TextProperty, Convert.ToDouble(label.Text).ToString("N1"));
                 }
             }
             catch (Exception)
