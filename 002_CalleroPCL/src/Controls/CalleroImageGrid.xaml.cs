@@ -25,6 +25,7 @@ namespace CalleRo.PCL.Controls
 
 		#region Construtor
 		public CalleroImageGrid(){
+			InitializeComponent();
 		}
 		#endregion
 
@@ -57,7 +58,7 @@ namespace CalleRo.PCL.Controls
 		/// Runs each time the grid gets a parent, so the picture is resolved from whatever the
 		/// properties hold at that moment.
 		/// </summary>
-		protected override void OnParentSet()
+		protected override async void OnParentSet()
 		{
 			try
 			{
@@ -70,9 +71,9 @@ namespace CalleRo.PCL.Controls
 				}
 				else if (Imagem != null && !ImagemSetada)
 				{
-					// Blocks the calling thread until the download finishes, so the parent is set
-					// only after the bytes arrive; a failed download lands in the catch below.
-					var img = AguardarIMG((string)Imagem).Result;
+					// Waits for the download without blocking the calling thread; a failed download
+					// lands in the catch below.
+					var img = await AguardarIMG((string)Imagem);
 					this.CBimagem.Source = ImagemAuxiliar.ByteArrayToImageSource(img);
 				}
 			}
