@@ -38,9 +38,16 @@ namespace CalleRo.PCL.Controls
 			// CheckarTipoDados must run first: OrdenarDados picks its sort from TpDados, and an
 			// unmatched type is returned unsorted.
 			this.itensLista = this.OrdenarDados(itens);
-			this.lstItens.ItemsSource = this.itensLista;
-
-			this.lstItens.IsVisible = true;
+			if (TpDados == TipoDados.Condicao_Perigosa || TpDados == TipoDados.LesaoDano || TpDados == TipoDados.EventoIndesejado || TpDados == TipoDados.Usuario)
+			{
+				this.ListaItens.ItemsSource = this.itensLista;
+				this.ListaItens.IsVisible = true;
+			}
+			else
+			{
+				this.lstItens.ItemsSource = this.itensLista;
+				this.lstItens.IsVisible = true;
+			}
 			itemAlterado = new CalleRoPicker();
 		}
 
