@@ -165,7 +165,7 @@ namespace CalleRo.PCL.Pages
                     this.TarefaWCM = new TarefaWCM
                     {
                         Registro = StatusRegistro.NovoOuAtualizado,
-                        Tarefa = UnidadeSelecionada.OID == 0 ? UnidadeSelecionada.MobileID : UnidadeSelecionada.OID.ToString(),
+                        Tarefa = UnidadeSelecionada.OID <= 0 ? UnidadeSelecionada.MobileID : UnidadeSelecionada.OID.ToString(),
                         RiscoTotalAntes = RiscoTotalAntes,
                         RiscoTotalDepois = RiscoTotalDepois,
                         ReferenciaRiscoLegal = DetalhePage.GetReferencia(),
