@@ -19,6 +19,7 @@ namespace CalleRo.PCL.Pages.BowTiePages
 	{
         private BowTieFacade facade = new BowTieFacade();
         private ObjectResultado objResultado;
+        private readonly ImageSource fonteCamera = ImageSource.FromResource("CalleRo.Resources.camera.png");
 
         private MediaImageViewSource MediaImage1;
         private MediaImageViewSource MediaImage2;
@@ -79,14 +80,23 @@ namespace CalleRo.PCL.Pages.BowTiePages
             PKTratamento.Atualizar();
             TXTAcaoImediata.IsVisible = botaoAcaoImediata;
 
-            // All slots and full-size images start on the embedded camera resource. The reset
-            // after a delete uses the same resource.
-            imgEvidencia1.Source = ImageSource.FromResource("CalleRo.Resources.camera.png");
-            imgFull1.Source = ImageSource.FromResource("CalleRo.Resources.camera.png");
-            imgEvidencia2.Source = ImageSource.FromResource("CalleRo.Resources.camera.png");
-            imgFull2.Source = ImageSource.FromResource("CalleRo.Resources.camera.png");
-            imgEvidencia3.Source = ImageSource.FromResource("CalleRo.Resources.camera.png");
-            imgFull3.Source = ImageSource.FromResource("CalleRo.Resources.camera.png");
+            // Slots without a loaded photo, and their full-size images, start on the embedded
+            // camera resource. The reset after a delete uses the same resource.
+            if (imgEvidencia1.Source == null || imgEvidencia1.Source.ToString() == "File: camerac.png")
+            {
+                imgEvidencia1.Source = fonteCamera;
+                imgFull1.Source = fonteCamera;
+            }
+            if (imgEvidencia2.Source == null || imgEvidencia2.Source.ToString() == "File: camerac.png")
+            {
+                imgEvidencia2.Source = fonteCamera;
+                imgFull2.Source = fonteCamera;
+            }
+            if (imgEvidencia3.Source == null || imgEvidencia3.Source.ToString() == "File: camerac.png")
+            {
+                imgEvidencia3.Source = fonteCamera;
+                imgFull3.Source = fonteCamera;
+            }
         }
 
         /// <summary>
@@ -662,6 +672,12 @@ namespace CalleRo.PCL.Pages.BowTiePages
             // Disabling the button blocks a second submission while awaits are pending. Every
             // early return re-enables it before showing its alert.
             btnDone.IsEnabled = false;
+            if (objResultado == null)
+            {
+                btnDone.IsEnabled = true;
+                await DisplayAlert("Atenção", "Ocorreu um erro inesperado ao tentar salvar avaliação.", "OK");
+                return;
+            }
             if (BowtieAtual.IdBowtieItem == facade.tratamentoPadraoNConforme)
             {
                 if (IsNullOrEmpty(PKResponsavel.Text))
@@ -1005,6 +1021,8 @@ namespace CalleRo.PCL.Pages.BowTiePages
                     absFull.IsVisible = true;
                     absFull.IsVisibleInHierarchy = true;
                     absFull.IsEnabled = true;
+                    absFull.Opacity = 1;
+                    (Content as Grid).RaiseChild(absFull);
                     stackPopUpFrame.IsVisible = true;
                     stackPopUpFrame.IsVisibleInHierarchy = true;
                     stackPopUpFrame.IsEnabled = true;
@@ -1141,7 +1159,7 @@ namespace CalleRo.PCL.Pages.BowTiePages
                 {
                     Image img = id == 1 ? imgEvidencia1 : id == 2 ? imgEvidencia2 : imgEvidencia3;
 
-                    var source = ImageSource.FromResource("CalleRo.Resources.camera.png");
+                    var source = fonteCamera;
 
                     // The popup is closed before the slot is reset, so the viewer never shows the
                     // placeholder.
