@@ -138,12 +138,13 @@ namespace CalleRo.PCL.Pages.BowTiePages
                     }
                     catch (Exception e)
                     {
-                        // On failure the sync label still shows the completed text and time, and
-                        // both the loading overlay and the pull-to-refresh spinner are cleared so
-                        // the page does not stay blocked.
+                        // On failure the sync label shows the error, the list is emptied so no
+                        // other week's items remain, and both the loading overlay and the
+                        // pull-to-refresh spinner are cleared so the page does not stay blocked.
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            LBLSync.Text = LangHelperPCL.GetText("lblSyncCompleted") + DateTime.Now.ToString("dd/MM/yyyy HH:mm");
+                            LBLSync.Text = LangHelperPCL.GetText("lblSyncingError");
+                            ListViewBowtie.ItemsSource = null;
                             LoadingGrid.IsVisible = false;
                             ListViewBowtie.IsRefreshing = false;
                         });
@@ -152,7 +153,7 @@ namespace CalleRo.PCL.Pages.BowTiePages
             }
             catch (Exception ex)
             {
-                LBLSync.Text = LangHelperPCL.GetText("lblSyncCompleted") + DateTime.Now.ToString("dd/MM/yyyy HH:mm");
+                LBLSync.Text = LangHelperPCL.GetText("lblSyncingError");
                 LoadingGrid.IsVisible = false;
             }
         }
