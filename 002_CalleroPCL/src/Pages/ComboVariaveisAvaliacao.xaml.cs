@@ -129,7 +129,8 @@ namespace CalleRo.PCL.Pages
             btnProbabilidade.IsVisible = true;
             LBLTitulo.Text = LangHelperPCL.GetText("header_ListaMapeamento_TituloProbabilidade");
             //subscribe para voltar aqui quando a segunda tela voltar
-            MessagingCenter.Subscribe<Mensageira, Probabilidade>(msg, "ProbabilidadeSelecionada", (sender, prob) =>
+            MessagingCenter.Unsubscribe<Mensageira, Probabilidade>(App.Mensageira, "ProbabilidadeSelecionada");
+            MessagingCenter.Subscribe<Mensageira, Probabilidade>(App.Mensageira, "ProbabilidadeSelecionada", (sender, prob) =>
            {
                try
                {
@@ -156,7 +157,8 @@ namespace CalleRo.PCL.Pages
             btnSeveridade.IsVisible = true;
             LBLTitulo.Text = LangHelperPCL.GetText("header_ListaMapeamento_TituloSeveridade");
             //subscribe para voltar aqui quando a segunda tela voltar
-            MessagingCenter.Subscribe<Mensageira, Severidade>(msg, "SeveridadeSelecionada", (sender, sev) =>
+            MessagingCenter.Unsubscribe<Mensageira, Severidade>(App.Mensageira, "SeveridadeSelecionada");
+            MessagingCenter.Subscribe<Mensageira, Severidade>(App.Mensageira, "SeveridadeSelecionada", (sender, sev) =>
             {
                 try
                 {
