@@ -156,7 +156,8 @@ namespace CalleRo.PCL.Pages
                     // an empty list.
                     if (AssessmentConsultList == null || AssessmentConsultList.Count <= 0)
                     {
-                        Navigation.PopAsync();
+                        Device.BeginInvokeOnMainThread(() => Navigation.PopAsync());
+                        return;
                     }
 
                     Device.BeginInvokeOnMainThread(() =>
