@@ -47,7 +47,7 @@ namespace CalleRo.PCL.Pages.DashBoardTab
         /// </summary>
         public void Popular()
         {
-            NovosRiscos = new List<DashBoardTabPage.NovoRisquinho>();
+            NovosRiscos_ = new List<DashBoardTabPage.NovoRisquinho>();
             Random r = new Random();
             NovosRiscos.Add(new DashBoardTabPage.NovoRisquinho
             {
@@ -84,6 +84,7 @@ namespace CalleRo.PCL.Pages.DashBoardTab
                 Risco = r2,
                 Valor = r.Next(0, 50)
             });
+            NovosRiscos = NovosRiscos_;
         }
 
         /// <summary>
