@@ -25,6 +25,8 @@ namespace CalleRo.PCL.Pages
                 //Carrega e cria os gráficos
                 Task.Run(() =>
                 {
+                    try
+                    {
                     // Runs on a worker thread, so the constructor returns before the request
                     // finishes; every page must marshal its UI updates back to the main thread
                     // itself.
@@ -36,6 +38,11 @@ namespace CalleRo.PCL.Pages
                     _ColunaPage.CriarGrafico(Evolucao);
                     _LinhaPage.CriarGrafico(Evolucao);
                     _MatrizPage.CriarGrafico(Evolucao);
+                    }
+                    catch (Exception ex)
+                    {
+                        xForms.Device.BeginInvokeOnMainThread(async () => await DisplayAlert("Erro", ex.Message, "OK"));
+                    }
                 });
             }
             catch (Exception x)
