@@ -174,8 +174,8 @@ namespace CalleRo.PCL.Pages
                 LvUnidades.IsVisible = true;
             }
             // The reorder button needs the same two permissions as creating a task. Permissao is
-            // null when the user has no "TAREFA" entry, and reading it here then throws.
-            btnReordenar.IsVisible = (ComTarefas && Permissao.Editar && Permissao.Criar);
+            // null when the user has no "TAREFA" entry, and the button then stays hidden.
+            btnReordenar.IsVisible = (ComTarefas && Permissao != null && Permissao.Editar && Permissao.Criar);
         }
 
         string GetHierarquia()
@@ -493,7 +493,7 @@ namespace CalleRo.PCL.Pages
             if (obj.Tipo == 100)
             {
                 UnidadeAtual = obj;
-                if (Permissao.Criar)
+                if (Permissao != null && Permissao.Criar)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -553,9 +553,8 @@ namespace CalleRo.PCL.Pages
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     loadingGrid.IsVisible = false;
-                    // Rethrowing inside the posted action raises the exception on the UI thread,
-                    // outside this method's catch.
-                    throw err;
+                    // The error is shown in an alert on the UI thread.
+                    DisplayAlert(LangHelperPCL.GetText("TituloAlerta"), err.Message, LangHelperPCL.GetText("BotaoAlerta"));
                 });
             }
         }
@@ -792,10 +791,13 @@ namespace CalleRo.PCL.Pages
             }
             catch (Exception ex)
             {
-                MostrarMensagem(ex.Message);
-                Sincronizando = false;
-                ModoReordenacao = false;
-                btnReordenar.IsVisible = true;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    MostrarMensagem(ex.Message);
+                    Sincronizando = false;
+                    ModoReordenacao = false;
+                    btnReordenar.IsVisible = true;
+                });
             }
         }
 
