@@ -188,9 +188,10 @@ namespace CalleRo.PCL.Pages
                     caminhoArquivo = file.Path;
 
                     arquivo = DependencyService.Get<CalleRo.PCL.Dependency.IFotosDisco>().GetBytesFromImage(caminhoArquivo);
-                    // The stream is requested lazily, when the image loads, which may be after
-                    // file.Dispose below.
-                    imgFull.Source = ImageSource.FromStream(() => file.GetStream());
+                    // The stream is requested lazily, when the image loads, so it is built from the
+                    // bytes already read rather than from the media file disposed below.
+                    byte[] foto = arquivo;
+                    imgFull.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(foto));
 
                     imgEvidencia.Source = "eye.png";
                     file.Dispose();
@@ -226,7 +227,8 @@ namespace CalleRo.PCL.Pages
                     caminhoArquivo = file.Path;
 
                     arquivo = DependencyService.Get<CalleRo.PCL.Dependency.IFotosDisco>().GetBytesFromImage(caminhoArquivo);
-                    imgFull.Source = ImageSource.FromStream(() => file.GetStream());
+                    byte[] foto = arquivo;
+                    imgFull.Source = ImageSource.FromStream(() => new System.IO.MemoryStream(foto));
                     imgEvidencia.Source = "eye.png";
                     file.Dispose();
                 }
