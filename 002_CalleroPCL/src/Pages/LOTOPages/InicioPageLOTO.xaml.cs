@@ -238,11 +238,11 @@ namespace CalleRo.PCL.Pages.LOTOPages
         private void ProcessoClicado(Unidade unidade)
         {
             string labelText = "";
-            // Concatenates every key in the map, not only the crumbs still in the trail, and puts
-            // no separator between the texts before adding the process description.
-            foreach (var l in MapaNavegacao)
+            // Concatenates the crumbs still in the trail, in order, before adding the process
+            // description; each crumb's text (TextoNavegacao) already ends in " > ".
+            foreach (var l in stNavegacao.Children.OfType<CalleRoLabel>())
             {
-                labelText += l.Key;
+                labelText += l.Text;
             }
             LOTOSAuxiliar.HierarquiaLotoAtual = labelText + unidade.Descricao;
             LOTOSAuxiliar.ProcessoAtual = unidade;
