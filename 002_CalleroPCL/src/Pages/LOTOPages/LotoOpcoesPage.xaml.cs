@@ -254,9 +254,9 @@ namespace CalleRo.PCL.Pages.LOTOPages
         {
             try
             {
-                // This reads from Opcoes, the currently shown list, not TodasOpcoes. Only the
+                // This reads from TodasOpcoes, not the currently shown list Opcoes. Only the
                 // descriptions of ticked entries are sent.
-                var opcoesselecionadas = Opcoes.Where(x => x.Selecionado).Select(x => x.Descricao).ToList();
+                var opcoesselecionadas = TodasOpcoes.Where(x => x.Selecionado).Select(x => x.Descricao).ToList();
                 MessagingCenter.Send<Mensageira, List<String>>(App.Mensageira, "OpcoesSelecionadas", opcoesselecionadas);
             }
             catch (Exception ex)
