@@ -307,7 +307,11 @@ namespace CalleRo.PCL.Pages.LOTOPages
             }
             catch (Exception ex)
             {
-                DisplayAlert(LangHelperPCL.GetText("TituloAlerta"), ex.Message, LangHelperPCL.GetText("BotaoAlerta"));
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    DisplayAlert(LangHelperPCL.GetText("TituloAlerta"), ex.Message, LangHelperPCL.GetText("BotaoAlerta"));
+                    Sincronizando = false;
+                });
             }
         }
 
@@ -315,6 +319,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
         {
             try
             {
+                SincronizandoLOTORenovado = false;
                 // Sync callbacks can arrive on a worker thread, so UI changes are posted to the
                 // main thread.
                 Device.BeginInvokeOnMainThread(() =>
@@ -382,6 +387,7 @@ namespace CalleRo.PCL.Pages.LOTOPages
                 {
                     try
                     {
+                        Sincronizando = false;
                         MessagingCenter.Send(App.Mensageira, "Maquinas&LOTOSAtualizados");
                     }
                     catch (Exception ex)
