@@ -150,7 +150,7 @@ namespace CalleRo.PCL.Pages
                         {
                             LogAuxiliar.InserirErro(ex, "ListaMapeamento: ListaMapeamentos_ItemSelected, segundo try catch");
                             loadingGrid.IsVisible = false;
-                            BtnNovo.IsVisible = true;
+                            BtnNovo.IsVisible = Permissao != null && Permissao.Criar;
                         }
                     });
                 }
@@ -359,6 +359,7 @@ namespace CalleRo.PCL.Pages
 
                 // guarda o oid original para salvar próxima justificativa de alteração
                 int OidMapOriginal = MapSelecionado.OIDMapeamento;
+                int MapeamentoIdOriginal = MapSelecionado.MapeamentoId;
                 // Both identifiers are read before LimparMapeamentoParaClonagem overwrites them;
                 // reading them afterwards would point the justification at the copy instead of the
                 // source.
@@ -371,8 +372,8 @@ namespace CalleRo.PCL.Pages
                 var JustificativaClonagem = CriarJustificativaClonagem(OidMapOriginal, MobileIDMapOriginal, MapSelecionado.MobileID_Mapeamento);
 
                 // The clone is confirmed only after the selected mapping, its controls and the
-                // justification have already been altered in memory; saying no leaves them
-                // altered, so MapSelecionado must be fetched again before any later clone.
+                // justification have already been altered in memory; saying no fetches
+                // MapSelecionado again so a later clone starts from the stored record.
                 var respostaClonagem = await DisplayAlert(
                     LangHelperPCL.GetText("TituloAlerta"),
                     LangHelperPCL.GetText("MensagemClonagemConfirmaca"),
@@ -381,7 +382,10 @@ namespace CalleRo.PCL.Pages
                 );
 
                 if (!respostaClonagem)
+                {
+                    MapSelecionado = MapeamentoRepository.GetByMapeamentoId(MapeamentoIdOriginal);
                     return;
+                }
 
                 // Closes the task search page opened by menuClonar_Clicked so the result shows on
                 // this list.
@@ -705,7 +709,7 @@ namespace CalleRo.PCL.Pages
             catch (Exception ex)
             {
                 LogAuxiliar.InserirErro(ex, "ListaMapeamentoPage(CalleRoToolbar_VoltarClicked)");
-                BtnNovo.IsVisible = true;
+                BtnNovo.IsVisible = Permissao != null && Permissao.Criar;
                 loadingGrid.IsVisible = false; // desliga o loading
             }
         }
@@ -746,7 +750,7 @@ namespace CalleRo.PCL.Pages
 
                     loadingGrid.IsVisible = false;
 
-                    BtnNovo.IsVisible = true;
+                    BtnNovo.IsVisible = Permissao != null && Permissao.Criar;
                 });
 
             });
@@ -759,7 +763,7 @@ namespace CalleRo.PCL.Pages
         protected override void OnDisappearing()
         {
             loadingGrid.IsVisible = false;
-            BtnNovo.IsVisible = true;
+            BtnNovo.IsVisible = Permissao != null && Permissao.Criar;
 
             base.OnDisappearing();
         }
