@@ -109,10 +109,9 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                     // MedidaControle that gets returned.
                     ListaCombosControle.Add(Stk_Combo); //Slava o combo na lista para pegar quando salvar
                     STKCategoria.Children.Add(Stk_Combo);
-                    // The category stack is added to STKPai once per row, so the same stack is
-                    // added Quantidade times; with Quantidade 0 it is never added and the category
-                    // header is not shown.
-                    AdicionarItensStackPai(STKCategoria);
+                    // The category stack is added to STKPai once, with its first row; with
+                    // Quantidade 0 it is never added and the category header is not shown.
+                    if (i == 0) AdicionarItensStackPai(STKCategoria);
                 }
                 // Alternates the background between the two shades so neighbouring categories
                 // differ.
@@ -203,8 +202,9 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
             };
             ClickBotaoPicker.Clicked += async (s, e) =>
             {
-                // Takes the category from the first control, so an empty ControlesCategoriaAtual
-                // throws here when the button is tapped.
+                // Takes the category from the first control; with an empty ControlesCategoriaAtual
+                // there is nothing to pick, so the tap does nothing.
+                if (ControlesCategoriaAtual == null || ControlesCategoriaAtual.Count == 0) return;
                 int catogiaAtual = ControlesCategoriaAtual[0].Categoria;
                 // Collects the controls already chosen in this category, including those on rows
                 // marked removed, because any row with a Tag counts. They are sent joined with
@@ -352,10 +352,10 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                 MedidaControle MedidaAtual = (MedidaControle)(itemAtual.Tag != null ? itemAtual.Tag : new MedidaControle());
 
                 // If the measure was marked removed, its old control and quality are cleared, so
-                // choosing again starts empty instead of bringing them back. Because the check is
-                // != "", a null GCRecord also clears them.
-                MedidaAtual.Controle = MedidaAtual.GCRecord != "" ? 0 : MedidaAtual.Controle;
-                MedidaAtual.Qualidade = MedidaAtual.GCRecord != "" ? 0 : MedidaAtual.Qualidade;
+                // choosing again starts empty instead of bringing them back. A null GCRecord
+                // counts as active and keeps them.
+                MedidaAtual.Controle = !string.IsNullOrEmpty(MedidaAtual.GCRecord) ? 0 : MedidaAtual.Controle;
+                MedidaAtual.Qualidade = !string.IsNullOrEmpty(MedidaAtual.GCRecord) ? 0 : MedidaAtual.Qualidade;
                 MedidaAtual.MobileID = string.IsNullOrEmpty(MedidaAtual.MobileID) ? Guid.NewGuid().ToString() : MedidaAtual.MobileID;
                 // Picking anything on a removed row brings it back.
                 MedidaAtual.GCRecord = "";
