@@ -73,11 +73,10 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
         {
             // Shown with one decimal, for example 1.46 becomes "1.5". Any factor above 1 turns
             // red.
-            this.LBLFatorRisco.Text = this.Unidade.FatorRiscoPresente.ToString("N1");
-            this.LBLFatorRisco.TextColor = this.Unidade.FatorRiscoPresente > 1 ? Color.Red : Color.Black;
-
             if (this.Unidade != null)
             {
+                this.LBLFatorRisco.Text = this.Unidade.FatorRiscoPresente.ToString("N1");
+                this.LBLFatorRisco.TextColor = this.Unidade.FatorRiscoPresente > 1 ? Color.Red : Color.Black;
                 this.LBLHierarquia.Text = UnidadeAuxiliar.RetornarHierarquia(this.Unidade);
                 this.LBLProcesso.Text = this.Unidade.Descricao;
             }
