@@ -58,7 +58,15 @@ namespace CalleRo.PCL.Pages
             {
                 Device.BeginInvokeOnMainThread(() =>
                {
-                   AlterarListaUnidade();
+                   if (UnidadeSelecionada == null)
+                   {
+                       AlterarListaUnidade();
+                   }
+                   else if (UnidadeSelecionada.Tipo != 1 && UnidadeSelecionada.Tipo != 10 && UnidadeSelecionada.Tipo != 11)
+                   {
+                       lstMenu.ItemsSource = null;
+                       lstMenu.ItemsSource = UnidadeRepository.RetornarPorSuperior(UnidadeSelecionada.OID);
+                   }
                });
             });
         }
