@@ -222,7 +222,7 @@ namespace CalleRo.PCL.Pages
         async void BtnReordenar_Clicked(object sender, EventArgs e)
         {
             // With no tasks there is nothing to reorder, so the mode is not entered.
-            if (Tarefas.Count == 0)
+            if (Tarefas == null || Tarefas.Count == 0)
             {
                 return;
             }
