@@ -4,6 +4,7 @@ using CalleRo.PCL.Dependency;
 using CalleRo.PCL.Langs;
 using CalleRo.PCL.Pages.TESTES;
 using System;
+using System.Net;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -120,11 +121,11 @@ namespace CalleRo.PCL.Pages
 
         public string RetornarTextoParaEnvio()
         {
-            // The body is built as HTML, and the user's text is inserted without escaping. OS
+            // The body is built as HTML, and the user's text is HTML-encoded before insertion. OS
             // details have their CRLF line breaks turned into <br/>.
-            return "<b>Nome:</b> " + txtNome.Text + "<br/>" +
-                   "<b>Telefone:</b> " + txtTelefoneContato.Text + "<br/>" +
-                   "<b><u>Problema ocorrido:</u></b> " + txtProblemaOcorrido.Text + "<br/>" +
+            return "<b>Nome:</b> " + WebUtility.HtmlEncode(txtNome.Text) + "<br/>" +
+                   "<b>Telefone:</b> " + WebUtility.HtmlEncode(txtTelefoneContato.Text) + "<br/>" +
+                   "<b><u>Problema ocorrido:</u></b> " + WebUtility.HtmlEncode(txtProblemaOcorrido.Text) + "<br/>" +
                    AuxiliarGeral.RetornarSistemaOperacional().Replace("\r\n", "<br/>");
         }
 
