@@ -174,6 +174,8 @@ namespace CalleRo.PCL.Pages.TESTES
         void btnSalvar_Clicked(object sender, EventArgs e) {
             // The task is fetched again from the repository by its OID, because the picker only
             // holds the description-and-ID objects.
+            if (pcTarefas.SelectedItem == null)
+                return;
             MapPerigo.Tarefa = UnidadeRepository.GetUnidadeByOID((pcTarefas.SelectedItem as global::Unidade).OID);
             MapPerigo.Perigo = (pcPerigos.SelectedItem as CalleRo.Domain.Entidades.Perigo);
             // The record is handed to subscribers of "MapeamentoPerigoADD"; this page does not
@@ -183,15 +185,21 @@ namespace CalleRo.PCL.Pages.TESTES
 
         /// <summary>
         /// Queries run on a worker thread, and the setters, which change controls and raise
-        /// OnPropertyChanged, run on that same thread.
+        /// OnPropertyChanged, are queued to the main thread afterwards.
         /// </summary>
         async Task CarregarTarefasPerigos() {
+            ObservableCollection<global::Unidade> tarefas = null;
+            ObservableCollection<CalleRo.Domain.Entidades.Perigo> perigos = null;
             await Task.Run(() => {
                 //Tarefas
-                Tarefas = new ObservableCollection<global::Unidade>(UnidadeRepository.Retornar_DescricaoEID_Tarefas());
+                tarefas = new ObservableCollection<global::Unidade>(UnidadeRepository.Retornar_DescricaoEID_Tarefas());
 
                 //Perigos - que contem imagem
-                Perigos = new ObservableCollection<CalleRo.Domain.Entidades.Perigo>(PerigosWCMRepository.Get().Where(x => x.URLImagem != "").ToList());
+                perigos = new ObservableCollection<CalleRo.Domain.Entidades.Perigo>(PerigosWCMRepository.Get().Where(x => x.URLImagem != "").ToList());
+            });
+            Device.BeginInvokeOnMainThread(() => {
+                Tarefas = tarefas;
+                Perigos = perigos;
             });
         }
 
