@@ -44,14 +44,17 @@ namespace CalleRo.PCL.Pages.TESTES
             base.OnDisappearing();
         }
 
-        async void ZxScanner_OnScanResult(ZXing.Result result)
+        void ZxScanner_OnScanResult(ZXing.Result result)
         {
             // Analysis stops first so a second read during the pop cannot raise BarcodeReaded
             // again.
             ZxScanner.IsAnalyzing = false;
-            BarcodeReaded?.Invoke(this, result.Text);
-            // The page pops itself; callers must push it modally and must not pop it too.
-            await Navigation.PopModalAsync();
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                BarcodeReaded?.Invoke(this, result.Text);
+                // The page pops itself; callers must push it modally and must not pop it too.
+                await Navigation.PopModalAsync();
+            });
         }
         void Abortar_Clicked(object sender, EventArgs e)
         {
