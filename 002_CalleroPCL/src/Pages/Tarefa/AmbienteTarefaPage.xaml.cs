@@ -65,12 +65,15 @@ namespace CalleRo.PCL.Pages.Tarefa
                 // Lista and Pesquisa each get their own copy of the device list, but both copies
                 // hold the same Ambiente objects. A tick made while a filter is active therefore
                 // stays when the filter is cleared or changed.
-                Lista = new List<Domain.Entidades.Ambiente>(AmbientesDevice);
-                Pesquisa = new List<Domain.Entidades.Ambiente>(AmbientesDevice);
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Lista = new List<Domain.Entidades.Ambiente>(AmbientesDevice);
+                    Pesquisa = new List<Domain.Entidades.Ambiente>(AmbientesDevice);
+                });
             }
             catch (System.Exception e)
             {
-                await DisplayAlert("Info", "Erro: " + e.Message, "OK");
+                Device.BeginInvokeOnMainThread(async () => await DisplayAlert("Info", "Erro: " + e.Message, "OK"));
             }
         }
 
@@ -78,9 +81,9 @@ namespace CalleRo.PCL.Pages.Tarefa
         {
             try
             {
-                // Only the ticked environments are handed back, taken from the current Lista. When
-                // a filter is active, ticked items that it hides are left out.
-                List<Domain.Entidades.Ambiente> AmbientesSelecionados = Lista.Where(x => x.Flegado).ToList();
+                // Only the ticked environments are handed back, taken from the full Pesquisa set. When
+                // a filter is active, ticked items that it hides are still included.
+                List<Domain.Entidades.Ambiente> AmbientesSelecionados = Pesquisa.Where(x => x.Flegado).ToList();
 
                 // Subscribers get the ticked list before the page is popped.
                 SalvarEvent(AmbientesSelecionados);
