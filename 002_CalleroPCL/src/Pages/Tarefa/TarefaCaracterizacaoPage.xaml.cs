@@ -49,14 +49,18 @@ namespace CalleRo.PCL.Pages.Tarefa
         {
             try
             {
-                Lista = TarefaCaracterizacaoRepository.Get();
-                // Pesquisa keeps its own copy of every loaded task, so later filtering that
-                // replaces Lista never shrinks the source.
-                Pesquisa = new List<TarefaCaracterizacao>(Lista);
+                var carregadas = TarefaCaracterizacaoRepository.Get();
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    Lista = carregadas;
+                    // Pesquisa keeps its own copy of every loaded task, so later filtering that
+                    // replaces Lista never shrinks the source.
+                    Pesquisa = new List<TarefaCaracterizacao>(Lista);
+                });
             }
             catch (Exception EX)
             {
-                await DisplayAlert("Info", "Erro: " + EX.Message, "OK");
+                Device.BeginInvokeOnMainThread(async () => await DisplayAlert("Info", "Erro: " + EX.Message, "OK"));
             }
         }
         private async void BTNNovaTarefa_Tapped(object sender, EventArgs e)
