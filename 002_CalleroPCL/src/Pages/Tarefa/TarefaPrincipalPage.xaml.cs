@@ -134,9 +134,9 @@ namespace CalleRo.PCL.Pages.Tarefa
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            // SetarConfiguracoes runs off the UI thread, so the setters it calls raise
-            // PropertyChanged from a background thread.
-            Task.Run(() =>
+            // SetarConfiguracoes runs on the UI thread, so the setters it calls raise
+            // PropertyChanged from the main thread.
+            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
                 this.SetarConfiguracoes();
             });
@@ -156,9 +156,11 @@ namespace CalleRo.PCL.Pages.Tarefa
                 if (this.TarefaCaracterizacao == null)
                 {
                     // The placeholder object makes the dropdown label show a prompt text. It is
-                    // replaced when the user picks a task on TarefaCaracterizacaoPage.
-                    this.TarefaCaracterizacao = new TarefaCaracterizacao();
-                    this.TarefaCaracterizacao.SetarDescricao("Selecione uma tarefa existente");
+                    // replaced when the user picks a task on TarefaCaracterizacaoPage. Its text is
+                    // set before it is assigned, as the binding reads it at once on the UI thread.
+                    var Placeholder = new TarefaCaracterizacao();
+                    Placeholder.SetarDescricao("Selecione uma tarefa existente");
+                    this.TarefaCaracterizacao = Placeholder;
                 }
             }
             catch (Exception Ex)
@@ -248,13 +250,25 @@ namespace CalleRo.PCL.Pages.Tarefa
                     return;
                 }
 
-                // The loading grid stays visible until the page is popped, so the user cannot tap
-                // Avançar a second time while the insert runs.
+                // The loading grid stays visible until the page is popped or the insert fails, so
+                // the user cannot tap Avançar a second time while the insert runs.
                 this.loadingGrid.IsVisible = true;
                 Task.Run(() =>
                 {
-                    UnidadeRepository.Insert(Unidade);
-                    TarefaWCMRepository.Insert(Unidade.TarefaWCM);
+                    try
+                    {
+                        UnidadeRepository.Insert(Unidade);
+                        TarefaWCMRepository.Insert(Unidade.TarefaWCM);
+                    }
+                    catch (Exception ExInsert)
+                    {
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                        {
+                            this.loadingGrid.IsVisible = false;
+                            DisplayAlert(LangHelperPCL.GetText("TituloAlerta"), ExInsert.Message, LangHelperPCL.GetText("LOGIN_BOTAOOK"));
+                        });
+                        return;
+                    }
 
                     // The save event and navigation touch the UI, so they have to run on the main
                     // thread once the background insert is done.
@@ -397,6 +411,7 @@ namespace CalleRo.PCL.Pages.Tarefa
                 }
                 catch (Exception Ex)
                 {
+                    this.Sincronizando = false;
                     DisplayAlert(LangHelperPCL.GetText("TituloAlerta"), Ex.Message, LangHelperPCL.GetText("BotaoAlerta"));
                 }
             });
