@@ -426,6 +426,7 @@ namespace CalleRo.PCL.Pages
                 }
                 catch (Exception ex)
                 {
+                    Sincronizando = false;
                     DisplayAlert(LangHelperPCL.GetText("TituloAlerta"), ex.Message, LangHelperPCL.GetText("BotaoAlerta"));
                 }
             });
