@@ -396,7 +396,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 			{
 				// Verifica se já existe no banco de dados usando OIDMapeamento + OIDAvaliacao ou caso seja um item criado offline compara pelo MobileId_Mapeamento
 				var registroNoBancoDeDados = db.Table<Mapeamento>()
-						.Where(a => a.OIDMapeamento == mapeamento.OIDMapeamento &&
+						.Where(a => mapeamento.OIDMapeamento > 0 && a.OIDMapeamento == mapeamento.OIDMapeamento &&
 									a.OIDAvaliacao == mapeamento.OIDAvaliacao ||
 									(a.MobileID_Mapeamento == mapeamento.MobileID_Mapeamento &&
 									a.MobileID_Mapeamento != ""))

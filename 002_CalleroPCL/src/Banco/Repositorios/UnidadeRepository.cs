@@ -211,7 +211,7 @@ namespace CalleRo.PCL.Banco.Repositorios
         {
             foreach (var unidade in unidades)
             {
-                var result = db.Table<Unidade>().Where(a => a.OID == unidade.OID && a.Superior == unidade.Superior).FirstOrDefault();
+                var result = db.Table<Unidade>().Where(a => unidade.OID > 0 && a.OID == unidade.OID && a.Superior == unidade.Superior).FirstOrDefault();
 
                 if (result == null)
                 {
