@@ -305,8 +305,20 @@ namespace CalleRo.PCL.Pages
 
                     Task.Run(() =>
                     { 
-                        UnidadeRepository.Insert(Unidade);
-                        TarefaWCMRepository.Insert(Unidade.TarefaWCM);
+                        try
+                        {
+                            UnidadeRepository.Insert(Unidade);
+                            TarefaWCMRepository.Insert(Unidade.TarefaWCM);
+                        }
+                        catch (Exception ExInsert)
+                        {
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                loadingGrid.IsVisible = false;
+                                DisplayAlert(LangHelperPCL.GetText("TituloAlerta"), ExInsert.Message, LangHelperPCL.GetText("LOGIN_BOTAOOK"));
+                            });
+                            return;
+                        }
                         Device.BeginInvokeOnMainThread(() =>
                         {
                            
