@@ -1868,9 +1868,9 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
             catch (Exception)
             {
                 // Any failure while writing the synced result re-subscribes to connectivity
-                // changes. The popup stays shown because Sincronizando is not cleared on this
-                // path.
+                // changes and hides the popup, as the sync error handler does.
                 App.InternetAlteradaStatus += App_InternetAlteradaStatus;
+                Device.BeginInvokeOnMainThread(() => Sincronizando = false);
             }
         }
 
