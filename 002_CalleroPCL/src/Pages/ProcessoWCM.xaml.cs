@@ -389,8 +389,8 @@ namespace CalleRo.PCL.Pages
                     {
                         // FirstOrDefault returns null when the server answers with an OID not in
                         // Tarefas, and the assignment then throws into the catch below. This
-                        // handler may run off the main thread, so the catch touches UI members
-                        // from that thread.
+                        // handler may run off the main thread, so the catch posts its UI changes
+                        // to the main thread.
                         Tarefas.Where(x => x.OID.ToString() == Seq.OID || x.MobileID == Seq.OID).FirstOrDefault().SequenciaExibicao = Seq.Sequencia;
                     }
                     UnidadeRepository.InserirOuAlterar(new List<Unidade>(Tarefas));
@@ -413,10 +413,13 @@ namespace CalleRo.PCL.Pages
             }
             catch (Exception erro)
             {
-                MostrarMensagem(erro.Message);
-                Sincronizando = false;
-                ModoReordenacao = false;
-                actLv.IsVisible = true;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    MostrarMensagem(erro.Message);
+                    Sincronizando = false;
+                    ModoReordenacao = false;
+                    actLv.IsVisible = true;
+                });
             }
         }
 
