@@ -400,7 +400,12 @@ namespace CalleRo.PCL.Pages.LOTOPages
             }
             catch (Exception ex)
             {
-                DisplayAlert(LangHelperPCL.GetText("TituloAlerta"), ex.Message, LangHelperPCL.GetText("BotaoAlerta"));
+                SincronizandoLOTORenovado = false;
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    DisplayAlert(LangHelperPCL.GetText("TituloAlerta"), ex.Message, LangHelperPCL.GetText("BotaoAlerta"));
+                    Sincronizando = false;
+                });
             }
 
         }
