@@ -269,6 +269,7 @@ namespace CalleRo.PCL.Pages
             // The original identifiers are captured here because the clearing steps below replace
             // them with zero and new GUIDs.
             var OidMapOriginal = MapSelecionado.OIDMapeamento;
+            var MapeamentoIdOriginal = MapSelecionado.MapeamentoId;
             var MobileIDMapOriginal = MapSelecionado.MobileID_Mapeamento;
             LimparControlesParaClonagem(MedidasControle);
             LimparMapeamentoParaClonagem(MapSelecionado);
@@ -277,8 +278,12 @@ namespace CalleRo.PCL.Pages
 
             var result = await DisplayAlert(LangHelperPCL.GetText("TituloAlerta"), LangHelperPCL.GetText("MensagemClonagemConfirmaca"), LangHelperPCL.GetText("simalerta"), LangHelperPCL.GetText("naoalerta"));
 
+            // Saying no fetches MapSelecionado again, so a later clone starts from the stored record.
             if (!result)
+            {
+                MapSelecionado = MapeamentoRepository.GetByMapeamentoId(MapeamentoIdOriginal);
                 return;
+            }
             // Closes PesquisarTarefaPage, which is still on the stack, once the user confirms.
             await Navigation.PopAsync(false);
 
