@@ -34,7 +34,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 
         /// <summary>
         /// Same merge rule as the other reference lists: insert unseen OIDs, overwrite when the
-        /// server timestamp is the same or newer, and leave "D" records unapplied.
+        /// server timestamp is the same or newer, and delete the local row of each "D" record.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<Abrangencia> Lista)
         {
@@ -46,8 +46,10 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                 List<Abrangencia> ListaInserir = Lista.Where(x => x.Acao != "D").ToList();
                 List<Abrangencia> ListaRemover = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var Obj in ListaRemover)
+                    db.Execute("DELETE FROM Abrangencia WHERE OID = ?", Obj.OID);
 
-                List<Abrangencia> ListaRecuperada = Get();
+                List<Abrangencia> ListaRecuperada = db.Table<Abrangencia>().ToList();
                 List<Abrangencia> Inserir = new List<Abrangencia>();
                 List<Abrangencia> Atulizar = new List<Abrangencia>();
                 // An empty local table takes a shortcut that inserts every non-"D" record without

@@ -20,7 +20,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 
         /// <summary>
         /// Merges server records: new OIDs are inserted, existing ones are replaced when the server
-        /// SYNC_DATE is the same or later, and "D" records are ignored.
+        /// SYNC_DATE is the same or later, and "D" records delete the local row with their OID.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<Agente> Lista)
         {
@@ -32,6 +32,8 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                 List<Agente> ListaInserir = Lista.Where(x => x.Acao != "D").ToList();
                 List<Agente> ListaRemover = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var Obj in ListaRemover)
+                    db.Execute("DELETE FROM Agente WHERE OID = ?", Obj.OID);
 
                 // Get here does not filter on GCRecord, so soft-deleted local rows also count as
                 // existing and can be updated.

@@ -35,8 +35,10 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
 
                 var ListaIns = Lista.Where(x => x.Acao != "D").ToList();
+                foreach (var Obj in Lista.Where(x => x.Acao == "D"))
+                    db.Execute("DELETE FROM ClassesRisco WHERE OID = ?", Obj.OID);
 
-                var ListaDados = Get();
+                var ListaDados = db.Table<ClassesRisco>().ToList();
                 List<ClassesRisco> UpDados = new List<ClassesRisco>();
                 List<ClassesRisco> InsDados = new List<ClassesRisco>();
 

@@ -26,7 +26,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 
         /// <summary>
         /// Upserts server records by OID, accepting the server copy when its timestamp is not older
-        /// than the local one. "D" records are collected but not deleted.
+        /// than the local one. "D" records delete the local row with their OID.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<CondicoesOperacao> Lista)
         {
@@ -38,8 +38,10 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                 List<CondicoesOperacao> ListaInserir = Lista.Where(x => x.Acao != "D").ToList();
                 List<CondicoesOperacao> ListaRemover = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var Obj in ListaRemover)
+                    db.Execute("DELETE FROM CondicoesOperacao WHERE OID = ?", Obj.OID);
 
-                List<CondicoesOperacao> ListaRecuperada = Get();
+                List<CondicoesOperacao> ListaRecuperada = db.Table<CondicoesOperacao>().ToList();
                 List<CondicoesOperacao> Inserir = new List<CondicoesOperacao>();
                 List<CondicoesOperacao> Atulizar = new List<CondicoesOperacao>();
                 // An empty local table means plain insertion of all non-"D" records.

@@ -36,7 +36,7 @@ namespace CalleRo.PCL.Banco.Repositorios
         /// <summary>
         /// Merges server records into the local table: unknown OIDs are inserted, known OIDs are
         /// overwritten when the server SYNC_DATE is not older than the local one. Records marked
-        /// "D" are separated out but not removed here.
+        /// "D" delete the local row with their OID.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<CondicoesPerigosa> Lista)
         {
@@ -48,8 +48,10 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                 List<CondicoesPerigosa> ListaInserir = Lista.Where(x => x.Acao != "D").ToList();
                 List<CondicoesPerigosa> ListaRemover = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var Obj in ListaRemover)
+                    db.Execute("DELETE FROM CondicoesPerigosa WHERE OID = ?", Obj.OID);
 
-                List<CondicoesPerigosa> ListaRecuperada = Get();
+                List<CondicoesPerigosa> ListaRecuperada = db.Table<CondicoesPerigosa>().ToList();
                 List<CondicoesPerigosa> Inserir = new List<CondicoesPerigosa>();
                 List<CondicoesPerigosa> Atulizar = new List<CondicoesPerigosa>();
                 // When the local table is empty no comparison is needed, so every non-"D" record

@@ -30,7 +30,7 @@ namespace CalleRo.PCL.Banco.Repositorios
         }
 
         /// <summary>
-        /// Merges a synced list: rows marked "D" are skipped, unknown OIDs are inserted, known OIDs
+        /// Merges a synced list: "D" rows delete the local row, unknown OIDs are inserted, known OIDs
         /// are updated when the incoming sync date is the same or later.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<ConscienciasPerigo> Lista)
@@ -42,14 +42,16 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
 
                 List<ConscienciasPerigo> listaIns_Atu = Lista.Where(x => x.Acao != "D").ToList();
+                foreach (var Obj in Lista.Where(x => x.Acao == "D"))
+                    db.Execute("DELETE FROM ConscienciasPerigo WHERE OID = ?", Obj.OID);
 
-                List<ConscienciasPerigo> ListaBanco = Get();
+                List<ConscienciasPerigo> ListaBanco = db.Table<ConscienciasPerigo>().ToList();
 
 
                 List<ConscienciasPerigo> ListaInserir = new List<ConscienciasPerigo>();
                 List<ConscienciasPerigo> ListaAtualizar = new List<ConscienciasPerigo>();
 
-                // With no live local rows every non-"D" item is inserted without a date check.
+                // With no local rows every non-"D" item is inserted without a date check.
                 if (ListaBanco == null || ListaBanco.Count() <= 0)
                 {
                     InsertAll(listaIns_Atu);

@@ -30,7 +30,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 
         /// <summary>
         /// Inserts new OIDs and updates known ones whose incoming sync date is not older than the
-        /// stored one; "D" items are ignored.
+        /// stored one; "D" items delete the local row with their OID.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<Consequencia> Lista)
         {
@@ -40,8 +40,10 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
 
                 List<Consequencia> listaIns_Atu = Lista.Where(x => x.Acao != "D").ToList();
+                foreach (var Obj in Lista.Where(x => x.Acao == "D"))
+                    db.Execute("DELETE FROM Consequencia WHERE OID = ?", Obj.OID);
 
-                List<Consequencia> ListaBanco = Get();
+                List<Consequencia> ListaBanco = db.Table<Consequencia>().ToList();
 
 
                 List<Consequencia> ListaInserir = new List<Consequencia>();
@@ -56,8 +58,8 @@ namespace CalleRo.PCL.Banco.Repositorios
                 {
                     foreach (var Obj in listaIns_Atu)
                     {
-                        // Comparison is against live rows only, so a soft-deleted row with the
-                        // same OID is not seen and the item is inserted again.
+                        // Comparison is against all rows, so a soft-deleted row with the same
+                        // OID is found and updated.
                         var ObjBanco = ListaBanco.Where(x => x.OID == Obj.OID && x.OID > 0).FirstOrDefault();
 
                         // Parsing twice through the "G" format truncates to whole seconds before

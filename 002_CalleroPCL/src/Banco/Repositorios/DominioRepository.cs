@@ -20,7 +20,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 
         /// <summary>
         /// Date-based merge: new OIDs inserted, known OIDs updated when the incoming sync date is
-        /// equal or later, "D" items skipped.
+        /// equal or later, "D" items delete the local row with their OID.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<Dominio> Lista)
         {
@@ -30,6 +30,8 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
 
                 List<Dominio> listaIns_Atu = Lista.Where(x => x.Acao != "D").ToList();
+                foreach (var Obj in Lista.Where(x => x.Acao == "D"))
+                    db.Execute("DELETE FROM Dominio WHERE OID = ?", Obj.OID);
 
                 List<Dominio> ListaBanco = Get();
 

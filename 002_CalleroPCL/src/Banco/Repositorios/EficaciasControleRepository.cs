@@ -46,8 +46,8 @@ namespace CalleRo.PCL.Banco.Repositorios
         /// <returns></returns>
         public static List<EficaciasControle> Get()
         {
-            // A row counts as live only when GCRecord is 0; any other value hides it from the sync
-            // merge as well as from listings.
+            // A row counts as live only when GCRecord is 0; any other value hides it from
+            // listings.
             return db.Table<EficaciasControle>().Where(a => a.GCRecord == 0).ToList();
         }
 
@@ -64,13 +64,14 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
 
                 var Inserir_Atualizar = Lista.Where(x => x.Acao != "D").ToList();
-                // Rows marked "D" are only separated out here; nothing in this method deletes
-                // them.
+                // Rows marked "D" are separated out and their local rows deleted by OID.
                 var Excluir = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var Obj in Excluir)
+                    db.Execute("DELETE FROM EficaciasControle WHERE OID = ?", Obj.OID);
 
                 // Loaded once before the loop, so duplicates of one OID within the same batch are
                 // all treated as new inserts.
-                List<EficaciasControle> LstBanco = Get();
+                List<EficaciasControle> LstBanco = db.Table<EficaciasControle>().ToList();
 
                 //Obj = Objeto que chegou na lista do servidor
                 //x   = Objeto do Banco

@@ -49,13 +49,14 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
 
                 var Inserir_Atualizar = Lista.Where(x => x.Acao != "D").ToList();
-                // "D" rows are collected but never applied, so server deletions leave local rows
-                // in place.
+                // "D" rows are collected and their local rows deleted by OID.
                 var Excluir = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var Obj in Excluir)
+                    db.Execute("DELETE FROM Energia WHERE OID = ?", Obj.OID);
 
-                // Only rows with GCRecord 0 are compared, so an incoming record matching a hidden
-                // row is inserted again.
-                List<Energia> LstBanco = Get();
+                // All rows are compared, soft-deleted ones included, so a record matching a
+                // hidden row updates it.
+                List<Energia> LstBanco = db.Table<Energia>().ToList();
 
                 //Obj = Objeto que chegou na lista do servidor
                 //x   = Objeto do Banco

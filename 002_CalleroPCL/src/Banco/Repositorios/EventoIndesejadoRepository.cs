@@ -49,11 +49,13 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
 
                 var Inserir_Atualizar = Lista.Where(x => x.Acao != "D").ToList();
-                // Records marked "D" are separated but not acted on in this method.
+                // Records marked "D" are separated and their local rows deleted by OID.
                 var Excluir = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var Obj in Excluir)
+                    db.Execute("DELETE FROM EventosIndesejado WHERE OID = ?", Obj.OID);
 
                 // Read once, so two incoming records with the same new OID are both inserted.
-                List<EventosIndesejado> LstBanco = Get();
+                List<EventosIndesejado> LstBanco = db.Table<EventosIndesejado>().ToList();
 
                 //Obj = Objeto que chegou na lista do servidor
                 //x   = Objeto do Banco

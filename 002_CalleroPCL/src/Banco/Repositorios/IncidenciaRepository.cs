@@ -28,7 +28,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 
         /// <summary>
         /// Merges a server batch into the local Incidencia table. A null or empty batch does
-        /// nothing. Rows flagged "D" are split out but never applied here, so no row is deleted.
+        /// nothing. Rows flagged "D" delete the local row with their OID.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<Incidencia> Lista)
         {
@@ -39,12 +39,14 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                 var ListNoDel = Lista.Where(x => x.Acao != "D").ToList();
                 var ListDel = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var Obj in ListDel)
+                    db.Execute("DELETE FROM Incidencia WHERE OID = ?", Obj.OID);
 
-                var ListaBase = Get();
+                var ListaBase = db.Table<Incidencia>().ToList();
                 var insert = new List<Incidencia>();
                 var update = new List<Incidencia>();
 
-                // When no active local rows exist, every non-"D" row is inserted with no OID
+                // When no local rows exist, every non-"D" row is inserted with no OID
                 // matching and no date checks.
                 if (ListaBase == null || ListaBase.Count() <= 0)
                     IncidenciaRepository.InsertAll(ListNoDel);
@@ -53,7 +55,7 @@ namespace CalleRo.PCL.Banco.Repositorios
                     foreach (var Obj in ListNoDel)
                     {
                         // Rows whose OID is zero or negative never match, so they are always
-                        // inserted as new. A match is searched only among rows with GCRecord == 0.
+                        // inserted as new. A match is searched among all rows, soft-deleted included.
                         var ObjBase = ListaBase.Where(x => x.OID == Obj.OID && x.OID > 0).FirstOrDefault();
                         // SYNC_DATE is a string here. It is parsed, formatted as "G" and parsed
                         // again, which drops fractional seconds. An unparsable value throws and

@@ -30,7 +30,7 @@ namespace CalleRo.PCL.Banco.Repositorios
         }
 
         /// <summary>
-        /// Merges a server batch: rows marked "D" are split off but never applied here, new OIDs
+        /// Merges a server batch: rows marked "D" delete the local row with their OID, new OIDs
         /// are inserted, known OIDs are updated only when the incoming SYNC_DATE is not older.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<IntensidadesExposicao> Lista)
@@ -42,14 +42,16 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                 var cadastrosNovos = Lista.Where(x => x.Acao != "D").ToList();
                 var cadastrosRemovidos = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var Obj in cadastrosRemovidos)
+                    db.Execute("DELETE FROM IntensidadesExposicao WHERE OID = ?", Obj.OID);
 
-                // Only rows with GCRecord == 0 are compared, so a soft-deleted row with the same
-                // OID counts as absent and is inserted again.
-                var todosDoBanco = Get();
+                // All rows are compared, soft-deleted ones included, so a row with the same OID
+                // is updated, not inserted again.
+                var todosDoBanco = db.Table<IntensidadesExposicao>().ToList();
                 var cadastrosNoBanco = new List<IntensidadesExposicao>();
                 var cadastrosParaAtualizar = new List<IntensidadesExposicao>();
 
-                // With no active local rows every non-"D" item is inserted without any date check.
+                // With no local rows every non-"D" item is inserted without any date check.
                 if (todosDoBanco == null || todosDoBanco.Count() <= 0)
                 {
                     InsertAll(cadastrosNovos);

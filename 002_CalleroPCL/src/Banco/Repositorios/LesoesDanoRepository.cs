@@ -54,9 +54,9 @@ namespace CalleRo.PCL.Banco.Repositorios
                 foreach (var Obj in Excluir.Where(x => x.OID > 0))
                     db.Execute("DELETE FROM LesoesDano WHERE OID = ?", Obj.OID);
 
-                // Only rows with GCRecord 0 take part, so a record matching a hidden row is
-                // inserted as a second row.
-                List<LesoesDano> LstBanco = Get();
+                // All rows take part, soft-deleted ones included, so a record matching a hidden
+                // row updates it.
+                List<LesoesDano> LstBanco = db.Table<LesoesDano>().ToList();
 
                 //Obj = Objeto que chegou na lista do servidor
                 //x   = Objeto do Banco

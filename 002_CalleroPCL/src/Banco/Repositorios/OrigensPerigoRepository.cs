@@ -54,7 +54,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                 // Snapshot taken before the loop; repeated new OIDs in one batch are each
                 // inserted.
-                List<OrigensPerigo> LstBanco = Get();
+                List<OrigensPerigo> LstBanco = db.Table<OrigensPerigo>().ToList();
 
                 //Obj = Objeto que chegou na lista do servidor
                 //x   = Objeto do Banco

@@ -60,11 +60,11 @@ namespace CalleRo.PCL.Banco.Repositorios
                 List<PessoasExposta> Excluir = Lista.Where(x => x.Acao == "D").ToList();
                 foreach (var ObjExcluir in Excluir.Where(x => x.OID > 0))
                     db.Execute("DELETE FROM PessoasExposta WHERE OID = ?", ObjExcluir.OID);
-                var ListaLocal = Get(); // Variável que recebe a lista da base de dados SQLite(Listagem Local)
+                var ListaLocal = db.Table<PessoasExposta>().ToList(); // Variável que recebe a lista da base de dados SQLite(Listagem Local)
                 List<PessoasExposta> Inserir = new List<PessoasExposta>();
                 List<PessoasExposta> Atualizar = new List<PessoasExposta>();
 
-                // With no active local rows, every non-"D" record is inserted and no SYNC_DATE is
+                // With no local rows, every non-"D" record is inserted and no SYNC_DATE is
                 // parsed.
                 if (ListaLocal == null || ListaLocal.Count() <= 0)
                 {
@@ -76,8 +76,8 @@ namespace CalleRo.PCL.Banco.Repositorios
                     // Percorre a Lista que irá sincronizar	
                     foreach (var Obj in ListaInserirAterar)
                     {
-                        // Only active local rows with a positive OID can match, so an incoming
-                        // record with OID 0 is always treated as new.
+                        // Only local rows (soft-deleted ones too) with a positive OID can match, so
+                        // an incoming record with OID 0 is always treated as new.
                         var objLocal = ListaLocal.Where(x => x.OID == Obj.OID && x.OID > 0).FirstOrDefault();
 
                         // The round trip through "G" drops fractional seconds, so 10:00:00.900 and

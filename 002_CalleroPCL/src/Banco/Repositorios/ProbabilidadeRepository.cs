@@ -33,7 +33,7 @@ namespace CalleRo.PCL.Banco.Repositorios
             return db.Table<Probabilidade>().Where(a => a.GCRecord == 0).ToList();
         }
         /// <summary>
-        /// Records with Acao "D" are not written. An incoming record whose local copy is newer is
+        /// Records with Acao "D" delete the local row. An incoming record whose local copy is newer is
         /// skipped.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<Probabilidade> Lista) // Não incluir nas Lista o GC = 1, se existir na sua tabela local, atualiza
@@ -48,11 +48,13 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                 List<Probabilidade> ListaInserirAterar = Lista.Where(x => x.Acao != "D").ToList();
                 List<Probabilidade> Excluir = Lista.Where(x => x.Acao == "D").ToList();
-                var ListaLocal = CalleRo.PCL.Banco.Repositorios.ProbabilidadeRepository.Get(); // Variável que recebe a lista da base de dados SQLite(Listagem Local)
+                foreach (var ObjExcluir in Excluir)
+                    db.Execute("DELETE FROM Probabilidade WHERE OID = ?", ObjExcluir.OID);
+                var ListaLocal = db.Table<Probabilidade>().ToList(); // Variável que recebe a lista da base de dados SQLite(Listagem Local)
                 List<Probabilidade> Inserir = new List<Probabilidade>();
                 List<Probabilidade> Atualizar = new List<Probabilidade>();
 
-                // With no active local rows, every non-"D" record is inserted and no SYNC_DATE is
+                // With no local rows, every non-"D" record is inserted and no SYNC_DATE is
                 // parsed.
                 if (ListaLocal == null || ListaLocal.Count() <= 0)
                 {
@@ -64,7 +66,7 @@ namespace CalleRo.PCL.Banco.Repositorios
                     // Percorre a Lista que irá sincronizar	
                     foreach (var Obj in ListaInserirAterar)
                     {
-                        // Only active local rows with a positive OID can match, so an incoming
+                        // Only local rows with a positive OID can match, so an incoming
                         // record with OID 0 is always inserted.
                         var objLocal = ListaLocal.Where(x => x.OID == Obj.OID && x.OID > 0).FirstOrDefault();
 

@@ -23,7 +23,7 @@ namespace CalleRo.PCL.Banco.Repositorios
         }
 
         /// <summary>
-        /// Merges a server batch: rows marked "D" are dropped from the batch, unknown OIDs are
+        /// Merges a server batch: rows marked "D" delete their local row, unknown OIDs are
         /// inserted, and known OIDs are updated only when the server SYNC_DATE is the same as or
         /// later than the local one.
         /// </summary>
@@ -34,9 +34,10 @@ namespace CalleRo.PCL.Banco.Repositorios
                 if (Lista == null || Lista.Count() <= 0)
                     return;
 
-                // Rows with Acao "D" are only skipped here. Local copies of those rows are left as
-                // they are, not deleted.
+                // Rows with Acao "D" are not merged; their local copies are deleted by OID.
                 List<QualidadesControle> ListaNovos = Lista.Where(x => x.Acao != "D").ToList();
+                foreach (var Obj in Lista.Where(x => x.Acao == "D"))
+                    db.Execute("DELETE FROM QualidadesControle WHERE OID = ?", Obj.OID);
                 List<QualidadesControle> Existentes = QualidadeControleRepository.Get();
 
                 List<QualidadesControle> Insert = new List<QualidadesControle>();

@@ -35,7 +35,7 @@ namespace CalleRo.PCL.Banco.Repositorios
         }
 
         /// <summary>
-        /// Same merge rule as the other repositories: "D" rows are skipped, unknown OIDs are
+        /// Same merge rule as the other repositories: "D" rows are deleted, unknown OIDs are
         /// inserted, and an update happens only when the server SYNC_DATE is not older.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<Severidade> Lista)
@@ -46,9 +46,11 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
 
                 List<Severidade> ListaNovos = Lista.Where(x => x.Acao != "D").ToList();
-                // Existing rows come from Get, so a stored row with a non-zero GCRecord does not
-                // count as a match and its OID is treated as new.
-                List<Severidade> Existentes = SeveridadeRepository.Get();
+                foreach (var Obj in Lista.Where(x => x.Acao == "D"))
+                    db.Execute("DELETE FROM Severidade WHERE OID = ?", Obj.OID);
+                // Existing rows are all stored rows, so a stored row with a non-zero GCRecord
+                // still counts as a match.
+                List<Severidade> Existentes = db.Table<Severidade>().ToList();
 
                 List<Severidade> Insert = new List<Severidade>();
                 List<Severidade> Update = new List<Severidade>();

@@ -40,12 +40,12 @@ namespace CalleRo.PCL.Banco.Repositorios
                 var ListNoDel = Lista.Where(x => x.Acao != "D").ToList();
                 var ListDel = Lista.Where(x => x.Acao == "D").ToList();
 
-                var ListaBase = Get();
+                var ListaBase = db.Table<Temporalidade>().ToList();
 
                 var insert = new List<Temporalidade>();
                 var update = new List<Temporalidade>();
 
-                // With no active local rows, every non-"D" row is inserted directly, without any
+                // With no local rows, every non-"D" row is inserted directly, without any
                 // date comparison.
                 if (ListaBase == null || ListaBase.Count() <= 0)
                     TemporalidadeRepository.InsertAll(ListNoDel);

@@ -71,8 +71,10 @@ namespace CalleRo.PCL.Banco.Repositorios
                 if (Lista == null || Lista.Count() <= 0)
                     return;
 
-                // Rows marked "D" are skipped and never removed locally.
+                // Rows marked "D" are not merged; their local copies are deleted by OID.
                 List<TemposExposicao> ListaNovos = Lista.Where(x => x.Acao != "D").ToList();
+                foreach (var Obj in Lista.Where(x => x.Acao == "D"))
+                    db.Execute("DELETE FROM TemposExposicao WHERE OID = ?", Obj.OID);
                 List<TemposExposicao> Existentes = TemposExposicaoRepository.GetAll();
 
                 List<TemposExposicao> Insert = new List<TemposExposicao>();

@@ -28,7 +28,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 
         /// <summary>
         /// Merges server TiposExposicao rows: inserts unknown OIDs and overwrites local rows that
-        /// are not newer. "D" rows are separated but left in the table.
+        /// are not newer. "D" rows delete the local row with their OID.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<TiposExposicao> Lista)
         {
@@ -39,6 +39,8 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                 var ListNoDel = Lista.Where(x => x.Acao != "D").ToList();
                 var ListDel = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var Obj in ListDel)
+                    db.Execute("DELETE FROM TiposExposicao WHERE OID = ?", Obj.OID);
 
                 var ListaBase = db.Table<TiposExposicao>().ToList();
                 var insert = new List<TiposExposicao>();
