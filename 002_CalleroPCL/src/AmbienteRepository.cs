@@ -41,7 +41,7 @@ public static class AmbienteRepository
 			}
 
 			//pega os que estao no banco
-			var AmbienteBanco = Get();
+			var AmbienteBanco = db.Table<Ambiente>().ToList();
 
 			List<Ambiente> ListaInserir = new List<Ambiente>();
 			List<Ambiente> ListaAtualizar = new List<Ambiente>();
