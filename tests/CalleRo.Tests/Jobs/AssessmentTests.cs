@@ -351,6 +351,26 @@ namespace CalleRo.Tests.Jobs
         }
 
         [Fact]
+        public void J16_ChangingTheQualityOfAStoredControlKeepsTheControl()
+        {
+            Entrar();
+            AbrirTarefa("Operar prensa");
+            TocarLinha("lvMapeamentos", "Prensamento");
+            Ate<DetalheMapeamentoPage>();
+            Tocar("btnSalvar");
+            Tocar("stkControles");
+            Ate<ControleMapPage>();
+            Tocar("Btn_Qualidade#0");
+            TocarLinha("lstItens", "Regular");
+            Ate<ControleMapPage>();
+
+            AppTeste.Tela.Voltar();
+
+            Ate<DetalheMapeamentoPage>();
+            Assert.NotNull(AppTeste.Tela.Achar("Luvas de proteção [Regular]"));
+        }
+
+        [Fact]
         public void J17_EvidencePhotosAreKeptViewedDeletedAndSentWithTheAssessment()
         {
             var circunstancias = "J17 " + Guid.NewGuid();

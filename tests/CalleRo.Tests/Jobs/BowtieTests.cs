@@ -132,6 +132,28 @@ namespace CalleRo.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void J30_AWeekThatFailsToLoadShowsTheSyncErrorAndNoActions()
+        {
+            var tela = AbrirMinhasAcoes();
+            var token = App.BowtieLogin.accessToken;
+            // The Bowtie token is no longer valid: the server answers 401.
+            App.BowtieLogin.accessToken = "expirado";
+            try
+            {
+                tela.Tocar("arrow_right.png");
+                Esperar(() => tela.Achar("LoadingGrid") == null);
+
+                Assert.Equal(Domingo(DateTime.Now).AddDays(7).ToString("dd/MM"), Texto("lblDataInicio"));
+                Assert.Equal(LangHelperPCL.GetText("lblSyncingError"), Texto("LBLSync"));
+                Assert.Null(NaTela("ListViewBowtie", e => ((ListView)e).ItemsSource));
+            }
+            finally
+            {
+                App.BowtieLogin.accessToken = token;
+            }
+        }
+
         [Theory]
         [InlineData("2026-12-14", "2026-12-13")]
         [InlineData("2026-12-13", "2026-12-13")]

@@ -220,25 +220,38 @@ namespace CalleRo.Tests.Jobs
             }
         }
 
-        [Fact]
-        public void DoInserts_RemovesWhatTheServerMarksDeleted()
+        [Theory]
+        [InlineData("Unidade")]
+        [InlineData("Ambiente")]
+        [InlineData("OrigemPerigo")]
+        [InlineData("CondicaoOperacao")]
+        public void DoInserts_RemovesWhatTheServerMarksDeleted(string lista)
         {
             try
             {
                 Entrar();
                 var barra = (SyncControl)AppTeste.Tela.Achar("SyncServiceControl");
                 var topo = UnidadeRepository.RetornarUnidadeNivel(1).First();
+                var agora = DateTime.UtcNow.ToString("o");
                 SyncDownload Com(string acao) => new SyncDownload
                 {
-                    Unidades = new List<Unidade> { new Unidade { OID = 990002, Descricao = "Setor de teste", Tipo = 0, Nivel = 2, Superior = topo.OID, SYNC_DATE = DateTime.UtcNow.ToString("o"), Acao = acao } },
-                    SELSAVIO = new SELSAVIOGeral(),
+                    Unidades = lista != "Unidade" ? null : new List<Unidade> { new Unidade { OID = 990002, Descricao = "Setor de teste", Tipo = 0, Nivel = 2, Superior = topo.OID, SYNC_DATE = agora, Acao = acao } },
+                    // Lookup lists the user picks from on MapeamentoPage.
+                    SELSAVIO = new SELSAVIOGeral
+                    {
+                        Ambientes = lista != "Ambiente" ? null : new List<Ambiente> { new Ambiente { OID = 990002, Descricao_ptBR = "Ambiente de teste", SYNC_DATE = agora, Acao = acao } },
+                        OrigensPerigo = lista != "OrigemPerigo" ? null : new List<OrigensPerigo> { new OrigensPerigo { OID = 990002, Descricao_ptBR = "Origem de teste", SYNC_DATE = agora, Acao = acao } },
+                        CondicoesOperacao = lista != "CondicaoOperacao" ? null : new List<CondicoesOperacao> { new CondicoesOperacao { OID = 990002, Descricao_ptBR = "Condição de teste", SYNC_DATE = agora, Acao = acao } },
+                    },
                     WCM = new WCMGeral()
                 };
+                bool Guardado() => UnidadeRepository.RetornarSuperiorPorOID(990002) != null || AmbienteRepository.Get().Any(a => a.OID == 990002)
+                    || OrigensPerigoRepository.Get().Any(o => o.OID == 990002) || CondicoesOperacaoRepository.Get().Any(c => c.OID == 990002);
 
                 AppTeste.Plataforma.Laco.Invocar(() => barra.DoInserts(Com(null)));
-                Assert.NotNull(UnidadeRepository.RetornarSuperiorPorOID(990002));
+                Assert.True(Guardado());
                 AppTeste.Plataforma.Laco.Invocar(() => barra.DoInserts(Com("D")));
-                Assert.Null(UnidadeRepository.RetornarSuperiorPorOID(990002));
+                Assert.False(Guardado());
             }
             finally
             {
