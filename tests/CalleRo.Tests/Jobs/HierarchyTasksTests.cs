@@ -87,6 +87,26 @@ namespace CalleRo.Tests.Jobs
             });
         }
 
+        [Fact]
+        public void J12_EnvironmentsTickedBeforeASearchHidesThemStillReachTheNewTask()
+        {
+            var tela = Entrar();
+            IrParaEstamparia();
+            tela.Tocar("BtnNovo");
+            AppTeste.Aguardar();
+            tela.Tocar("Selecione um ambiente existente");
+            Esperar(() => (AppTeste.Topo() as AmbienteTarefaPage)?.Lista?.Count == 2);
+
+            tela.TocarNaLinha("list", NoLaco(() => ((AmbienteTarefaPage)AppTeste.Topo()).Lista.FindIndex(a => a.Descricao == "Área produtiva")), "CheckBox");
+            tela.Digitar("EntryInvisivel", "externa");
+            Esperar(() => ((AmbienteTarefaPage)AppTeste.Topo()).Lista.Count == 1);
+            tela.TocarNaLinha("list", 0, "CheckBox");
+            tela.Tocar("BtnNovo");
+
+            Esperar(() => AppTeste.Topo() is TarefaPrincipalPage);
+            Assert.Equal(new[] { "Área externa", "Área produtiva" }, NoLaco(() => ((TarefaPrincipalPage)AppTeste.Topo()).Ambientes.Select(a => a.Descricao).OrderBy(d => d).ToArray()));
+        }
+
         [Theory]
         [InlineData("", "1", "4", 1, "MsgErroObjetoIncompleto")]
         [InlineData("Tarefa nova", "", "4", 1, "MsgErroObjetoIncompleto")]
@@ -103,6 +123,22 @@ namespace CalleRo.Tests.Jobs
             var erro = NoLaco(() => Record.Exception(() => new TarefaPrincipalPage(estamparia).ValidarUnidade(tarefa)));
 
             Assert.Equal(mensagem == null ? null : LangHelperPCL.GetText(mensagem), erro?.Message);
+        }
+
+        [Fact]
+        public void J12_ANewTaskTypeIsNoDuplicateJustBecauseItAndAStoredOneLackTheSameTranslation()
+        {
+            EntrarSeNecessario();
+            // The seed's task types have only Portuguese and English texts, as this one.
+            var tipo = new TarefaCaracterizacao { Descricao_ptBR = "Lixar chapa", Descricao_enUS = "Sand sheet", SYNC_DATE = DateTime.UtcNow, NovoRegistro = true, MobileID = Guid.NewGuid().ToString() };
+            try
+            {
+                Assert.True(NoLaco(() => TarefaCaracterizacaoRepository.InserirTarefa(tipo)));
+            }
+            finally
+            {
+                NoLaco(() => TarefaCaracterizacaoRepository.DeletarComMobile(new List<string> { tipo.MobileID }));
+            }
         }
 
         [Theory]
@@ -161,6 +197,26 @@ namespace CalleRo.Tests.Jobs
         }
 
         [Fact]
+        public void J14_WithoutCreateRightTheNewButtonStaysHiddenAfterComingBackFromAnAssessment()
+        {
+            var tela = AppTeste.Logar("prediction", "prediction123");
+            Esperar(() => tela.Achar("btnMenu") != null);
+            tela.Tocar("btnMenu");
+            tela.Tocar("stkBtnInicio");
+            Esperar(() => Inicio().ListaUnidades.Count > 0);
+            IrParaEstamparia();
+            var lista = AbrirTarefa("Operar prensa");
+            Assert.False(NoLaco(() => lista.FindByName<View>("BtnNovo").IsVisible));
+
+            tela.TocarLinha("lvMapeamentos", 0);
+            Esperar(() => AppTeste.Topo() is DetalheMapeamentoPage);
+            tela.Voltar();
+            Esperar(() => AppTeste.Topo() == lista);
+
+            Assert.False(NoLaco(() => lista.FindByName<View>("BtnNovo").IsVisible));
+        }
+
+        [Fact]
         public void J19_CloneCopiesTheAssessmentAndItsControlsUnderNewIdsAndTheNextSyncSendsThem()
         {
             ComServidorProprio(servidor =>
@@ -178,6 +234,11 @@ namespace CalleRo.Tests.Jobs
                 GC.WaitForPendingFinalizers();
                 tela.TocarNaLinha("lvMapeamentos", 0, "Btn_Clone");
                 Esperar(() => (AppTeste.Topo() as PesquisarTarefaPage)?.ListaTarefas.Count > 0);
+                // A clone declined first leaves the source as it was for the next one.
+                tela.TocarLinha("lvTarefas", NoLaco(() => ((PesquisarTarefaPage)AppTeste.Topo()).ListaTarefas.SelectMany(g => g).ToList().FindIndex(t => t.Descricao == "Pintar peças")));
+                Assert.Equal(LangHelperPCL.GetText("MensagemClonagemConfirmaca"), AppTeste.Dialogo().Alerta.Message);
+                tela.Cancelar();
+                AppTeste.Aguardar();
                 tela.TocarLinha("lvTarefas", NoLaco(() => ((PesquisarTarefaPage)AppTeste.Topo()).ListaTarefas.SelectMany(g => g).ToList().FindIndex(t => t.Descricao == "Soldar suporte")));
                 Assert.Equal(LangHelperPCL.GetText("MensagemClonagemConfirmaca"), AppTeste.Dialogo().Alerta.Message);
                 tela.Ok();
