@@ -1,15 +1,19 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using CalleRo.Domain.Entidades;
+using CalleRo.Domain.Entidades.LOTOS;
+using CalleRo.Domain.Enums;
 using CalleRo.NavigationMasterDetail;
 using CalleRo.PCL;
 using CalleRo.PCL.Banco.Repositorios;
+using CalleRo.PCL.Banco.Repositorios.LOTOQuerys;
 using CalleRo.PCL.Dependency;
 using CalleRo.PCL.Langs;
 using CalleRo.PCL.Pages;
@@ -187,14 +191,19 @@ namespace CalleRo.Tests.Jobs
             Assert.Equal(aceitar, AppTeste.Plataforma.Laco.Invocar(() => TarefaCaracterizacaoRepository.GetByMobileId(marca) == null));
         }
 
-        [Fact]
-        public void J04_AnotherUserIsRefusedWhileThePreviousUsersDataIsUnsent()
+        [Theory]
+        [InlineData("rlapa", "wcm", "wcm123")]
+        [InlineData("lotobowtie", "rlapa", "rlapa123")]
+        public void J04_AnotherUserIsRefusedWhileThePreviousUsersDataIsUnsent(string anterior, string usuario, string senha)
         {
-            GuardarCaracterizacaoDoUsuarioAnterior(true);
+            if (anterior == "lotobowtie")
+                GuardarMapaLotoNaoEnviado();
+            else
+                GuardarCaracterizacaoDoUsuarioAnterior(true);
 
-            TentarLogin("wcm", "wcm123");
+            TentarLogin(usuario, senha);
 
-            Assert.Equal(LangHelperPCL.GetText("LOGIN_DADOS_PENDENTES").Replace("@", "\"rlapa\""), FecharAlerta());
+            Assert.Equal(LangHelperPCL.GetText("LOGIN_DADOS_PENDENTES").Replace("@", $"\"{anterior}\""), FecharAlerta());
             AppTeste.Ate<LoginPage>();
             Assert.IsType<LoginPage>(AppTeste.Topo());
             Assert.Equal("", ((Entry)AppTeste.Tela.Achar("txtLoginUsername")).Text);
@@ -244,7 +253,7 @@ namespace CalleRo.Tests.Jobs
         {
             LimparTentativas();
             App.LoginExpirado = false;
-            if (AppTeste.Plataforma != null && DependencyService.Get<ISalvaUsuario>().BuscarUltimoUsuario() == "wcm")
+            if (AppTeste.Plataforma != null && new[] { "wcm", "lotobowtie" }.Contains(DependencyService.Get<ISalvaUsuario>().BuscarUltimoUsuario()))
                 AppTeste.DispositivoNovo();
             else if (marca != null)
                 AppTeste.Plataforma.Laco.Invocar(() => TarefaCaracterizacaoRepository.DeletarComMobile(new List<string> { marca }));
@@ -303,6 +312,21 @@ namespace CalleRo.Tests.Jobs
                 NovoRegistro = naoEnviada,
                 MobileID = marca,
                 SYNC_DATE = DateTime.UtcNow,
+            }));
+        }
+
+        /// <summary>lotobowtie signed in, with a LOTO map of Prensa 02 saved on the device and not sent yet.</summary>
+        static void GuardarMapaLotoNaoEnviado()
+        {
+            AppTeste.Logar("lotobowtie", "loto123");
+            // The sign-in's sync would send the map at once.
+            for (int i = 0; i < 200 && AppTeste.Plataforma.Laco.Invocar(() => App.Sincronizando); i++)
+                AppTeste.Aguardar();
+            AppTeste.Plataforma.Laco.Invocar(() => LOTORepository.InserirOuAtualizar(new LOTO
+            {
+                Maquina = 802,
+                Status = StatusLOTO.EmAberto,
+                StatusRegistro = StatusRegistro.NovoOuAtualizado,
             }));
         }
 

@@ -37,8 +37,8 @@ namespace CalleRo.Tests.Jobs
 
         static T NoLaco<T>(Func<T> funcao) => AppTeste.Plataforma.Laco.Invocar(funcao);
 
-        /// <summary>Signs in on an empty device and drills InicioPageLOTO down to the machines of "Estamparia".</summary>
-        static MaquinasPage AbrirEstamparia(Servidor servidor = null, bool dispositivoNovo = true)
+        /// <summary>Signs in on an empty device and opens InicioPageLOTO from the menu.</summary>
+        static void AbrirLoto(Servidor servidor = null, bool dispositivoNovo = true)
         {
             if (dispositivoNovo)
                 AppTeste.DispositivoNovo();
@@ -48,6 +48,12 @@ namespace CalleRo.Tests.Jobs
                 AppTeste.Aguardar();
             Passo(() => Tela.Tocar("btnMenu"));
             Passo(() => Tela.Tocar("stkBtnLoto"));
+        }
+
+        /// <summary>Signs in on an empty device and drills InicioPageLOTO down to the machines of "Estamparia".</summary>
+        static MaquinasPage AbrirEstamparia(Servidor servidor = null, bool dispositivoNovo = true)
+        {
+            AbrirLoto(servidor, dispositivoNovo);
             for (int nivel = 0; nivel < 3; nivel++)
                 Passo(() => Tela.TocarLinha("lvUnidades", 0));
             return Assert.IsType<MaquinasPage>(AppTeste.Topo());
@@ -90,6 +96,20 @@ namespace CalleRo.Tests.Jobs
         }
 
         [Fact]
+        public void J26_TheHierarchyHoldsOnlyTheBranchTakenToTheProcess()
+        {
+            AbrirLoto();
+            Passo(() => Tela.TocarLinha("lvUnidades", AppTeste.Linha("lvUnidades", "Planta Modelo")));
+            Passo(() => Tela.TocarLinha("lvUnidades", AppTeste.Linha("lvUnidades", "Manutenção")));
+            Passo(() => Tela.Voltar());
+            Passo(() => Tela.TocarLinha("lvUnidades", AppTeste.Linha("lvUnidades", "Produção")));
+            Passo(() => Tela.TocarLinha("lvUnidades", AppTeste.Linha("lvUnidades", "Estamparia")));
+
+            AppTeste.Ate<MaquinasPage>();
+            Assert.Equal("Planta Modelo > Produção > Estamparia", NoLaco(() => ((Xamarin.Forms.Label)Tela.Achar("lblHierarquia")).Text));
+        }
+
+        [Fact]
         public void J27_ANewMapWithPhotoPointAndObservationIsStoredOnTheServerAndComesBack()
         {
             using (var servidor = new Servidor())
@@ -102,6 +122,8 @@ namespace CalleRo.Tests.Jobs
                 Passo(() => Tela.Tocar("Observações"));
                 Passo(() => Tela.Tocar("BtnNovo"));
                 Passo(() => Tela.TocarLinha("lvVariaveis", 0));
+                // A search that hides the ticked option must not drop it.
+                Passo(() => Tela.Digitar("txtBuscar", "válvula"));
                 Passo(() => Tela.Voltar());
                 Passo(() => Tela.Tocar("save.png"));
 
