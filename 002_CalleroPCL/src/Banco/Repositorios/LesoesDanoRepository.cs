@@ -49,12 +49,14 @@ namespace CalleRo.PCL.Banco.Repositorios
                     return;
 
                 var Inserir_Atualizar = Lista.Where(x => x.Acao != "D").ToList();
-                // "D" records are split off but never deleted here.
+                // "D" records are split off and removed locally by OID.
                 var Excluir = Lista.Where(x => x.Acao == "D").ToList();
+                foreach (var Obj in Excluir.Where(x => x.OID > 0))
+                    db.Execute("DELETE FROM LesoesDano WHERE OID = ?", Obj.OID);
 
-                // Only rows with GCRecord 0 take part, so a record matching a hidden row is
-                // inserted as a second row.
-                List<LesoesDano> LstBanco = Get();
+                // All rows take part, soft-deleted ones included, so a record matching a hidden
+                // row updates it.
+                List<LesoesDano> LstBanco = db.Table<LesoesDano>().ToList();
 
                 //Obj = Objeto que chegou na lista do servidor
                 //x   = Objeto do Banco

@@ -28,7 +28,7 @@ namespace CalleRo.PCL.Banco.Repositorios
 
         /// <summary>
         /// Merges a server batch of Temporalidade rows. A null or empty batch is a no-op. Rows
-        /// flagged "D" are collected but not deleted.
+        /// flagged "D" delete the matching local row.
         /// </summary>
         public static void InserirOuAtualizarSinc(List<Temporalidade> Lista)
         {
@@ -40,12 +40,12 @@ namespace CalleRo.PCL.Banco.Repositorios
                 var ListNoDel = Lista.Where(x => x.Acao != "D").ToList();
                 var ListDel = Lista.Where(x => x.Acao == "D").ToList();
 
-                var ListaBase = Get();
+                var ListaBase = db.Table<Temporalidade>().ToList();
 
                 var insert = new List<Temporalidade>();
                 var update = new List<Temporalidade>();
 
-                // With no active local rows, every non-"D" row is inserted directly, without any
+                // With no local rows, every non-"D" row is inserted directly, without any
                 // date comparison.
                 if (ListaBase == null || ListaBase.Count() <= 0)
                     TemporalidadeRepository.InsertAll(ListNoDel);
@@ -76,6 +76,9 @@ namespace CalleRo.PCL.Banco.Repositorios
 
                     TemporalidadeRepository.InsertAll(insert);
                     TemporalidadeRepository.UpdateAll(update);
+
+                    foreach (var Obj in ListDel)
+                        db.Execute("DELETE FROM Temporalidade WHERE OID = ?", Obj.OID);
                 }
             }
             catch (Exception ex)
