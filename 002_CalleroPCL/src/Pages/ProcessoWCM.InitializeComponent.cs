@@ -111,14 +111,14 @@ namespace CalleRo.PCL.Pages
 			LVTarefa.DragDropController = new DragDropController { UpdateSource = true };
 
 			var templateTarefa = new DataTemplate ();
-			((IDataTemplate)templateTarefa).LoadTemplate = new cd {
+			((IDataTemplate)templateTarefa).LoadTemplate = new CelulaTarefa {
 				parentValues = new object[] { templateTarefa, LVTarefa, gridTarefas, StkControles, gridPrincipal, this },
 				root = this
 			}.LoadDataTemplate;
 			LVTarefa.ItemTemplate = templateTarefa;
 
 			var templateArrasto = new DataTemplate ();
-			((IDataTemplate)templateArrasto).LoadTemplate = new ce {
+			((IDataTemplate)templateArrasto).LoadTemplate = new CelulaArrasto {
 				parentValues = new object[] { templateArrasto, LVTarefa, gridTarefas, StkControles, gridPrincipal, this },
 				root = this
 			}.LoadDataTemplate;

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 
 namespace CalleRo.PCL.Pages {
     public partial class ProcessoWCM : ContentPage {
-        private sealed partial class cd {
+        private sealed partial class CelulaTarefa {
             internal object[] parentValues;
             internal ProcessoWCM root;
 
@@ -238,12 +238,12 @@ namespace CalleRo.PCL.Pages {
         /// <summary>
         /// The row being dragged is drawn like its row in the list.
         /// </summary>
-        private sealed class ce {
+        private sealed class CelulaArrasto {
             internal object[] parentValues;
             internal ProcessoWCM root;
 
             internal object LoadDataTemplate () {
-                return new cd { parentValues = parentValues, root = root }.LoadDataTemplate ();
+                return new CelulaTarefa { parentValues = parentValues, root = root }.LoadDataTemplate ();
             }
         }
     }
