@@ -13,7 +13,7 @@ using Xamarin.Forms;
 namespace CalleRo.Tests.Suporte
 {
     /// <summary>
-    /// The app as the start program joins it (003's platform part and services), against stubs/Server.
+    /// The app as the start program joins it (CalleRo.Host's platform part and services), against stubs/Server.
     /// The repositories keep the first database they open, so the whole process shares one data folder.
     /// </summary>
     public static class AppTeste

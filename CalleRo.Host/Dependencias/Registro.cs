@@ -1,4 +1,4 @@
-// This machine's implementations of the app's platform services (002_CalleroPCL/src/Dependency),
+// This machine's implementations of the app's platform services (CalleRo.PCL/src/Dependency),
 // registered in DependencyService the way the phone head registers its own.
 using System;
 using System.IO;
