@@ -20,7 +20,7 @@ using Xunit;
 namespace CalleRo.Tests.Jobs
 {
     /// <summary>
-    /// Issue 13: the RLAPA home (hierarchy, risk-class counters and query), task creation and order,
+    /// The RLAPA home (hierarchy, risk-class counters and query), task creation and order,
     /// a task's assessment list, clone and delete. Tests that change server data start their own server.
     /// </summary>
     public class HierarchyTasksTests
