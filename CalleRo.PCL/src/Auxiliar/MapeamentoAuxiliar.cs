@@ -88,8 +88,7 @@ namespace CalleRo.PCL.Auxiliar
 		{
 			try
 			{
-				var asss = double.Parse(value, NumberStyles.AllowDecimalPoint, NumberFormatInfo.InvariantInfo);
-				return asss;
+				return double.Parse(value, NumberStyles.AllowDecimalPoint, NumberFormatInfo.InvariantInfo);
 			}
 			catch (Exception)
 			{

@@ -67,13 +67,13 @@ namespace CalleRo.PCL.Controls
 				if (ImagemArray != null)
 				{
 					ImagemSetada = true;
-					this.CBimagem.Source = ImagemAuxiliar.ByteArrayToImageSource((byte[])ImagemArray);
+					this.CBimagem.Source = ImagemAuxiliar.ByteArrayToImageSource(ImagemArray);
 				}
 				else if (Imagem != null && !ImagemSetada)
 				{
 					// Waits for the download without blocking the calling thread; a failed download
 					// lands in the catch below.
-					var img = await AguardarIMG((string)Imagem);
+					var img = await AguardarIMG(Imagem);
 					this.CBimagem.Source = ImagemAuxiliar.ByteArrayToImageSource(img);
 				}
 			}
