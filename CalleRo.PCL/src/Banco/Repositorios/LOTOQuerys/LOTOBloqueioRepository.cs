@@ -187,9 +187,9 @@ namespace CalleRo.PCL.Banco.Repositorios.LOTOQuerys
 
         public static void ExcluirBloqueio(int OID, string MobileID)
         {
-            // Soft delete: the row is marked with gcrecord '9999' and queued for transfer instead
+            // Soft delete: the row is marked with gcrecord '999' and queued for transfer instead
             // of removed. MobileID is used only for rows never given a server OID.
-            db.Execute("update BloqueioLOTO set gcrecord = '9999', StatusRegistro = ? where (OID > 0 and OID = ?) or (OID = 0 and MobileId != '' and MobileId = ?)", StatusRegistro.NovoOuAtualizado, OID, MobileID);
+            db.Execute("update BloqueioLOTO set gcrecord = '999', StatusRegistro = ? where (OID > 0 and OID = ?) or (OID = 0 and MobileId != '' and MobileId = ?)", StatusRegistro.NovoOuAtualizado, OID, MobileID);
         }
     }
 }
