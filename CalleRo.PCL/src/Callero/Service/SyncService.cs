@@ -420,7 +420,7 @@ namespace Callero.Service
 				SELSAVIOTarefa Post2 = new SELSAVIOTarefa()
 				{
 					Tarefa = UnidadeEncontrada,
-					Caracterizacao = TarefaCaracterizacao.OID == 0 && !string.IsNullOrEmpty(TarefaCaracterizacao.MobileID) ? TarefaCaracterizacao : null,
+					Caracterizacao = TarefaCaracterizacao?.OID == 0 && !string.IsNullOrEmpty(TarefaCaracterizacao.MobileID) ? TarefaCaracterizacao : null,
 					Username = App.UsuarioLogado.UserName
 				};
 
@@ -606,9 +606,11 @@ namespace Callero.Service
 				if (Post != null)
 				{
 					var Objeto = UnidadeSequenciaService.Post(App.URLServidor + "Unidade/Sequenciar", App.TokenAutenticacao, Post);
-					// Sequences are marked sent right after the post returns, without looking at
-					// the reply. If the post throws, they stay pending.
-					UnidadeSequenciaRepository.AtualizarSequenciasParaEnviado(Post);
+					// Only the sequences the reply carries without a message (such as NOTSYNCED) are
+					// marked sent; the others, and all of them if the post throws, stay pending.
+					var Aceitas = Post.Where(x => Objeto.Any(y => y.OID == x.OID && string.IsNullOrEmpty(y.Message))).ToList();
+					if (Aceitas.Count > 0)
+						UnidadeSequenciaRepository.AtualizarSequenciasParaEnviado(Aceitas);
 					SyncIndividualFinish?.Invoke(Objeto);
 				}
 			}
