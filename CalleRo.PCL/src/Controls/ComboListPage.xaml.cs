@@ -263,6 +263,24 @@ namespace CalleRo.PCL.Controls
 				this.ListaItens.ItemsSource = null;
 				this.ListaItens.ItemsSource = resultado;
 			}
+
+			else if (TpDados == TipoDados.EventoIndesejado || TpDados == TipoDados.LesaoDano)
+			{
+				if (String.IsNullOrEmpty(e.NewTextValue))
+				{
+					this.ListaItens.ItemsSource = null;
+					this.ListaItens.ItemsSource = this.itensLista;
+
+					return;
+				}
+
+				IEnumerable resultado = TpDados == TipoDados.EventoIndesejado
+					? (IEnumerable)itensLista.Cast<EventosIndesejado>().Where(x => x.Descricao.ToUpper().Contains(e.NewTextValue.ToUpper())).ToList()
+					: itensLista.Cast<LesoesDano>().Where(x => x.Descricao.ToUpper().Contains(e.NewTextValue.ToUpper())).ToList();
+
+				this.ListaItens.ItemsSource = null;
+				this.ListaItens.ItemsSource = resultado;
+			}
 		}
 
 		private async void Voltar_Clicked(object sender, EventArgs e)
