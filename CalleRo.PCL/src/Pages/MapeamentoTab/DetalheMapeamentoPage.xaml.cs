@@ -1302,9 +1302,11 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                     {
                         if (GridIMG.StyleId == "1")
                         {
-                            // A previous local file for the slot is deleted before it is replaced.
-                            // Remote names, which contain "HTTP" in either case, are left alone.
-                            if (!string.IsNullOrEmpty(MapSave.Mapeamento.Evidencia1) && !MapSave.Mapeamento.Evidencia1.Contains("HTTP") && !MapSave.Mapeamento.Evidencia1.Contains("http"))
+                            // A previous local file for the slot is deleted before it is replaced
+                            // only when it was taken on this page (it is still a pending evidence):
+                            // the stored record keeps naming its own file until a save. Remote
+                            // names, which contain "HTTP" in either case, are left alone.
+                            if (!string.IsNullOrEmpty(MapSave.Mapeamento.Evidencia1) && !MapSave.Mapeamento.Evidencia1.Contains("HTTP") && !MapSave.Mapeamento.Evidencia1.Contains("http") && MapSave.Evidencias.Any(x => x.NomeArquivo == MapSave.Mapeamento.Evidencia1))
                             {
                                 DependencyService.Get<CalleRo.PCL.Dependency.IImagem>().ExcluirImagem(MapSave.Mapeamento.Evidencia1);
                             }
@@ -1315,7 +1317,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                         }
                         else if (GridIMG.StyleId == "2")
                         {
-                            if (!string.IsNullOrEmpty(MapSave.Mapeamento.Evidencia2) && !MapSave.Mapeamento.Evidencia2.Contains("HTTP") && !MapSave.Mapeamento.Evidencia2.Contains("http"))
+                            if (!string.IsNullOrEmpty(MapSave.Mapeamento.Evidencia2) && !MapSave.Mapeamento.Evidencia2.Contains("HTTP") && !MapSave.Mapeamento.Evidencia2.Contains("http") && MapSave.Evidencias.Any(x => x.NomeArquivo == MapSave.Mapeamento.Evidencia2))
                             {
                                 DependencyService.Get<CalleRo.PCL.Dependency.IImagem>().ExcluirImagem(MapSave.Mapeamento.Evidencia2);
                             }
@@ -1324,7 +1326,7 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                         }
                         else
                         {
-                            if (!string.IsNullOrEmpty(MapSave.Mapeamento.Evidencia3) && !MapSave.Mapeamento.Evidencia3.Contains("HTTP") && !MapSave.Mapeamento.Evidencia3.Contains("http"))
+                            if (!string.IsNullOrEmpty(MapSave.Mapeamento.Evidencia3) && !MapSave.Mapeamento.Evidencia3.Contains("HTTP") && !MapSave.Mapeamento.Evidencia3.Contains("http") && MapSave.Evidencias.Any(x => x.NomeArquivo == MapSave.Mapeamento.Evidencia3))
                             {
                                 DependencyService.Get<CalleRo.PCL.Dependency.IImagem>().ExcluirImagem(MapSave.Mapeamento.Evidencia3);
                             }
@@ -1453,13 +1455,6 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                 img_evidencia3.StyleId = "wifion";
 
                 AtualizarUrlEvidencias();
-
-                // Permissao is assumed to be non-null here. A null value throws and is logged,
-                // which skips all of the thumbnail setup.
-                if (!Permissao.Editar)
-                {
-                    HabilitarImagensModoVizualizacao();
-                }
 
                 if (!ExcluirEv1)
                 {
@@ -1599,6 +1594,12 @@ namespace CalleRo.PCL.Pages.MapeamentoTab
                     }
                 }
 
+                // View mode comes after the thumbnails, since it enables only the slots that have
+                // one. Permissao is assumed to be non-null here; a null value throws and is logged.
+                if (!Permissao.Editar)
+                {
+                    HabilitarImagensModoVizualizacao();
+                }
             }
             catch (Exception ex)
             {
