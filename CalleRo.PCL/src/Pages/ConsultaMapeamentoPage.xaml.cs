@@ -58,14 +58,14 @@ namespace CalleRo.PCL.Pages
             On<iOS>().SetUseSafeArea(true);
             NavigationPage.SetBackButtonTitle(this, "");
 
+            this.BindingContext = this;
+            this.ListViewMapeamentos.GroupHeaderTemplate = new DataTemplate(typeof(Controls.CalleRoViewCellEstrutura));
+            this.ListViewMapeamentos.IsVisible = false;
             // The database loading runs on a worker thread so the constructor returns quickly. The
             // list stays hidden until PopularListView shows it.
             Task.Run(() =>
             {
-                this.BindingContext = this;
                 this.Resultado = Resultado;
-                this.ListViewMapeamentos.GroupHeaderTemplate = new DataTemplate(typeof(Controls.CalleRoViewCellEstrutura));
-                this.ListViewMapeamentos.IsVisible = false;
                 PopularListView();
             });
         }

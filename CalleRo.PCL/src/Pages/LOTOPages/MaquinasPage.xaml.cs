@@ -211,9 +211,9 @@ namespace CalleRo.PCL.Pages.LOTOPages {
                         // The cached machine and map lists are reloaded first so that
                         // AtualizarLista and the next clicks see the new map.
                         Auxiliar.LOTOSAuxiliar.AtualizarDados();
-                        AtualizarLista();
                         Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                         {
+                            AtualizarLista();
                             Navigation.PushAsync(new tabpgPai(MaquinaclicadaDoLoto, novoloto));
                             LoadingGrid.IsVisible = false;
                         });
