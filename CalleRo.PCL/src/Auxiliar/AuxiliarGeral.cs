@@ -19,19 +19,18 @@ namespace CalleRo.PCL.Auxiliar
     {
 		/// <summary>
 		/// Returns the screens whose create, edit, delete or navigate flags differ between the
-		/// logged-in user's permissions and the new list. A null list is treated as empty.
+		/// logged-in user's permissions and the new list, and those the new list no longer has.
+		/// A null list means no change.
 		/// </summary>
 		public static List<string> VerificarAlteracaoPermissoes(List<Permissao> PermissoesNovas)
 		{
 			List<string> TelasParaRemover = new List<string>();
 
 			if (PermissoesNovas == null)
-				PermissoesNovas = new List<Permissao>();
+				return TelasParaRemover;
 
 			foreach (Permissao item in App.UsuarioLogado.Permissoes)
 			{
-				// A screen missing from the new list gives a null permissaoNova, so the comparison
-				// throws and the catch skips that screen; it is not added to the result.
 				try
 				{
 					//Essa parte busca as permissoes que existem no sync do sistema e compara com as que estao no aplicativo, algo que 
@@ -39,7 +38,7 @@ namespace CalleRo.PCL.Auxiliar
 					//entao assim eu verifico se existe alteração.
 					Permissao permissaoNova = PermissoesNovas.Where(x => x.Tela == item.Tela).FirstOrDefault();
 
-					if (item.Criar != permissaoNova.Criar || item.Editar != permissaoNova.Editar || item.Excluir != permissaoNova.Excluir || item.Navegar != permissaoNova.Navegar)
+					if (permissaoNova == null || item.Criar != permissaoNova.Criar || item.Editar != permissaoNova.Editar || item.Excluir != permissaoNova.Excluir || item.Navegar != permissaoNova.Navegar)
 						TelasParaRemover.Add(item.Tela);
 				}
 				catch (Exception ex) { }
