@@ -332,6 +332,9 @@ namespace CalleRo.PCL.Pages
                 }
                 else
                 {
+                    // As with a tapped row, the unit becomes the selection, so a later sync
+                    // reloads this level.
+                    UnidadeSelecionada = AssessmentCarregado;
                     AdicionarFilhosPagina(AssessmentCarregado);
                 }
             }
