@@ -58,8 +58,8 @@ namespace CalleRo.PCL.Pages.TabsPrediction
             }
             set
             {
-                OnPropertyChanged("LockControls");
                 LockControls_ = value;
+                OnPropertyChanged("LockControls");
             }
 
         }
