@@ -263,8 +263,10 @@ namespace CalleRo.Tests.Jobs
             }
         }
 
-        [Fact]
-        public void J15_AssessmentOfATaskStillOnlyOnTheDeviceSendsTheTaskFirst()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void J15_AssessmentOfATaskStillOnlyOnTheDeviceSendsTheTaskFirst(bool tipoSoNoServidor)
         {
             // A server of its own: the task it receives stays out of the shared one.
             using (var servidor = new Servidor())
@@ -278,10 +280,13 @@ namespace CalleRo.Tests.Jobs
                     var tarefa = new Unidade
                     {
                         Tipo = 1, Superior = 10, Nivel = 4, Descricao = "Tarefa local " + circunstancias.Substring(18, 8), MobileID = Guid.NewGuid().ToString(),
-                        Caracterizacao = "2", Ambientes = "1", NumeroPessoas = 1, UsuarioCadastro = "rlapa", NovoRegistro = true, SYNC_DATE = DateTime.UtcNow.ToString("o"),
+                        Caracterizacao = tipoSoNoServidor ? "4" : "2", Ambientes = "1", NumeroPessoas = 1, UsuarioCadastro = "rlapa", NovoRegistro = true, SYNC_DATE = DateTime.UtcNow.ToString("o"),
                     };
                     Na(() =>
                     {
+                        // A task type the device no longer holds (one the task names, the server still has).
+                        if (tipoSoNoServidor)
+                            TarefaCaracterizacaoRepository.DeletarComOID(new List<int> { 4 });
                         UnidadeRepository.Insert(tarefa);
                         // As InicioPage does when J12 reports the new task.
                         UnidadeAuxiliar.TodasUnidades = UnidadeRepository.Get();
@@ -304,6 +309,26 @@ namespace CalleRo.Tests.Jobs
                     AppTeste.DispositivoNovo();
                 }
             }
+        }
+
+        [Theory]
+        [InlineData("PKAEventoIndesejado", "choque", "Choque elétrico")]
+        [InlineData("PKLesao", "QUEIM", "Queimadura")]
+        public void J15_TheEventAndInjuryListsFilterBySearchText(string campo, string texto, string achado)
+        {
+            Entrar();
+            AbrirTarefa("Trocar ferramenta");
+            NovaAvaliacao();
+            Tocar("BTNEditarMap");
+            Ate<MapeamentoPage>();
+            Tocar(campo);
+            Ate<ComboListPage>();
+
+            AppTeste.Tela.Digitar("TXTBuscarDados", texto);
+            AppTeste.Aguardar();
+
+            Assert.Equal(1, Na(() => ((System.Collections.IEnumerable)((ListView)AppTeste.Tela.Achar("ListaItens")).ItemsSource).Cast<object>().Count()));
+            Assert.Equal(0, AppTeste.Linha("ListaItens", achado));
         }
 
         [Fact]
@@ -411,6 +436,77 @@ namespace CalleRo.Tests.Jobs
             using (var cliente = new HttpClient())
             using (var imagem = SKBitmap.Decode(cliente.GetByteArrayAsync(salvo.Evidencia1).Result))
                 Assert.Equal((64, 48), (imagem.Width, imagem.Height));
+        }
+
+        [Fact]
+        public void J17_WithoutTheEditRightAStoredPhotoStillOpensFullScreen()
+        {
+            var semente = File.ReadAllText(Path.Combine(Servidor.Raiz(), "stubs", "Server", "seed.json"))
+                .Replace("{\"Tela\": \"ORLAPAAVALIACAO\", \"Criar\": true, \"Editar\": true", "{\"Tela\": \"ORLAPAAVALIACAO\", \"Criar\": true, \"Editar\": false");
+            var arquivo = Path.Combine(Path.GetTempPath(), "callero-seed-sem-editar.json");
+            File.WriteAllText(arquivo, semente);
+            using (var servidor = new Servidor($"--Seed \"{arquivo}\""))
+            {
+                try
+                {
+                    AppTeste.DispositivoNovo();
+                    Entrar(servidor);
+                    AbrirTarefa("Operar prensa");
+                    TocarLinha("lvMapeamentos", "Prensamento");
+                    Ate<DetalheMapeamentoPage>();
+                    Esperar(() => AppTeste.Tela.Achar("img_evidencia1") != null);
+
+                    Tocar("gridEvidencia1");
+
+                    Esperar(() => AppTeste.Tela.Achar("imgFull1") != null);
+                }
+                finally
+                {
+                    AppTeste.DispositivoNovo();
+                }
+            }
+        }
+
+        [Fact]
+        public void J17_ReplacingAStoredPhotoAndLeavingWithoutSavingKeepsItsFile()
+        {
+            Environment.SetEnvironmentVariable("CALLERO_PHOTO_FILE", Foto());
+            Entrar();
+            try
+            {
+                // Assessment 601 as a save without internet leaves it: its photo a file on the device.
+                var nome = Guid.NewGuid().ToString("N") + "_" + DateTime.Today.ToString("yyyy-MM-dd") + ".png";
+                var pasta = Na(() =>
+                {
+                    DependencyService.Get<PCL.Dependency.IImagem>().SalvarImagem(File.ReadAllBytes(Foto()), nome);
+                    var avaliacao = MapeamentoRepository.GetAll().Single(m => m.OIDAvaliacao == 601);
+                    avaliacao.Evidencia1 = nome;
+                    MapeamentoRepository.AlterarComOID(avaliacao, StatusRegistro.NovoOuAtualizado);
+                    return DependencyService.Get<PCL.Dependency.IDisco>().RetornarPastaRaiz();
+                });
+                AbrirTarefa("Operar prensa");
+                TocarLinha("lvMapeamentos", "Prensamento");
+                Ate<DetalheMapeamentoPage>();
+                Tocar("btnSalvar");
+                Tocar("gridEvidencia1");
+                Esperar(() => AppTeste.Tela.Achar("imgFull1") != null);
+                Tocar("BtnAlterarImg");
+                AppTeste.Dialogo();
+                AppTeste.Tela.Opcao(0);
+                Esperar(() => ((Image)AppTeste.Tela.Achar("imgFull1")).Source is StreamImageSource);
+
+                Tocar("btnVoltar");
+                AppTeste.Dialogo();
+                AppTeste.Tela.Ok();
+                Ate<ListaMapeamentos>();
+
+                Assert.Equal(nome, Na(() => MapeamentoRepository.GetAll().Single(m => m.OIDAvaliacao == 601)).Evidencia1);
+                Assert.True(File.Exists(Path.Combine(pasta, nome)));
+            }
+            finally
+            {
+                AppTeste.DispositivoNovo();
+            }
         }
 
         [Fact]

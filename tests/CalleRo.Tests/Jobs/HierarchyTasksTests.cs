@@ -175,6 +175,26 @@ namespace CalleRo.Tests.Jobs
         }
 
         [Fact]
+        public void J13_AnOrderTheServerDidNotTakeStaysPendingForTheNextSync()
+        {
+            ComServidorProprio(servidor =>
+            {
+                Entrar(servidor);
+                // Orders stored without internet: one of a task the server has, one of a task still only on the device.
+                var ordens = new List<UnidadeSequencia>
+                {
+                    new UnidadeSequencia { OID = "100", Tipo = "1", Sequencia = 1 },
+                    new UnidadeSequencia { OID = Guid.NewGuid().ToString(), Tipo = "1", Sequencia = 2 },
+                };
+                NoLaco(() => { UnidadeSequenciaRepository.InserirOuAlterar(ordens); return 0; });
+
+                new Callero.Service.SyncService().SincronismoIndividualUnidadeSequencia(ordens);
+
+                Assert.Equal(new[] { ordens[1].OID }, NoLaco(() => UnidadeSequenciaRepository.RetornarUnidadeSequenciaEnvio().Select(s => s.OID).ToArray()));
+            });
+        }
+
+        [Fact]
         public void J14_TaskAssessmentsFilterBySearchTextAndTheIconOpensTheLegend()
         {
             var tela = Entrar();
@@ -367,10 +387,10 @@ namespace CalleRo.Tests.Jobs
             return tela;
         }
 
-        /// <summary>Signs rlapa in unless the app already shows rlapa's home (for the rule checks that only read the device).</summary>
+        /// <summary>Signs rlapa in unless the app already shows rlapa's home on a device that holds its data (for the rule checks that only read the device).</summary>
         static void EntrarSeNecessario()
         {
-            if (AppTeste.Plataforma == null || !NoLaco(() => App.UsuarioLogado?.UserName == "rlapa" && PlataformaTopo() is InicioPage))
+            if (AppTeste.Plataforma == null || !NoLaco(() => App.UsuarioLogado?.UserName == "rlapa" && PlataformaTopo() is InicioPage && UnidadeRepository.GetTarefa().Count > 0))
                 Entrar();
         }
 

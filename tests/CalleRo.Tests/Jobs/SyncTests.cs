@@ -309,12 +309,20 @@ namespace CalleRo.Tests.Jobs
             Assert.Equal(anterior, Convert.ToDateTime(DependencyService.Get<IDisco>().RetornaDisco("UltimaSync")));
         }
 
-        [Fact]
-        public void ChangedPermissions_ShowTheNoticeAndSignOut()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ChangedPermissions_ShowTheNoticeAndSignOut(bool telaRetirada)
         {
             Entrar();
-            var tarefa = App.UsuarioLogado.Permissoes.First(p => p.Tela == "TAREFA");
-            tarefa.Criar = !tarefa.Criar;
+            if (telaRetirada)
+                // A screen the device holds and the server no longer sends.
+                App.UsuarioLogado.Permissoes.Add(new CalleRo.Domain.Entidades.GenericaModalidade.Permissao { Tela = "LOTO", Navegar = true });
+            else
+            {
+                var tarefa = App.UsuarioLogado.Permissoes.First(p => p.Tela == "TAREFA");
+                tarefa.Criar = !tarefa.Criar;
+            }
 
             Sincronizar();
             Esperar(() => Visivel("PopUpInfo"));

@@ -113,6 +113,21 @@ namespace CalleRo.Tests.Jobs
             Assert.Same(Na(() => avaliacao.FindByName("Risco")), Na(() => avaliacao.CurrentPage));
         }
 
+        [Fact]
+        public void J25_ARiskClassWithoutAssessmentsOpensItsUnitAndASyncStaysThere()
+        {
+            Entrar();
+            Abrir("Planta Modelo", "Produção");
+            var semAvaliacoes = Na(() => Faixa(Linha("Produção")).First(l => ((ResultadoAssessmentUnidade)l.Tag).Qtde == 0).Text);
+            AppTeste.Tela.TocarNaLinha("LVEstrutura", Linha("Produção"), semAvaliacoes);
+            Esperar(() => Unidades().Contains("Estamparia"));
+
+            AppTeste.Tela.Tocar("STSinc");
+            Esperar(() => !App.Sincronizando && Inicio().FindByName<ListView>("LVEstrutura").IsEnabled);
+
+            Assert.Equal(new[] { "Estamparia", "Pintura" }, Na(() => Unidades()));
+        }
+
         [Theory]
         [InlineData(1, 1, true, 1, Aceitavel)]
         [InlineData(1, 5, true, 5, Aceitavel)]
