@@ -31,7 +31,8 @@ namespace CalleRo.Tests.Jobs
         static void AbrirMenuBowtie(Servidor servidor)
         {
             var tela = AppTeste.Logar("lotobowtie", "loto123", servidor);
-            for (var i = 0; i < 100 && tela.Achar("btnMenu") == null; i++)
+            // The menu refuses to navigate while the sign-in's sync runs.
+            for (var i = 0; i < 200 && (tela.Achar("btnMenu") == null || AppTeste.Plataforma.Laco.Invocar(() => CalleRo.PCL.App.Sincronizando)); i++)
                 AppTeste.Aguardar();
             tela.Tocar("btnMenu");
             tela.Tocar("StkBtnBowtie");
