@@ -155,12 +155,15 @@ namespace CalleRo.Tests.Jobs
         }
 
         /// <summary>A server of its own whose seed has every assessment variable on.</summary>
-        static Servidor ServidorComVariaveis()
+        static Servidor ServidorComVariaveis() => ServidorComSemente("callero-seed-variaveis.json",
+            "\"Exposicao\": false, \"PessoaExposta\": false, \"ConscienciaPerigo\": false, \"EficaciaControle\": false, \"Consequencia\": false, \"Abrangencia\": false",
+            "\"Exposicao\": true, \"PessoaExposta\": true, \"ConscienciaPerigo\": true, \"EficaciaControle\": false, \"Consequencia\": true, \"Abrangencia\": true");
+
+        /// <summary>A server of its own on the seed with one text replaced, written to a temporary file of that name.</summary>
+        static Servidor ServidorComSemente(string nome, string de, string para)
         {
-            var semente = File.ReadAllText(Path.Combine(Servidor.Raiz(), "stubs", "Server", "seed.json"));
-            semente = semente.Replace("\"Exposicao\": false, \"PessoaExposta\": false, \"ConscienciaPerigo\": false, \"EficaciaControle\": false, \"Consequencia\": false, \"Abrangencia\": false",
-                                      "\"Exposicao\": true, \"PessoaExposta\": true, \"ConscienciaPerigo\": true, \"EficaciaControle\": false, \"Consequencia\": true, \"Abrangencia\": true");
-            var arquivo = Path.Combine(Path.GetTempPath(), "callero-seed-variaveis.json");
+            var semente = File.ReadAllText(Path.Combine(Servidor.Raiz(), "stubs", "Server", "seed.json")).Replace(de, para);
+            var arquivo = Path.Combine(Path.GetTempPath(), nome);
             File.WriteAllText(arquivo, semente);
             return new Servidor($"--Seed \"{arquivo}\"");
         }
@@ -441,11 +444,8 @@ namespace CalleRo.Tests.Jobs
         [Fact]
         public void J17_WithoutTheEditRightAStoredPhotoStillOpensFullScreen()
         {
-            var semente = File.ReadAllText(Path.Combine(Servidor.Raiz(), "stubs", "Server", "seed.json"))
-                .Replace("{\"Tela\": \"ORLAPAAVALIACAO\", \"Criar\": true, \"Editar\": true", "{\"Tela\": \"ORLAPAAVALIACAO\", \"Criar\": true, \"Editar\": false");
-            var arquivo = Path.Combine(Path.GetTempPath(), "callero-seed-sem-editar.json");
-            File.WriteAllText(arquivo, semente);
-            using (var servidor = new Servidor($"--Seed \"{arquivo}\""))
+            using (var servidor = ServidorComSemente("callero-seed-sem-editar.json",
+                "{\"Tela\": \"ORLAPAAVALIACAO\", \"Criar\": true, \"Editar\": true", "{\"Tela\": \"ORLAPAAVALIACAO\", \"Criar\": true, \"Editar\": false"))
             {
                 try
                 {
